@@ -1,0 +1,54 @@
+using System.IO.Ports;
+
+namespace Dorrovan.SDK2
+{
+    /// <summary>
+    /// 连接设置
+    /// </summary>
+    public class Connector
+    {
+        /// <summary>
+        /// 波特率
+        /// </summary>
+        public int BaudRate;
+
+        /// <summary>
+        /// 数据位
+        /// </summary>
+        public int DataBits;
+
+        /// <summary>
+        /// 停止位
+        /// </summary>
+        public StopBits StopBits;
+
+        /// <summary>
+        /// 校验位
+        /// </summary>
+        public Parity Parity;
+
+        /// <summary>
+        /// IP
+        /// </summary>
+        public string IP;
+
+        /// <summary>
+        /// 掩码
+        /// </summary>
+        public string Mask;
+
+        /// <summary>
+        /// Stores the serial settings and network address as given, with no range checks. IP and
+        /// Mask are kept as text.
+        /// </summary>
+        public Connector(int baudRate, int dataBits, StopBits stopBits, Parity parity, string ip, string mask)
+        {
+            BaudRate = baudRate;
+            DataBits = dataBits;
+            StopBits = stopBits;
+            Parity = parity;
+            IP = ip;
+            Mask = mask;
+        }
+    }
+}
