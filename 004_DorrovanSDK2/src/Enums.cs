@@ -69,6 +69,9 @@ namespace Dorrovan.SDK2
         Control,
         Control_S,
         Control_O,
-        FS36N
+        FS36N,
+        FV200_HV,
+        FV300_HV,
+        FV400_HV
     }
 }

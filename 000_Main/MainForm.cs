@@ -1,0 +1,63 @@
+using System;
+using System.Configuration;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace Main
+{
+    /// <summary>
+    /// The program's main form: joins the device SDK, the setting controls, the OCR-rule dialog
+    /// and the test runner. Each part adds its buttons in its own partial file.
+    /// </summary>
+    public partial class MainForm : Form
+    {
+        private readonly TextBox address = new TextBox { Width = 160 };
+        private readonly FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 32 };
+        private readonly FlowLayoutPanel settingsPanel = new FlowLayoutPanel
+        {
+            Dock = DockStyle.Left, Width = 320, AutoScroll = true,
+            FlowDirection = FlowDirection.TopDown, WrapContents = false
+        };
+        private readonly ListBox log = new ListBox { Dock = DockStyle.Fill, HorizontalScrollbar = true };
+
+        public MainForm()
+        {
+            Text = "Dorrovan";
+            ClientSize = new Size(900, 600);
+            address.Text = ConfigurationManager.AppSettings["DeviceAddress"];
+            buttons.Controls.Add(address);
+            InitDevice();
+            InitSettings();
+            InitOcr();
+            InitAutoTest();
+            Controls.Add(log);
+            Controls.Add(settingsPanel);
+            Controls.Add(buttons);
+        }
+
+        partial void InitDevice();
+        partial void InitSettings();
+        partial void InitOcr();
+        partial void InitAutoTest();
+
+        private Button AddButton(string text, EventHandler click)
+        {
+            var button = new Button { Text = text, AutoSize = true };
+            button.Click += click;
+            buttons.Controls.Add(button);
+            return button;
+        }
+
+        /// <summary>Adds a line to the log list box; callable from any thread.</summary>
+        public void Log(string line)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action<string>(Log), line);
+                return;
+            }
+            log.Items.Add(line);
+            log.TopIndex = log.Items.Count - 1;
+        }
+    }
+}
