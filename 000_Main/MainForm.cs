@@ -18,6 +18,7 @@ namespace Main
             Dock = DockStyle.Left, Width = 320, AutoScroll = true,
             FlowDirection = FlowDirection.TopDown, WrapContents = false
         };
+        private Dorrovan.SDK2.InfoSystem info;
         private readonly ListBox log = new ListBox { Dock = DockStyle.Fill, HorizontalScrollbar = true };
 
         public MainForm()
@@ -27,7 +28,6 @@ namespace Main
             address.Text = ConfigurationManager.AppSettings["DeviceAddress"];
             buttons.Controls.Add(address);
             InitDevice();
-            InitSettings();
             InitOcr();
             InitAutoTest();
             Controls.Add(log);
@@ -36,7 +36,8 @@ namespace Main
         }
 
         partial void InitDevice();
-        partial void InitSettings();
+        /// <summary>Fills the settings panel from the connected device's configuration table.</summary>
+        partial void FillSettings();
         partial void InitOcr();
         partial void InitAutoTest();
 
