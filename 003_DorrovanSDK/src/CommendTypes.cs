@@ -10,7 +10,8 @@ namespace Dorrovan.SDK
         Get,
         Control,
         Download, //下载
-        T
+        T,
+        WCommand
     }
 
     enum ConnectType

@@ -1,3 +1,4 @@
+using System.Configuration;
 using System.Net;
 using System.Net.Sockets;
 using System.Collections.Generic;
@@ -115,7 +116,7 @@ namespace Dorrovan.SDK
                 Udpclient.SendTimeout = 500;
                 Udpclient.ReceiveTimeout = 1000;
                 Udpclient.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
-                EndPoint p = (EndPoint)new IPEndPoint(IPAddress.Parse("255.255.255.255"), 4096);
+                EndPoint p = (EndPoint)new IPEndPoint(IPAddress.Parse(ConfigurationManager.AppSettings["BroadcastAddress"] ?? "255.255.255.255"), 4096);
                 var sendChar = Encoding.ASCII.GetBytes(((char)2).ToString() + deviceIp + " " + ip + " " + mask + ((char)13).ToString());
                 Udpclient.SendTo(sendChar, p);
                 #endregion
@@ -133,7 +134,7 @@ namespace Dorrovan.SDK
         private void sendRCmd()
         {
             Udpclient.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
-            EndPoint p = (EndPoint)new IPEndPoint(IPAddress.Parse("255.255.255.255"), 4096);//临时ip udp端口号
+            EndPoint p = (EndPoint)new IPEndPoint(IPAddress.Parse(ConfigurationManager.AppSettings["BroadcastAddress"] ?? "255.255.255.255"), 4096);//临时ip udp端口号
             // The query frame is STX, 'L' (76), CR.
             byte[] sendChar = new byte[] { 2, (byte)76, 13 };
             Udpclient.SendTo(sendChar, p);//发送命令，查找设备

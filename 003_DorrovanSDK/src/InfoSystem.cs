@@ -1740,7 +1740,7 @@ namespace Dorrovan.SDK
                 State = ConnectionState.Connected;
                 DeviceN = StrToEnum(Name);//解析strType获取设备类型枚举类型
                 var tmp = ReadSerialNumber(out sn);
-                if (tmp != 1)
+                if (tmp <= 0)
                     sn = "无";
             }
             return sn;
@@ -2816,8 +2816,8 @@ namespace Dorrovan.SDK
                     byte[] answer = CommonUtils.Getbytes(answerots);
                     // The reply must start with ACK and be longer than 3 bytes. The serial number
                     // is the bytes between ACK and the last byte.
-                    if (answer[0] == 0x06 && result > 3)
-                        sn = System.Text.Encoding.ASCII.GetString(answer, 1, result - 2);
+                    if (answer[0] == 0x06 && answer.Length > 3)
+                        sn = System.Text.Encoding.ASCII.GetString(answer, 1, answer.Length - 2);
                     else
                         result = 0;
                 }

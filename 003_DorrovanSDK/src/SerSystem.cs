@@ -869,7 +869,7 @@ namespace Dorrovan.SDK
                         stream.Position -= endTaglen;
                         byte[] buf = new byte[endTaglen];
                         stream.Read(buf, 0, endTaglen);
-                        var endTag = Encoding.ASCII.GetString(buf);
+                        var endTag = CommonUtils.BytesToCharString(buf, 0, endTaglen);
                         if (endTags[0] == endTag || endTags[1] == endTag || endTags[2] == endTag)
                         {
                             break;
