@@ -35,6 +35,17 @@ namespace ItemSetCtrlLibrary
             textBox1.TextChanged += TextBox1_TextChanged;
         }
 
+        public override string Value
+        {
+            get { return base.Value; }
+            set
+            {
+                // Restore and RestoreDefault reach this override, so the text box follows.
+                base.Value = value;
+                textBox1.Text = value;
+            }
+        }
+
         public override string ValueTipMsg
         {
             set { SetValueTipMsg(textBox1, value); }

@@ -79,6 +79,20 @@ namespace ItemSetCtrlLibrary
             }
         }
 
+        /// <summary>
+        /// 值
+        /// </summary>
+        public override string Value
+        {
+            get { return base.Value; }
+            set
+            {
+                // Restore and RestoreDefault reach this override, so the address box follows.
+                base.Value = value;
+                this.ipAddressInput1.Value = value;
+            }
+        }
+
         #region 方法
         /// <summary>
         /// 设定值转换成实际值
