@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.IO.Ports;
 using System.Net;
@@ -45,7 +46,9 @@ namespace LanlaRa
         public int DefaultTimeOut { get; set; }
         public bool IsTesting { get; private set; }
         private string defaultPortName = "COM1";
-        private EndPoint defaultEndpoint = new IPEndPoint(IPAddress.Parse("192.168.0.100"), 4096);
+        // The DeviceAddress setting (host:port) is the endpoint that "0.0.0.0:0" connects to.
+        private EndPoint defaultEndpoint = new IPEndPoint(IPAddress.Parse(deviceAddress[0]), int.Parse(deviceAddress[1]));
+        private static readonly string[] deviceAddress = ConfigurationManager.AppSettings["DeviceAddress"].Split(':');
         private string lastReadHexStr = string.Empty;
         private string lastReadFileStr = string.Empty;
         /// <summary>
@@ -78,7 +81,7 @@ namespace LanlaRa
             _infoSystem.DeviceAddress = 2;
             _infoSystem.DefaultTimeOut = 500;//设置默认超时间隔时间
            _infoSystem.ResponseArrived +=new InfoSystem.ResponseArrivedHandler(_infoSystem_ResponseArrived);
-            _infoSystem.State = ConnectionState.Render;
+            _infoSystem.State = ConnectionState.Connected;
             //日志对象
             _logger = logger;
         }
@@ -86,11 +89,11 @@ namespace LanlaRa
        /// <summary>
        /// Raised by InfoSystem, possibly on a thread other than the test thread, while imageQueue
        /// is also used by the test thread. Image and decode failures are logged and swallowed so
-       /// that one bad response does not end the handler. DecodedResult has no such guard.
+       /// that one bad response does not end the handler. RAW has no such guard.
        /// </summary>
        private void _infoSystem_ResponseArrived(object sender, ResponseArrivedEventArgs e)
         {
-            if (e.Type == ResponseType.OriginalImage)
+            if (e.Type == ResponseType.Image)
             {
                 try
                {
@@ -101,7 +104,7 @@ namespace LanlaRa
                     _logger.Error(ex.Message);
                 }
             }
-            if (e.Type == ResponseType.DecodedImage)
+            if (e.Type == ResponseType.BarCodeImage)
             {
                 try
                 {
@@ -115,20 +118,20 @@ namespace LanlaRa
                     _logger.Error(ex.Message);
                 }
             }
-            if (e.Type == ResponseType.DecodedResult)
+            if (e.Type == ResponseType.RAW)
             {
                 AddImage2Buffer(e.StreamData);
             }
-            if (e.Type == ResponseType.DecodedString)
+            if (e.Type == ResponseType.Message)
             {
                 _logger.Info(":解码信息，" + Encoding.ASCII.GetString(e.Message));
             }
-            if (e.Type == ResponseType.CameraOff)
+            if (e.Type == ResponseType.END)
             {
                 _infoSystem.CameraStop();
                 _logger.Info("连续拍摄关闭");
             }
-            if (e.Type == ResponseType.Imaging)
+            if (e.Type == ResponseType.ErrorMessage)
             {
                 _logger.Error(Encoding.ASCII.GetString(e.Message));
                 _logger.Info("连续拍摄关闭");
@@ -146,7 +149,7 @@ namespace LanlaRa
             _infoSystem.DeviceAddress = 2;//设置设备地址
             _infoSystem.DefaultTimeOut = 500;//设置默认超时间隔时间
             _infoSystem.ResponseArrived += new InfoSystem.ResponseArrivedHandler(_infoSystem_ResponseArrived);
-            _infoSystem.State = ConnectionState.Render;
+            _infoSystem.State = ConnectionState.Connected;
             _isTcpConnect = true;
         }
 
@@ -547,7 +550,7 @@ namespace LanlaRa
             // hex, and save operates 21/22 then write it.
             if (isLastReadSuccess && lastReadHexStr.Length > 0)
             {
-                lastReadFileStr = CommonUtils.HexToStr(CommonUtils.BytesToHex(CommonHelper.HexToBytes(lastReadHexStr)));
+                lastReadFileStr = CommonUtils.HexToStr(CommonUtils.BytesToHex(CommonHelper.HexToBytes(lastReadHexStr)).Replace(" ",""));
                 return new Result(true, "最近一次接收数据已转成文件");
                 
             }
@@ -636,9 +639,9 @@ namespace LanlaRa
                 var result = CommonHelper.GetResponseResult(imagest.Result);
                 if (result.Success)
                 {
-                    foreach (var memory in imagest.ImageList)
+                    foreach (var image in imagest.FailImageList)
                     {
-                        AddImage2Buffer(memory);
+                        AddImage2Buffer(image.StreamImage);
                     }
                 }
                 return new Result(result.Success, message + result.Message);
@@ -691,7 +694,7 @@ namespace LanlaRa
 
             // On failure the file buffer is cleared, so a later save writes an empty file rather
             // than stale data.
-            var commdnr = _infoSystem.SendCommand(operate.SpecialOperateParameter, CommendTypes.TFileRead);
+            var commdnr = _infoSystem.SendCommand(operate.SpecialOperateParameter, CommendTypes.T);
             var result = CommonHelper.GetResponseResult(commdnr.Result);
             if (result.Success)
             {
@@ -771,7 +774,7 @@ namespace LanlaRa
         {
             try
             {
-                if (TcpClient1 != null && TcpClient1.RemoteEndPoint != null)
+                if (TcpClient1 != null && TcpClient1.Connected)
                 {
                     defaultEndpoint = TcpClient1.RemoteEndPoint;
                 }
