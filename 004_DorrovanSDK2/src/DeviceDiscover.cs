@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -110,7 +111,7 @@ namespace Dorrovan.SDK2
                 Udpclient.SendTimeout = 500;
                 Udpclient.ReceiveTimeout = 1000;
                 Udpclient.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
-                EndPoint remotePoint = new IPEndPoint(IPAddress.Parse("255.255.255.255"), 4096);
+                EndPoint remotePoint = new IPEndPoint(IPAddress.Parse(ConfigurationManager.AppSettings["BroadcastAddress"] ?? "255.255.255.255"), 4096);
                 byte[] buffer = Protocols.CreateCmd(0, "REGIP", deviceIp + ";" + ip + ";" + mask + ";" + gateway, CommandTypes.Control);
                 Udpclient.SendTo(buffer, remotePoint);
             }
@@ -126,7 +127,7 @@ namespace Dorrovan.SDK2
         private void sendRCmd()
         {
             Udpclient.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
-            EndPoint remotePoint = new IPEndPoint(IPAddress.Parse("255.255.255.255"), 4096);
+            EndPoint remotePoint = new IPEndPoint(IPAddress.Parse(ConfigurationManager.AppSettings["BroadcastAddress"] ?? "255.255.255.255"), 4096);
             byte[] buffer = new byte[] { 2, 0x4C, 13 };
             Udpclient.SendTo(buffer, remotePoint);
         }

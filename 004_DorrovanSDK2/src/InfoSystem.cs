@@ -325,7 +325,7 @@ namespace Dorrovan.SDK2
 
 		public CommandResponse SendCommand(string cmdStr, byte[] value, CommandTypes type, int time)
 		{
-			string cmdval = Encoding.ASCII.GetString(value);
+			string cmdval = CommonUtils.BytesToCharString(value, 0, value.Length);
 			return SendCommand(cmdStr, cmdval, type, time);
 		}
 
@@ -1796,9 +1796,9 @@ namespace Dorrovan.SDK2
 			CommandResponse commandResponse = SendCommand("SFL", CommandTypes.Get);
 			if (commandResponse.Result > 0)
 			{
-				// An empty State means the SFL reply lacked the newer marker byte, which is taken
-				// as firmware too old to parse.
-				if (string.IsNullOrEmpty(commandResponse.State))
+				// A State means the SFL reply came as a length-framed (0x82/0x83) answer, the older
+				// firmware's format, which this SDK does not parse; the current one is plain.
+				if (!string.IsNullOrEmpty(commandResponse.State))
 				{
 					m_Message = "Rom version too old.suggest use solrevo:version <= V2.4.5";
 					return false;

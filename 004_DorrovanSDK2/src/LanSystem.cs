@@ -140,7 +140,7 @@ namespace Dorrovan.SDK2
             Thread.Sleep(100);
             DateTime now = DateTime.Now;
             this.RaiseProcessIncreased(ProcessIncreased, 0);
-            FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read);
+            using FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read);
             string str = fileStream.Length.ToString();
             string cmd = "STOR " + Path.GetFileName(path) + " " + str + "\r\n";
             // The size is checked only after the file is opened; 104857600 is 100 × 1024 × 1024
@@ -161,10 +161,9 @@ namespace Dorrovan.SDK2
                 {
                     int num1 = (int)fileStream.Length;
                     int num2 = 0;
-                    // Chunk count used for the progress percentage. The ternary adds 1 only when
-                    // the size divides evenly by 512, for example 2048 bytes gives 5 and 2049
-                    // bytes gives 4.
-                    int num3 = num1 / 512 + (num1 % 512 != 0 ? 0 : 1);
+                    // Chunk count used for the progress percentage, rounded up: 2048 bytes give 4
+                    // and 2049 bytes give 5, as in SerSystem.
+                    int num3 = num1 / 512 + (num1 % 512 != 0 ? 1 : 0);
                     byte[] data1 = new byte[100];
                     for (int index = 0; index < 3000; ++index)
                     {
@@ -197,6 +196,7 @@ namespace Dorrovan.SDK2
                                 if (count != 0)
                                 {
                                     this.Sendbytes(buffer, 0, count);
+                                    num2++;
                                     LanSystem.Sleep(time);
                                     if (num2 == 512)
                                     {
@@ -204,8 +204,7 @@ namespace Dorrovan.SDK2
                                         if (dateTime.Subtract(now).TotalMilliseconds > 600.0)
                                             time = 0.5;
                                     }
-                                    // num2 stays 0 in this loop, so the value reported here is
-                                    // always 10.
+                                    // num2 counts the chunks sent, so this climbs to 80.
                                     this.RaiseProcessIncreased(ProcessIncreased, 10 + 70 * num2 / num3);
                                 }
                                 else
@@ -849,7 +848,7 @@ namespace Dorrovan.SDK2
                         stream.Position -= length;
                         byte[] data = new byte[length];
                         stream.Read(data, 0, length);
-                        string str = Encoding.ASCII.GetString(data);
+                        string str = CommonUtils.BytesToCharString(data, 0, length);
                         if (str == endTags[0] || str == endTags[1] || str == endTags[2])
                         {
                             stream.Position = 0L;

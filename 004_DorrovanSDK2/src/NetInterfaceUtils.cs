@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
@@ -120,7 +121,7 @@ namespace Dorrovan.SDK2
                 udpclient.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);//支持广播
 
                
-                EndPoint udpendpoint = new IPEndPoint(IPAddress.Parse("255.255.255.255"), 4096);//建立终端
+                EndPoint udpendpoint = new IPEndPoint(IPAddress.Parse(ConfigurationManager.AppSettings["BroadcastAddress"] ?? "255.255.255.255"), 4096);//建立终端
 
                 udpclient.SendTo(cmdsend, udpendpoint);//向终结点发送消息
 

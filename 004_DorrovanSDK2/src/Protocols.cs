@@ -205,7 +205,8 @@ namespace Dorrovan.SDK2
             {
                 case CommandTypes.Menu:
                 case CommandTypes.Control:
-                    // Only Menu and Control carry cmdval; every other type drops it.
+                case CommandTypes.T:
+                    // Only Menu, Control and T carry cmdval; every other type drops it.
                     cmdStr = cmdStr + cmdval + infoSuffix;
                     break;
                 case CommandTypes.Read:

@@ -449,8 +449,8 @@ namespace Dorrovan.SDK2
 
         public int ReadBytes(out string answer, int timeout, string endtag)
         {
-            // Reads at most 64 bytes and returns 1 only if more than one byte arrived, so a
-            // one-byte reply gives -1. Each byte maps to the char with the same code.
+            // Reads at most 64 bytes and returns their count only if more than one byte arrived,
+            // so a one-byte reply gives -1. Each byte maps to the char with the same code.
             Byte[] recevie = new byte[64];
             answer = "";
             int length = ReadBytes(recevie, timeout, endtag);
@@ -460,7 +460,7 @@ namespace Dorrovan.SDK2
                 {
                     answer += (((char)recevie[i]).ToString());
                 }
-                return 1;
+                return length;
             }
             return -1;
         }
@@ -706,7 +706,7 @@ namespace Dorrovan.SDK2
                             stream.Position -= endtaglen;
                             Byte[] endtag = new Byte[endtaglen];
                             stream.Read(endtag, 0, endtaglen);
-                            string endtaginfo = Encoding.ASCII.GetString(endtag);
+                            string endtaginfo = CommonUtils.BytesToCharString(endtag, 0, endtaglen);
                             if (endtaginfo == endTags[0] || endtaginfo == endTags[1] || endtaginfo == endTags[2])
                                 break;
                         }
@@ -722,7 +722,7 @@ namespace Dorrovan.SDK2
                         stream.Position -= endtaglen;
                         Byte[] endtag = new Byte[endtaglen];
                         stream.Read(endtag, 0, endtaglen);
-                        string endtaginfo = Encoding.ASCII.GetString(endtag);
+                        string endtaginfo = CommonUtils.BytesToCharString(endtag, 0, endtaglen);
                         if (endtaginfo == endTags[0] || endtaginfo == endTags[1] || endtaginfo == endTags[2])
                             break;
                     }
