@@ -64,14 +64,8 @@ namespace Dorrovan.SDK
                     // Polls in 1 ms steps for up to 3000 steps, returning 0 on the last one;
                     // Thread.Sleep(1) often lasts longer than 1 ms, so the real wait can be well
                     // over 3 s.
-                    for (int index = 0; index < 3000; ++index)
-                    {
-                        Thread.Sleep(1);
-                        if (index == 2999)
-                            return 0;
-                        if (this.BytesToRead() > 0)
-                            break;
-                    }
+                    if (!this.WaitForData(3000, 1))
+                        return 0;
                     int num = this.Readbytes(data, -1);
                     if (!Encoding.ASCII.GetString(data, 0, num).StartsWith("150"))
                         return 0;
@@ -92,14 +86,8 @@ namespace Dorrovan.SDK
                     while (count == 1024);
 
                     data = new byte[100];
-                    for (int index = 0; index < 3000; ++index)
-                    {
-                        Thread.Sleep(1);
-                        if (index == 2999)
-                            return 0;
-                        if (this.BytesToRead() > 0)
-                            break;
-                    }
+                    if (!this.WaitForData(3000, 1))
+                        return 0;
                     num = this.Readbytes(data, -1);
                     if (Encoding.ASCII.GetString(data, 0, num).StartsWith("226"))
                         return 1;
@@ -152,14 +140,8 @@ namespace Dorrovan.SDK
                     int sent = 0;
                     int chunks = (int)((fileStream.Length + 511) / 512);
                     byte[] data1 = new byte[100];
-                    for (int index = 0; index < 3000; ++index)
-                    {
-                        Thread.Sleep(1);
-                        if (index == 2999)
-                            return false;
-                        if (this.BytesToRead() > 0)
-                            break;
-                    }
+                    if (!this.WaitForData(3000, 1))
+                        return false;
                     int length1 = this.Readbytes(data1, -1);
                     if (length1 < 1)
                     {
@@ -222,6 +204,21 @@ namespace Dorrovan.SDK
                 info = "unknown result";
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Polls up to polls times, sleeping sleepMs between polls, until bytes are waiting; false
+        /// when none arrive.
+        /// </summary>
+        private bool WaitForData(int polls, int sleepMs)
+        {
+            for (int index = 0; index < polls; ++index)
+            {
+                if (this.BytesToRead() > 0)
+                    return true;
+                Thread.Sleep(sleepMs);
+            }
+            return false;
         }
 
         /// <summary>
@@ -444,20 +441,8 @@ namespace Dorrovan.SDK
             byte[] data = new byte[2048];
             while ((long)imagestream.Length < (long)(length + 7))
             {
-                if (this.BytesToRead() < 1)
-                {
-                    for (int index = 0; index < 1000; ++index)
-                    {
-                        if (this.BytesToRead() <= 0)
-                        {
-                            Thread.Sleep(5);
-                            if (index == 999)
-                                return -1;
-                        }
-                        else
-                            break;
-                    }
-                }
+                if (!this.WaitForData(1000, 5))
+                    return -1;
                 int count = this.Readbytes(data, 500);
                 // A Readbytes failure gives -2, and that would make this Write throw.
                 imagestream.Write(data, 0, count);
@@ -480,20 +465,8 @@ namespace Dorrovan.SDK
         {
             try
             {
-                if (this.BytesToRead() < 1)
-                {
-                    for (int index = 0; index < 1000; ++index)
-                    {
-                        if (this.BytesToRead() <= 0)
-                        {
-                            Thread.Sleep(5);
-                            if (index == 999)
-                                return -1;
-                        }
-                        else
-                            break;
-                    }
-                }
+                if (!this.WaitForData(1000, 5))
+                    return -1;
                 byte[] data = new byte[1];
                 this.Readbytes(data, 500);
                 if (data[0] == 6)
@@ -517,20 +490,8 @@ namespace Dorrovan.SDK
                     // extra byte; a 100 × 50 image ends at 5001 bytes or more.
                     while ((long)imagestream.Length < (long)(size + 1))
                     {
-                        if (this.BytesToRead() < 1)
-                        {
-                            for (int index = 0; index < 1000; ++index)
-                            {
-                                if (this.BytesToRead() <= 0)
-                                {
-                                    Thread.Sleep(5);
-                                    if (index == 999)
-                                        return -1;
-                                }
-                                else
-                                    break;
-                            }
-                        }
+                        if (!this.WaitForData(1000, 5))
+                            return -1;
                         byte[] data1 = new byte[2048];
                         int count = this.Readbytes(data1, 500);
                         imagestream.Write(data1, 0, count);
@@ -568,20 +529,8 @@ namespace Dorrovan.SDK
             failImages = new List<FailImage>();
             try
             {
-                if (this.BytesToRead() < 1)
-                {
-                    for (int index = 0; index < 1000; ++index)
-                    {
-                        if (this.BytesToRead() <= 0)
-                        {
-                            Thread.Sleep(5);
-                            if (index == 999)
-                                return -1;
-                        }
-                        else
-                            break;
-                    }
-                }
+                if (!this.WaitForData(1000, 5))
+                    return -1;
                 byte[] data1 = new byte[1];
                 int num1 = this.Readbytes(data1, 500);
                 if (data1[0] == 6)
@@ -632,20 +581,8 @@ namespace Dorrovan.SDK
                                     MemoryStream imagestream = new MemoryStream();
                                     while ((long)imagestream.Length < (long)(num4 * num5))
                                     {
-                                        if (this.BytesToRead() < 1)
-                                        {
-                                            for (int index = 0; index < 1000; ++index)
-                                            {
-                                                if (this.BytesToRead() <= 0)
-                                                {
-                                                    Thread.Sleep(5);
-                                                    if (index == 999)
-                                                        return -1;
-                                                }
-                                                else
-                                                    break;
-                                            }
-                                        }
+                                        if (!this.WaitForData(1000, 5))
+                                            return -1;
                                         // Asks only for the bytes still missing, so the read never
                                         // runs into the parameter block that follows the pixels.
                                         data1 = new byte[num4 * num5 - (int)imagestream.Length];
@@ -698,20 +635,8 @@ namespace Dorrovan.SDK
         {
             try
             {
-                if (this.BytesToRead() < 1)
-                {
-                    for (int index = 0; index < 1000; ++index)
-                    {
-                        if (this.BytesToRead() <= 0)
-                        {
-                            Thread.Sleep(5);
-                            if (index == 999)
-                                return -1;
-                        }
-                        else
-                            break;
-                    }
-                }
+                if (!this.WaitForData(1000, 5))
+                    return -1;
                 byte[] data1 = new byte[1];
                 int num1 = this.Readbytes(data1, 500);
                 if (data1[0] == 6)
@@ -736,20 +661,8 @@ namespace Dorrovan.SDK
                     height = result;
                     while ((long)stream.Length < (long)(count * height * width))
                     {
-                        if (this.BytesToRead() < 1)
-                        {
-                            for (int index = 0; index < 1000; ++index)
-                            {
-                                if (this.BytesToRead() <= 0)
-                                {
-                                    Thread.Sleep(5);
-                                    if (index == 999)
-                                        return -1;
-                                }
-                                else
-                                    break;
-                            }
-                        }
+                        if (!this.WaitForData(1000, 5))
+                            return -1;
                         byte[] data2 = new byte[2048];
                         int count1 = this.Readbytes(data2, 500);
                         stream.Write(data2, 0, count1);
