@@ -1072,10 +1072,49 @@ namespace MetaOCRSet
 
         }
 
+        /// <summary>
+        /// Ends a move, resize or rotation of the rotated frame; the next press starts a new one.
+        /// </summary>
+        private void RectRotaUp(MouseEventArgs e, PictureBox thisBox)
+        {
+            if (e.Button != MouseButtons.Left)
+                return;
+            _eMouseOperation = MouseOperation.None;
+            thisBox.Cursor = Cursors.Default;
+            thisBox.Invalidate();
+        }
 
-
-
-
+        /// <summary>
+        /// Draws the rotated frame (_rcRect turned by _snAngle degrees about its centre) with its
+        /// eight size handles and the rotate handle above the top edge, and keeps their regions
+        /// for the hit tests in RectRotaDown and RectRotaMove.
+        /// </summary>
+        private void PictureBox2_Paint(object sender, PaintEventArgs e)
+        {
+            if (rectMode != RectMode.rotaRectangle)
+                return;
+            _ptCenter = new PointF(_rcRect.X + _rcRect.Width / 2, _rcRect.Y + _rcRect.Height / 2);
+            using (Matrix matrix = new Matrix())
+            using (GraphicsPath path = new GraphicsPath())
+            using (Pen pen = new Pen(Color.FromArgb(255, 255, 0), 2))
+            {
+                matrix.RotateAt(_snAngle, _ptCenter);
+                path.AddRectangle(_rcRect);
+                path.Transform(matrix);
+                _rgRect = new Region(path);
+                e.Graphics.DrawPath(pen, path);
+                float l = _rcRect.Left, t = _rcRect.Top, r = _rcRect.Right, b = _rcRect.Bottom;
+                PointF[] handles = { new PointF(l, t), new PointF(_ptCenter.X, t), new PointF(r, t), new PointF(r, _ptCenter.Y),
+                    new PointF(r, b), new PointF(_ptCenter.X, b), new PointF(l, b), new PointF(l, _ptCenter.Y), new PointF(_ptCenter.X, t - 20) };
+                matrix.TransformPoints(handles);
+                for (int i = Anchor.LeftTop; i <= Anchor.Rotate; i++)
+                {
+                    RectangleF handle = new RectangleF(handles[i - 1].X - 4, handles[i - 1].Y - 4, 8, 8);
+                    _rgAnchors[i] = new Region(handle);
+                    e.Graphics.FillRectangle(Brushes.Yellow, handle);
+                }
+            }
+        }
 
         #endregion
 

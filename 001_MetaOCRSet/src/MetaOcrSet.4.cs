@@ -53,6 +53,17 @@ namespace  MetaOCRSet
             Rotate
         }
 
+        /// <summary>
+        /// The handles of AnchorEnum as int constants, for the loops and switches over the handle
+        /// regions. Declared here, the name hides the form's own Anchor property in this class.
+        /// </summary>
+        private new static class Anchor
+        {
+            public const int LeftTop = (int)AnchorEnum.LeftTop, Top = (int)AnchorEnum.Top, RightTop = (int)AnchorEnum.RightTop,
+                Right = (int)AnchorEnum.Right, RightBottom = (int)AnchorEnum.RightBottom, Bottom = (int)AnchorEnum.Bottom,
+                LeftBottom = (int)AnchorEnum.LeftBottom, Left = (int)AnchorEnum.Left, Rotate = (int)AnchorEnum.Rotate;
+        }
+
         private enum RectMode
         {
             none = 0,

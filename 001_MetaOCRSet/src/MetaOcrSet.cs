@@ -35,13 +35,6 @@ namespace MetaOCRSet
         float lastZoom = 1.0f;
         #region 界面图像绘制部分
         #region 界面事件
-        public delegate void ShowMsgBoxDelegate(string info, string caption);
-        public delegate void LogInfoDelegate(string info, string type);
-        public delegate void SendAndReceiveDelegate(string inputStr, MetaOcrSetData metaOcrSer, string deviceName, string language, int machineType);
-        public delegate void DValueChangedHandel(object sender, EventArgs e);
-        public delegate void ImageGetDelegate(string dir);
-        public delegate void BarcodeGetDelegate(object sender, EventArgs e);
-        public delegate void DebugDelegate(object sender, EventArgs e);
         public ShowMsgBoxDelegate ShowMsgBox;
         public LogInfoDelegate LogInfo;
         public SendAndReceiveDelegate SendAndReceive;
@@ -67,7 +60,7 @@ namespace MetaOCRSet
         private RectangleF _rcResizeMouseUpRenderRect;
         private PointF _ptCenter = new PointF(200f, 100f);
         private Region _rgRect;
-        private MouseOperation _eMouseOperation = MouseOperation.MouseOperationNone;
+        private MouseOperation _eMouseOperation = MouseOperation.None;
         private Point m_StartPos;
         private int rowUpdateIndex;
         private IDictionary _oCollCursors = new Dictionary<string, Cursor>();
@@ -197,9 +190,9 @@ namespace MetaOCRSet
                     Btn_Next3.Text = GetString("完成");
                     break;
                 default:
-                    line1.Visible = true;
-                    line2.Visible = false;
-                    line3.Visible = false;
+                    Btn_Line1Set.Visible = true;
+                    Btn_LIne2Set.Visible = false;
+                    Btn_Line3Set.Visible = false;
                     Ps_TaskSteps.Refresh();
                     Btn_Next1.Text = GetString("完成");
                     break;

@@ -522,6 +522,7 @@ namespace MetaOCRSet
             this.int_OffsetAngle.Value = metaOcrSetData.OffsetAngle;
 
             //第一行
+            ck_Row1Angle.Checked = metaOcrSetData.IsEnableRowAngle1;
             int_CharsCount1.Value = metaOcrSetData.CharsCount1;
             int_CharsMaxCgap1.Value = metaOcrSetData.CharsMaxCgap1;
             int_CharsMinCgap1.Value = metaOcrSetData.CharsMinCgap1;
