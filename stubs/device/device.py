@@ -125,8 +125,9 @@ class Device:
         return True
 
     def config_csv(self):
-        lines = [",".join(COLUMNS).encode()]
-        lines += [b",".join(row[c] for c in COLUMNS) for row in self.rows]
+        # The header starts with Tag (the 3-letter group): 003 cuts whatever precedes "Tag".
+        lines = [b"Tag," + ",".join(COLUMNS).encode()]
+        lines += [row["FullTag"][:3] + b"," + b",".join(row[c] for c in COLUMNS) for row in self.rows]
         return b"\r\n".join(lines)
 
     def set_names_text(self):
@@ -283,7 +284,8 @@ class Device:
         with self.lock:
             if self.push_sock is None:
                 self.push_sock = socket.socket(socket.AF_INET, socket.SOCK_DGRAM)
-                for p in list(range(9001, 9011)) + [0]:
+                # a source port in 9001..9010, as 003 expects, but none that its listener takes
+                for p in [9001, 9002, 9004, 9005, 9007, 9008, 9010, 0]:
                     try:
                         self.push_sock.bind(("127.0.0.1", p))
                         break
@@ -581,8 +583,9 @@ class Session:
         self.send(b"226 transfer complete\r\n")
 
     def ymodem(self):
-        """Serial firmware: asks with 'C' until block 0 comes, then takes 1 KB blocks with
-        CRC16, ACKs each, and saves the file when EOT and the closing block arrive."""
+        """Serial firmware: asks with 'C' until block 0 comes, then takes 1 KB (STX) or 128-byte
+        (SOH) blocks with CRC16, ACKs each, and saves the file when EOT and the closing block
+        arrive."""
         for _ in range(20):
             self.send(b"C")
             if self.buf or self.fill(1.0):
@@ -594,17 +597,18 @@ class Session:
             head = self.read_exact(1, 12)
             if head == b"\x04":
                 self.send(b"\x06")
-                try:
-                    self.read_exact(1029, 2)  # the closing block, not acknowledged
+                try:  # the closing block, not acknowledged
+                    self.read_exact(132 if self.read_exact(1, 2) == b"\x01" else 1028, 2)
                 except TimeoutError:
                     pass
                 break
-            if head != b"\x02":
+            if head not in (b"\x01", b"\x02"):
                 self.buf.clear()
                 return
-            block = self.read_exact(1028, 12)
-            n, inv, payload = block[0], block[1], block[2:1026]
-            if n + inv != 255 or crc16(payload) != block[1026] << 8 | block[1027]:
+            length = 128 if head == b"\x01" else 1024
+            block = self.read_exact(length + 4, 12)
+            n, inv, payload = block[0], block[1], block[2:2 + length]
+            if n + inv != 255 or crc16(payload) != block[-2] << 8 | block[-1]:
                 self.send(b"\x15")
                 continue
             if name is None:
@@ -693,6 +697,12 @@ def serve_udp(device, sock):
             if len(fields) == 4 and fields[0] in (b"0.0.0.0", b"127.0.0.1", device.value(b"TRAIPA")):
                 device.set_value(b"TRAIPA", fields[1])
                 device.set_value(b"TRAMSK", fields[2])
+        elif data[:1] == b"\x02" and data[-1:] == b"\r" and len(data[1:-1].split(b" ")) == 3:
+            # 003's temporary address: 02 + "devIp ip mask" + 0D
+            fields = data[1:-1].split(b" ")
+            if fields[0] in (b"0.0.0.0", b"127.0.0.1", device.value(b"TRAIPA")):
+                device.set_value(b"TRAIPA", fields[1])
+                device.set_value(b"TRAMSK", fields[2])
 
 
 def main():
@@ -726,9 +736,12 @@ def main():
     print("listening tcp 127.0.0.1:%d udp %s" % (args.port, udp_text), flush=True)
     for t in threads:
         t.start()
+    # Runs until killed, or until the program that started it is gone (a test host that exits
+    # without stopping it), so that no orphan keeps holding the ports.
+    parent = os.getppid()
     try:
-        while True:
-            time.sleep(3600)
+        while os.getppid() == parent:
+            time.sleep(0.5)
     except KeyboardInterrupt:
         pass
 
