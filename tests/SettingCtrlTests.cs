@@ -4,7 +4,9 @@ using System.Windows.Forms;
 using DevComponents.DotNetBar;
 using DevComponents.DotNetBar.Controls;
 using DevComponents.Editors;
+using Dorrovan.SDK2;
 using ItemSetCtrlLibrary;
+using Main;
 using Xunit;
 
 namespace Tests
@@ -217,6 +219,36 @@ namespace Tests
             ip.Text = "10.1.1.255";
             button.PerformClick();
             Assert.Equal(new[] { "10.1.1.255" }, changes);
+        }
+        [Fact]
+        public void MainForm_ConnectShowsOneControlPerConfigRow_AndAChangeReachesTheDevice()
+        {
+            Device.Start();
+            using (var form = new MainForm())
+            {
+                form.Show();
+                var panels = form.Controls.OfType<FlowLayoutPanel>().ToList();
+                var toolbar = panels.Single(p => p.Dock == DockStyle.Top);
+                toolbar.Controls.OfType<TextBox>().Single().Text = "127.0.0.1:" + Device.Port;
+                toolbar.Controls.OfType<Button>().Single(b => b.Text == "Connect").PerformClick();
+                var rows = panels.Single(p => p.Dock == DockStyle.Left).Controls.OfType<ItemSetCtrl>().ToDictionary(c => c.Text);
+                Assert.IsType<BoolValueSetCtrl>(rows["解码窗口"]);
+                Assert.IsType<CmbSetCtrl>(rows["校验位"]);
+                Assert.IsType<IntSetCtrl>(rows["曝光时间"]);
+                Assert.IsType<BlockValueSetCtrl>(rows["设备名称"]);
+                var exposure = rows["曝光时间"];
+                string before = exposure.Value;
+                Part<IntegerInput>(exposure).UpButton();
+                using (var socket = Device.Connect())
+                {
+                    var info = new InfoSystem(socket);
+                    Assert.True(info.DeviceConnect(), info.m_Message);
+                    Assert.Equal((int.Parse(before) + 1).ToString(), info.SendCommand("CAMEXP", CommandTypes.Read).Value);
+                    exposure.Restore();
+                    Assert.Equal(before, info.SendCommand("CAMEXP", CommandTypes.Read).Value);
+                    info.DeviceDisConnect();
+                }
+            }
         }
     }
 }
