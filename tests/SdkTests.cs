@@ -57,5 +57,263 @@ namespace Tests
             Assert.False(CommonUtils.IsBytesInIndex(bytes, 2, Bytes("RAW")));
             Assert.False(CommonUtils.IsBytesInIndex(bytes, 4, Bytes("RAW")));
         }
+
+        /// <summary>A connected InfoSystem on a new TCP link to the stand-in.</summary>
+        private static InfoSystem Lan()
+        {
+            var info = new InfoSystem(Device.Connect());
+            Assert.True(info.DeviceConnect(), info.m_Message);
+            return info;
+        }
+
+        /// <summary>A connected InfoSystem on the stand-in's pty at 115200.</summary>
+        private static InfoSystem Serial(out SerialPort port)
+        {
+            Device.Start();
+            port = new SerialPort(Device.Pty, 115200);
+            port.Open();
+            var info = new InfoSystem(port);
+            Assert.True(info.DeviceConnect(), info.m_Message);
+            return info;
+        }
+
+        private static string TempFile(string name, int size)
+        {
+            var path = Path.Combine(Path.GetTempPath(), name);
+            File.WriteAllBytes(path, Enumerable.Range(0, size).Select(i => (byte)(i * 7)).ToArray());
+            return path;
+        }
+
+        /// <summary>A file the stand-in saved, once it is there (it saves after the last block).</summary>
+        private static byte[] Saved(string name)
+        {
+            var path = Path.Combine(Device.Folder, name);
+            for (int i = 0; i < 60 && !File.Exists(path); i++)
+                Thread.Sleep(50);
+            return File.ReadAllBytes(path);
+        }
+
+        [Fact]
+        public void DeviceConnect_over_a_socket_reads_the_config_and_listens_for_udp_pushes()
+        {
+            var info = new InfoSystem(Device.Connect());
+            var udp = new List<string>();
+            info.UdpMessageArrived += (s, e) => udp.Add(Encoding.UTF8.GetString(e.Message));
+            Assert.True(info.DeviceConnect(), info.m_Message);
+            Assert.Equal(ConnectionState.Connected, info.State);
+            Assert.Equal(DeviceNames.FV300, info.DeviceN);
+            Assert.Equal(new Size(640, 480), info.ImageSize);
+            Assert.Equal("FW20261201", info.EquipmentVersionInfos.FirmwareVersion);
+            Assert.Equal(new[] { "Default", "Line2" }, info.ConfigParameters.SetNames.Values);
+            Assert.Contains(udp, m => m.StartsWith("udp listen on:"));
+            info.DeviceDisConnect();
+        }
+
+        [Fact]
+        public void DeviceConnect_over_a_TcpClient_and_a_serial_port()
+        {
+            Device.Start();
+            var client = new TcpClient("127.0.0.1", Device.Port);
+            var info = new InfoSystem(client);
+            Assert.True(info.DeviceConnect(), info.m_Message);
+            Assert.Equal("Reader-1", info.ShowName);
+            info.DeviceDisConnect();
+            client.Close();
+            var serial = Serial(out var port);
+            Assert.Equal(115200, serial.ConnectParameters.BaudRate);
+            Assert.Equal("127.0.0.1", serial.ConnectParameters.IP);
+            port.Close();
+        }
+
+        [Fact]
+        public void DeviceDisConnect_stops_sending()
+        {
+            var info = Lan();
+            info.DeviceDisConnect();
+            Assert.Equal(ConnectionState.Disconnected, info.State);
+            var response = info.SendCommand("INFTYP", CommendTypes.Read);
+            Assert.Equal(-2, response.Result);
+            Assert.Equal(-2, info.GetLastImage().Result);
+            Assert.Equal(-2, info.ImageDown("x", "LOGIMG"));
+        }
+
+        [Fact]
+        public void UpdateConfig_reloads_the_table_after_a_menu_change()
+        {
+            var info = Lan();
+            Thread.Sleep(250);
+            Assert.Equal("06", info.SendCommand("CAMGAN", "7", CommendTypes.Menu).Value);
+            Assert.True(info.UpdateConfig());
+            Assert.Equal("7", CommonUtils.GetTableResult(info.ConfigParameters.MTable, "CAMGAN", "Value"));
+            info.SendCommand("CAMGAN", "4", CommendTypes.Menu);
+            info.DeviceDisConnect();
+        }
+
+        [Fact]
+        public void ReadDeviceSn_returns_the_serial_number_over_lan_and_serial()
+        {
+            var info = new InfoSystem(Device.Connect());
+            Assert.Equal("FV300A2612001", info.ReadDeviceSn());
+            Assert.Equal(DeviceNames.FV300, info.DeviceN);
+            var port = new SerialPort(Device.Pty, 115200);
+            port.Open();
+            Assert.Equal("FV300A2612001", new InfoSystem(port).ReadDeviceSn());
+            port.Close();
+        }
+
+        [Fact]
+        public void SendCommand_in_each_form()
+        {
+            var info = Lan();
+            var read = info.SendCommand("INFSLV", CommendTypes.Read);
+            Assert.Equal((1, "V2.0.1"), (read.Result, read.Value));
+            Assert.Equal("Reader-1", info.SendCommand("INFNAM", "", CommendTypes.Get, 1000).Value);
+            Assert.Equal("CAMGAN=9", info.SendCommand("CAMEXP", new Dictionary<string, string> { { "CAMGAN", "9" } }).Value);
+            Assert.Equal("9", info.SendCommand("CAMGAN", CommendTypes.Read).Value);
+            Assert.Equal("06", info.SendCommand("CAMGAN", "4", CommendTypes.Menu).Value);
+            var rule = "OCR&TTC1&END";
+            Assert.Equal("06", info.SendCommand("OTS", rule, CommendTypes.Download).Value);
+            Assert.Equal("06", info.SendCommand("WFILE1", new byte[] { 0xC0, 0xA8, 0x01, 0x0A }, CommendTypes.WCommand).Value);
+            Assert.Equal(new byte[] { 0xC0, 0xA8, 0x01, 0x0A }, Saved("WFILE1"));
+            var file = info.SendCommand("WFILE1", CommendTypes.T);
+            Assert.Equal((1, "\u00C0\u00A8\u0001\n"), (file.Result, file.Value));
+            Assert.Equal(-1, info.SendCommand("AFSOFF", "", CommendTypes.Control, 300).Result);
+            info.DeviceDisConnect();
+        }
+
+        [Fact]
+        public void Sendbytes_Receive_and_DiscordInbuffer()
+        {
+            var info = Lan();
+            Thread.Sleep(250);
+            Assert.Equal(1, info.Sendbytes("hello\r"));
+            Assert.Equal(6, info.Receive(out var answer, 1000));
+            Assert.Equal("hello\r", answer);
+            info.Sendbytes(new byte[] { 0x41, 0x0D });
+            Thread.Sleep(200);
+            info.DiscordInbuffer();
+            Assert.Equal(-1, info.Receive(out answer, 200));
+            info.DeviceDisConnect();
+        }
+
+        [Fact]
+        public void GetImage_returns_the_jpeg_picture()
+        {
+            var info = Lan();
+            var image = info.GetImage();
+            Assert.Equal(1, image.Result);
+            using (var bitmap = new Bitmap(image.StreamImage))
+                Assert.Equal(new Size(640, 480), bitmap.Size);
+            info.DeviceDisConnect();
+        }
+
+        [Fact]
+        public void GetLastImage_GetRawImage_GetLastSucImage_and_GetLastFalImages()
+        {
+            var info = Lan();
+            foreach (var image in new[] { info.GetRawImage(), info.GetLastImage(), info.GetLastSucImage(), info.GetLastImage(640, 480) })
+            {
+                Assert.Equal(1, image.Result);
+                using (var bitmap = new Bitmap(image.StreamImage))
+                    Assert.Equal(new Size(640, 480), bitmap.Size);
+            }
+            var failed = info.GetLastFalImages();
+            Assert.Equal((1, 2), (failed.Result, failed.FailImageList.Count));
+            Assert.Equal(640, failed.FailImageList[1].Width);
+            info.DeviceDisConnect();
+        }
+
+        [Fact]
+        public void CameraStart_streams_pictures_until_CameraStop()
+        {
+            var info = Lan();
+            var types = new List<ResponseType>();
+            var got = new ManualResetEventSlim();
+            info.ResponseArrived += (s, e) => { lock (types) types.Add(e.Type); if (e.Type == ResponseType.Message) got.Set(); };
+            Assert.True(info.CameraStart(info.ImageSize, 1000));
+            Assert.True(got.Wait(5000));
+            info.CameraStop();
+            Assert.Contains(ResponseType.RAW, types);
+            Assert.DoesNotContain(ResponseType.ErrorMessage, types);
+            Assert.Equal(1, info.SendCommand("INFTYP", CommendTypes.Read).Result);
+            info.DeviceDisConnect();
+        }
+
+        [Fact]
+        public void AutoFocus_and_AutoSetPara_start_and_stop()
+        {
+            var info = Lan();
+            Assert.True(info.AutoFocusStart(1000, out var focus));
+            Assert.StartsWith("INFFOC:", focus);
+            info.AutoFocusStop();
+            Assert.True(info.AutoSetPara(1000));
+            info.AutoSetParaStop();
+            Assert.Equal(1, info.SendCommand("INFTYP", CommendTypes.Read).Result);
+            info.DeviceDisConnect();
+        }
+
+        [Fact]
+        public void SendTriggerON_pushes_the_decoded_picture_by_udp()
+        {
+            var info = new InfoSystem(Device.Connect());
+            var messages = new List<ResponseArrivedEventArgs>();
+            var got = new ManualResetEventSlim();
+            info.UdpMessageArrived += (s, e) => { lock (messages) messages.Add(e); if (e.Type == ResponseType.Message && e.StreamData.Length > 0) got.Set(); };
+            Assert.True(info.DeviceConnect(), info.m_Message);
+            info.SendTriggerON();
+            Assert.True(got.Wait(5000), string.Join("|", messages.Select(m => m.Type + ":" + Encoding.UTF8.GetString(m.Message))));
+            info.SendTriggerOFF();
+            Assert.Contains(messages, m => m.Type == ResponseType.RAW);
+            Assert.StartsWith("FV300A2612001#", Encoding.ASCII.GetString(messages.Last(m => m.Type == ResponseType.Message).StreamData.ToArray()));
+            Assert.Equal(1, info.SendCommand("INFTYP", CommendTypes.Read).Result);
+            info.DeviceDisConnect();
+        }
+
+        [Fact]
+        public void FirmwareUpdate_over_lan_and_over_serial_reports_progress()
+        {
+            var info = Lan();
+            var progress = new List<int>();
+            info.ProcessIncreased += (s, e) => progress.Add(e.NValue);
+            string message = "";
+            var path = TempFile("fw-lan.bin", 3000);
+            Assert.True(info.FirmwareUpdate(path, ref message), message);
+            Assert.Equal(new[] { 0, 10, 21, 33, 45, 56, 68, 80, 90 }, progress);
+            Assert.Equal(File.ReadAllBytes(path), Saved("fw-lan.bin"));
+            info.DeviceDisConnect();
+
+            var serial = Serial(out var port);
+            progress.Clear();
+            serial.ProcessIncreased += (s, e) => progress.Add(e.NValue);
+            path = TempFile("fw-serial.bin", 3000);
+            Assert.True(serial.FirmwareUpdate(path, ref message), message);
+            Assert.Equal(90, progress.Last());
+            Assert.Equal(File.ReadAllBytes(path), Saved("fw-serial.bin"));
+            port.Close();
+        }
+
+        [Fact]
+        public void ImageDown_uploads_the_file()
+        {
+            var info = Lan();
+            var path = TempFile("logimg.bin", 2500);
+            Assert.Equal(1, info.ImageDown(path, "LOGIMG"));
+            Assert.Equal(File.ReadAllBytes(path), Saved("LOGIMG"));
+            info.DeviceDisConnect();
+        }
+
+        [Fact]
+        public void DeviceDiscover_finds_the_device_and_sets_its_address()
+        {
+            Device.Start();
+            var discover = new DeviceDiscover(IPAddress.Loopback);
+            Assert.Contains(new IPEndPoint(IPAddress.Loopback, 4096), discover.Search(800, 200, false));
+            discover.SetTempIpByUdp("", "127.0.0.2", "255.255.0.0");
+            Thread.Sleep(200);
+            var info = Lan();
+            Assert.Equal(("127.0.0.2", "255.255.0.0"), (info.ConnectParameters.IP, info.ConnectParameters.Mask));
+            info.DeviceDisConnect();
+            discover.SetTempIpByUdp("127.0.0.2", "127.0.0.1", "255.0.0.0");
+        }
     }
 }
