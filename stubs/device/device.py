@@ -116,7 +116,7 @@ class Device:
     def set_value(self, tag, value):
         """A Menu/T/D write: only settable rows take it; 4 raw bytes of an address become text."""
         row = self.row(tag)
-        if row is None or row["Set_Get"] != b"0" or b"," in value or b"\n" in value:
+        if row is None or row["Set_Get"] != b"0" or b"\n" in value or b"\r" in value:
             return False
         if tag in (b"TRAIPA", b"TRAMSK") and len(value) == 4 and b"." not in value:
             value = ".".join(str(b) for b in value).encode()
@@ -127,7 +127,11 @@ class Device:
     def config_csv(self):
         # The header starts with Tag (the 3-letter group): 003 cuts whatever precedes "Tag".
         lines = [b"Tag," + ",".join(COLUMNS).encode()]
-        lines += [row["FullTag"][:3] + b"," + b",".join(row[c] for c in COLUMNS) for row in self.rows]
+        # The SDKs split every line on commas, so a comma in a value (an OCR rule's character
+        # list) is shown as a full-width comma; reads of the tag return the value itself.
+        comma = "，".encode("gb2312")
+        lines += [row["FullTag"][:3] + b"," + b",".join(row[c].replace(b",", comma) for c in COLUMNS)
+                  for row in self.rows]
         return b"\r\n".join(lines)
 
     def set_names_text(self):
@@ -457,6 +461,9 @@ class Session:
         if body == b"SFL":
             self.reply(b"\x06" + dev.config_csv() + b"\r")
         elif body == b"SNH":
+            # The same frame is answered plain in ReadDeviceSn (after an INFTYP read) and framed
+            # in 004's DeviceConnect (after SFL); 003's DeviceConnect sends it after SFL too and
+            # can't be told apart from 004 there, so it gets the framed form (see device.md).
             if self.legacy or self.last == b"RINFTYP":
                 self.reply(b"\x06" + dev.sn + b"\r")
             else:
