@@ -21,6 +21,7 @@ import select
 import socket
 import struct
 import sys
+import termios
 import threading
 import time
 import tty
@@ -327,6 +328,7 @@ class Session:
         self.last = b""          # the previous request's letter and tag
         self.streaming = False
         self.push_port = 0
+        self.used = False        # something came in since the last reset
 
     # ---- bytes in and out ----
     def fill(self, timeout):
@@ -335,9 +337,12 @@ class Session:
         if not ready:
             return False
         data = self._read()
+        if data is None:  # woken with nothing to read after all
+            return True
         if not data:
             raise Closed()
         self.buf += data
+        self.used = True
         return True
 
     def read_exact(self, n, timeout):
@@ -410,7 +415,7 @@ class Session:
 
     def serve(self):
         while True:
-            if not self.buf:
+            while not self.buf:
                 self.fill(None)
             kind, n = self.parse()
             if kind is None:
@@ -672,21 +677,39 @@ def serve_client(device, conn):
         conn.close()
 
 
-def serve_pty(device, master):
+def serve_pty(device, master, path):
+    poller = select.poll()
+    poller.register(master, select.POLLOUT)
+
     def write(data):
         view = memoryview(data)
         while view:
-            _, ready, _ = select.select([], [master], [], 2.0)
-            if not ready:
-                return  # nobody reads the serial side: the rest is dropped
-            view = view[os.write(master, view):]
+            events = poller.poll(2000)
+            if not events or events[0][1] & (select.POLLHUP | select.POLLERR):
+                return  # the opener has gone, or reads nothing: the rest is dropped
+            try:
+                view = view[os.write(master, view):]
+            except BlockingIOError:
+                pass
 
-    session = Session(device, master, lambda: os.read(master, 65536), write, True)
+    def read():
+        try:
+            return os.read(master, 65536)
+        except BlockingIOError:
+            return None
+
+    os.set_blocking(master, False)  # a write never waits for an opener that has gone
+    session = Session(device, master, read, write, True)
     while True:
         try:
             session.serve()
         except (Closed, OSError):  # EIO: nobody has the pty open; wait for the next opener
-            session.streaming = False
+            if session.used:  # drop what the last opener left unread, so the next sees none
+                session.streaming = False
+                time.sleep(0.02)
+                fd = os.open(path, os.O_RDWR | os.O_NOCTTY | os.O_NONBLOCK)
+                termios.tcflush(fd, termios.TCIOFLUSH)
+                os.close(fd)
             session.reset()
             time.sleep(0.05)
 
@@ -724,9 +747,10 @@ def main():
     if args.pty:
         master, slave = os.openpty()
         tty.setraw(slave)
-        print("pty", os.ttyname(slave), flush=True)
+        path = os.ttyname(slave)
+        print("pty", path, flush=True)
         os.close(slave)
-        threads.append(threading.Thread(target=serve_pty, args=(device, master), daemon=True))
+        threads.append(threading.Thread(target=serve_pty, args=(device, master, path), daemon=True))
     server = socket.socket(socket.AF_INET, socket.SOCK_STREAM)
     server.setsockopt(socket.SOL_SOCKET, socket.SO_REUSEADDR, 1)
     server.bind(("127.0.0.1", args.port))
