@@ -13,7 +13,8 @@ search on --udp-port, and with --pty a pseudo terminal that serves the same devi
 port (it prints "pty <path>" first; run the serial side with
 LD_PRELOAD=stubs/device/libptyshim.so, see ptyshim.c). Once every socket is bound it prints a line
 starting "listening". Uploads, firmware and W-command files go to --dir (default ./device-files).
-Python 3 standard library only.
+It runs until killed, or until the program that started it has gone. Python 3 standard library
+only.
 """
 import argparse
 import os
@@ -305,8 +306,9 @@ class Device:
             for i in range(0, len(data), 1024):
                 packet = b"D01" + seq + struct.pack(">H", i // 1024) + data[i:i + 1024]
                 self.push_sock.sendto(packet, ("127.0.0.1", port))
-                if i // 1024 % 64 == 63:
-                    time.sleep(0.002)
+                if i // 1024 % 16 == 15:
+                    time.sleep(0.001)  # paced, so a busy listener drops nothing
+            time.sleep(0.01)
 
 
 class Closed(Exception):
@@ -327,6 +329,7 @@ class Session:
         self.legacy = None       # True after a 003 frame, False after a 004 frame
         self.last = b""          # the previous request's letter and tag
         self.streaming = False
+        self.ending = False      # the stream was ended by the trigger-off string
         self.push_port = 0
         self.used = False        # something came in since the last reset
 
@@ -434,7 +437,7 @@ class Session:
     # ---- requests ----
     def handle(self, kind, unit):
         if kind == "raw":
-            self.reply(unit)  # bytes that are no frame come back as they are
+            self.send(unit)  # bytes that are no frame come back as they are, even inside a stream
         elif kind == "trigger":
             self.trigger(unit == self.device.triggers()[0])
         elif kind == "stor":
@@ -634,11 +637,14 @@ class Session:
             self.device.save(name, bytes(data[:size] if size else data))
 
     def trigger(self, on):
-        """A trigger string: on takes and decodes a picture; 003 over TCP gets it by UDP."""
+        """A trigger string: on takes and decodes a picture (003 over TCP gets it by UDP); off
+        ends a running picture stream, which closes with END."""
         if on:
             shot = self.device.capture()
             if self.push_port:
                 self.device.push(self.push_port, shot)
+        elif self.streaming:
+            self.ending, self.streaming = True, False
 
     def stream(self):
         """CSMON: pictures with their decoded text until CSMOFF; tagged RAW/MSG units when
@@ -655,8 +661,11 @@ class Session:
                 else:
                     self.send(b"%04d%04d" % (w, h) + pixels + dev.trailer(text))
                 time.sleep(0.1)
+            if self.ending and dev.newer_than("V1.7.9"):
+                self.send(b"END%08d" % 4 + b"TOFF")
         except (OSError, Closed):
             self.streaming = False
+        self.ending = False
 
 
 def serve_tcp(device, server):
