@@ -12,9 +12,9 @@ It listens on 127.0.0.1 only: TCP --port (any number of clients, a thread each),
 search on --udp-port, and with --pty a pseudo terminal that serves the same device as a serial
 port (it prints "pty <path>" first; run the serial side with
 LD_PRELOAD=stubs/device/libptyshim.so, see ptyshim.c). Once every socket is bound it prints a line
-starting "listening". Uploads, firmware and W-command files go to --dir (default ./device-files).
-It runs until killed, or until the program that started it has gone. Python 3 standard library
-only.
+starting "listening". Uploads, firmware and W-command files go to --dir (default
+/tmp/device-files). It runs until killed, or until the program that started it has gone.
+Python 3 standard library only.
 """
 import argparse
 import os
@@ -22,6 +22,7 @@ import select
 import socket
 import struct
 import sys
+import tempfile
 import termios
 import threading
 import time
@@ -749,7 +750,8 @@ def main():
     parser.add_argument("--port", type=int, default=4096, help="TCP port (default 4096)")
     parser.add_argument("--udp-port", type=int, default=4096, help="UDP search port (default 4096)")
     parser.add_argument("--pty", action="store_true", help="also serve the device on a pty")
-    parser.add_argument("--dir", default="device-files", help="where uploads and files go")
+    parser.add_argument("--dir", default=os.path.join(tempfile.gettempdir(), "device-files"),
+                        help="where uploads and files go (default <temp>/device-files)")
     args = parser.parse_args()
     device = Device(os.path.abspath(args.dir))
     threads = []
