@@ -121,7 +121,7 @@ namespace Tests
             client.Close();
             var serial = Serial(out var port);
             Assert.Equal(115200, serial.ConnectParameters.BaudRate);
-            Assert.Equal("127.0.0.1", serial.ConnectParameters.IP);
+            Assert.Equal(("FV300", 8), (serial.Name, serial.ConnectParameters.DataBits));
             port.Close();
         }
 
@@ -141,11 +141,12 @@ namespace Tests
         public void UpdateConfig_reloads_the_table_after_a_menu_change()
         {
             var info = Lan();
-            Thread.Sleep(250);
+            Thread.Sleep(200); // UpdateConfig reuses a table younger than 200 ms
+            var gain = CommonUtils.GetTableResult(info.ConfigParameters.MTable, "CAMGAN", "Value");
             Assert.Equal("06", info.SendCommand("CAMGAN", "7", CommendTypes.Menu).Value);
             Assert.True(info.UpdateConfig());
             Assert.Equal("7", CommonUtils.GetTableResult(info.ConfigParameters.MTable, "CAMGAN", "Value"));
-            info.SendCommand("CAMGAN", "4", CommendTypes.Menu);
+            info.SendCommand("CAMGAN", gain, CommendTypes.Menu);
             info.DeviceDisConnect();
         }
 
@@ -165,14 +166,19 @@ namespace Tests
         public void SendCommand_in_each_form()
         {
             var info = Lan();
+            var gain = CommonUtils.GetTableResult(info.ConfigParameters.MTable, "CAMGAN", "Value");
+            var rule = CommonUtils.GetTableResult(info.ConfigParameters.MTable, "OTS", "Value");
             var read = info.SendCommand("INFSLV", CommendTypes.Read);
             Assert.Equal((1, "V2.0.1"), (read.Result, read.Value));
             Assert.Equal("Reader-1", info.SendCommand("INFNAM", "", CommendTypes.Get, 1000).Value);
             Assert.Equal("CAMGAN=9", info.SendCommand("CAMEXP", new Dictionary<string, string> { { "CAMGAN", "9" } }).Value);
             Assert.Equal("9", info.SendCommand("CAMGAN", CommendTypes.Read).Value);
-            Assert.Equal("06", info.SendCommand("CAMGAN", "4", CommendTypes.Menu).Value);
-            var rule = "OCR&TTC1&END";
-            Assert.Equal("06", info.SendCommand("OTS", rule, CommendTypes.Download).Value);
+            Assert.Equal("06", info.SendCommand("CAMGAN", gain, CommendTypes.Menu).Value);
+            Assert.Equal("06", info.SendCommand("OTS", "OCR&TTC1&END", CommendTypes.Download).Value);
+            Thread.Sleep(200); // UpdateConfig reuses a table younger than 200 ms
+            Assert.True(info.UpdateConfig());
+            Assert.Equal("OCR&TTC1&END", CommonUtils.GetTableResult(info.ConfigParameters.MTable, "OTS", "Value"));
+            info.SendCommand("OTS", rule, CommendTypes.Download);
             Assert.Equal("06", info.SendCommand("WFILE1", new byte[] { 0xC0, 0xA8, 0x01, 0x0A }, CommendTypes.WCommand).Value);
             Assert.Equal(new byte[] { 0xC0, 0xA8, 0x01, 0x0A }, Saved("WFILE1"));
             var file = info.SendCommand("WFILE1", CommendTypes.T);
@@ -185,7 +191,6 @@ namespace Tests
         public void Sendbytes_Receive_and_DiscordInbuffer()
         {
             var info = Lan();
-            Thread.Sleep(250);
             Assert.Equal(1, info.Sendbytes("hello\r"));
             Assert.Equal(6, info.Receive(out var answer, 1000));
             Assert.Equal("hello\r", answer);
@@ -246,8 +251,10 @@ namespace Tests
             Assert.True(info.AutoFocusStart(1000, out var focus));
             Assert.StartsWith("INFFOC:", focus);
             info.AutoFocusStop();
+            var exposure = CommonUtils.GetTableResult(info.ConfigParameters.MTable, "CAMEXP", "Value");
             Assert.True(info.AutoSetPara(1000));
             info.AutoSetParaStop();
+            info.SendCommand("CAMEXP", exposure, CommendTypes.Menu);
             Assert.Equal(1, info.SendCommand("INFTYP", CommendTypes.Read).Result);
             info.DeviceDisConnect();
         }
