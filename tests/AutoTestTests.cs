@@ -100,6 +100,108 @@ namespace Tests
             Assert.EndsWith("期望：串口打开，实际：串口关闭", run.Events[run.Events.Count - 2].Message);
         }
 
+        [Fact]
+        public void TcpOperatesConnectCloseAndReconnect()
+        {
+            // "0.0.0.0:0" is the DeviceAddress setting, then the endpoint of the last connection
+            var setting = ConfigurationManager.AppSettings["DeviceAddress"].Split(':');
+            var listener = new TcpListener(IPAddress.Parse(setting[0]), int.Parse(setting[1]));
+            try { listener.Start(); } catch (SocketException) { } // a device already listens there
+            try
+            {
+                var run = RunItems(
+                    Item(Ops(Connect("0.0.0.0:0")), Is(ConditionType.TcpStatus)),
+                    Item(Ops(Connect(), Close()), Is(ConditionType.TcpStatus, false)),
+                    Item(Ops(Connect("0.0.0.0:0"), Send("11223344"), Receive()), Is(ConditionType.TcpStatus), Received(2, "11223344")),
+                    Item(Ops(Receive(300)), Is(ConditionType.ReceiveResult, false)), // nothing came
+                    Item(Ops(Send("1G")), Is(ConditionType.SendResult, false)),
+                    Item(Ops(Close(), Send("11"), Receive()), Is(ConditionType.SendResult, false), Is(ConditionType.ReceiveResult, false)),
+                    Item(Ops(Connect("127.0.0.1")), Is(ConditionType.TcpStatus, false)),
+                    Item(Ops(Op(OperateType.Wait, 0), Op(OperateType.Wait, 20000), Op(OperateType.None), Op((OperateType)99))));
+                Assert.Equal(Enumerable.Repeat(2, 8), run.Results);
+                Assert.Contains("等待时间值20000范围不正确", run.Log);
+                Assert.Contains("未知操作", run.Log);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void ComOperatesOverTheSerialPort()
+        {
+            var run = RunItems(
+                Item(Ops(Com(0, Device.Pty), Receive(0), Send("11223344"), Receive(2000)),
+                    Is(ConditionType.ComStatus), Is(ConditionType.TcpStatus, false), Received(2, "11223344")),
+                Item(Ops(Com(2, "COM0")), Is(ConditionType.ComStatus, false)),
+                // COM0 is the last port used
+                Item(Ops(Com(1, "COM0"), Send("5566", 2), Receive(2000, 2)), Is(ConditionType.ComStatus), Received(2, "5566")),
+                Item(Ops(Special(14)), Is(ConditionType.SpecialOperateResult, false)), // TCP only
+                Item(Ops(Send("77", 1)), Is(ConditionType.SendResult, false)),
+                Item(Ops(Com(2, "COM0"), Com(3, "COM0"), Receive(300)), Is(ConditionType.ComStatus, false), Is(ConditionType.ReceiveResult, false)));
+            Assert.Equal(Enumerable.Repeat(2, 6), run.Results);
+        }
+
+        [Fact]
+        public void SpecialOperatesSendToTheDevice()
+        {
+            File.WriteAllBytes("Script/up.bmp", new byte[] { 1, 2, 3 });
+            File.WriteAllBytes("Rom/fw.bin", Enumerable.Range(0, 3000).Select(i => (byte)i).ToArray());
+            var run = RunItems(
+                Item(Ops(Connect(), Special(14)), Is(ConditionType.SpecialOperateResult)),
+                Item(Ops(Special(1, "AUTO01 414243")), Is(ConditionType.SpecialOperateResult)),
+                Item(Ops(Special(1, "AUTO01  414243")), Is(ConditionType.SpecialOperateResult, false)),
+                Item(Ops(Special(2, "up.bmp")), Is(ConditionType.SpecialOperateResult)),
+                Item(Ops(Special(3, "fw.bin")), Is(ConditionType.SpecialOperateResult)),
+                Item(Ops(Special(99)), Is(ConditionType.SpecialOperateResult, false)));
+            Assert.Equal(Enumerable.Repeat(2, 6), run.Results);
+            Assert.Equal("ABC", File.ReadAllText(Path.Combine(Device.Folder, "AUTO01")));
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(Device.Folder, "DM0.bmp")));
+            Assert.Equal(File.ReadAllBytes("Rom/fw.bin"), File.ReadAllBytes(Path.Combine(Device.Folder, "fw.bin")));
+        }
+
+        [Fact]
+        public void SpecialOperatesReadFromTheDeviceAndSave()
+        {
+            var run = RunItems(
+                Item(Ops(Connect(), Special(14), Special(1, "NOTE02 6869"), Special(11, "NOTE02"), Special(21, "a.txt"),
+                    Special(22, "a.txt")), Is(ConditionType.SpecialOperateResult)),
+                Item(Ops(Send("4A4B"), Receive(), Special(31), Special(22, "a.txt")), Is(ConditionType.SpecialOperateResult)),
+                Item(Ops(Receive(300), Special(31)), Is(ConditionType.SpecialOperateResult, false)), // the last receive failed
+                Item(Ops(Special(12, "LIM"), Special(12, "SUC"), Special(13, "FAL"), Special(23, "one{#}.bmp"), Special(24, "all{#}.bmp")),
+                    Is(ConditionType.SpecialOperateResult)),
+                Item(Ops(Special(24, "all{#}.bmp")), Is(ConditionType.SpecialOperateResult, false)), // nothing buffered
+                Item(Ops(Special(12, "RAW")), Is(ConditionType.SpecialOperateResult, false)),
+                Item(Ops(Special(201, "printf x > {D}/Script/s.txt")), Is(ConditionType.SpecialOperateResult)),
+                Item(Ops(Special(201, "exit 3")), Is(ConditionType.SpecialOperateResult, false)));
+            Assert.Equal(Enumerable.Repeat(2, 8), run.Results);
+            Assert.Equal("hihiJK", File.ReadAllText("Script/a.txt"));
+            Assert.True(File.Exists("Script/one0.bmp"));
+            Assert.InRange(Directory.GetFiles("Script", "all*.bmp").Length, 2, 3); // SUC and one or two FAL pictures
+            Assert.Equal("x", File.ReadAllText("Script/s.txt"));
+        }
+
+        [Fact]
+        public void CameraPicturesAreBufferedTextLoggedAndEndOrErrorStopsIt()
+        {
+            var run = RunItems(
+                Item(Ops(Connect(), Special(14), Special(101), Op(OperateType.Wait, 1000), Special(102), Special(24, "cam{#}.bmp")),
+                    Is(ConditionType.SpecialOperateResult)),
+                // the trigger-off string (EDTUTR "TOFF") makes the device end its stream with END;
+                // LIM then works, as the camera was stopped
+                Item(Ops(Special(101), Op(OperateType.Wait, 500), Send("544F4646"), Op(OperateType.Wait, 800), Special(12, "LIM")),
+                    Is(ConditionType.SpecialOperateResult)),
+                // the echo of bytes that are no frame breaks the stream: an error, the camera is stopped
+                Item(Ops(Special(101), Op(OperateType.Wait, 500), Send("11223344"), Op(OperateType.Wait, 800), Special(12, "LIM")),
+                    Is(ConditionType.SpecialOperateResult)));
+            Assert.Equal(new[] { 2, 2, 2 }, run.Results);
+            Assert.True(File.Exists("Script/cam1.bmp"));
+            Assert.Contains("Info :解码信息，FV300A2612001#", run.Log);
+            Assert.Contains("Error SartTag Error", run.Log);
+            Assert.Equal(2, run.Log.Split('\n').Count(l => l.EndsWith("连续拍摄关闭"))); // on END and on the error
+        }
+
         private static string Tcp => "127.0.0.1:" + Device.Port;
         private static ActionOperate Connect(string address = null) => new ActionOperate { Type = OperateType.Tcp, RemoteAddress = address ?? Tcp };
         private static ActionOperate Close() => new ActionOperate { Type = OperateType.Tcp, TcpOperateType = 1 };
