@@ -449,7 +449,7 @@ class Session:
                 body = unit[6:-1] if unit[3] == 0x82 else unit[4:-1]
             else:
                 body = unit[3:-1]
-            if letter != b"G":
+            if letter != b"G" and body != b"RAWIMG":  # both SDKs send these frames alike
                 self.legacy = kind == "legacy"
             getattr(self, "on_" + letter.decode())(body)
             self.last = letter + body
