@@ -39,8 +39,8 @@ namespace Main
                     using (var stream = File.OpenRead(dialog.FileName))
                         table = (TestTable)new XmlSerializer(typeof(TestTable)).Deserialize(stream);
                     autoTest = new AutoTestSystem(table, LogManager.GetLogger("AutoTest"));
-                    autoTest.TestResultChanged += (sender, e) =>
-                        Log($"Auto test: {e.Type} item {e.Index} result {e.Result} {e.Message}");
+                    autoTest.TestResultChanged += (sender, e) => Log(e.Type == TestResultType.Update
+                        ? $"Auto test: item {e.Index} result {e.Result} {e.Message}" : "Auto test: " + e.Type);
                     autoTest.AutoTestStart();
                     Log($"Auto test: {table.TestName}, {table.items.Count} items");
                 }
