@@ -119,10 +119,10 @@ class Device:
     def set_value(self, tag, value):
         """A Menu/T/D write: only settable rows take it; 4 raw bytes of an address become text."""
         row = self.row(tag)
-        if row is None or row["Set_Get"] != b"0" or b"\n" in value or b"\r" in value:
-            return False
         if tag in (b"TRAIPA", b"TRAMSK") and len(value) == 4 and b"." not in value:
             value = ".".join(str(b) for b in value).encode()
+        if row is None or row["Set_Get"] != b"0" or b"\n" in value or b"\r" in value:
+            return False
         with self.lock:
             row["Value"] = value
         return True
@@ -400,7 +400,11 @@ class Session:
                     total = 4 + b[3] if b[3] <= 127 else 0
                 if total and len(b) >= total and b[total - 1] == ETX:
                     return "framed", total
-            end = b.rfind(ETX) if b[1] == ord("W") else b.find(ETX, 3)
+            # no length byte: the frame ends at an ETX that ends what came or precedes the next
+            # STX (a value may hold an 03 byte, such as an address's)
+            end = b.find(ETX, 3)
+            while end >= 0 and end + 1 < len(b) and b[end + 1] != STX:
+                end = b.find(ETX, end + 1)
             return ("legacy", end + 1) if end >= 3 else (None, 0)
         texts = [b"STOR "] + [t for t in self.device.triggers() if t]
         if b.startswith(b"STOR "):
