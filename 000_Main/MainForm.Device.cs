@@ -35,9 +35,10 @@ namespace Main
             info = null;
             link?.Dispose();
             link = null;
+            settingsPanel.Controls.Clear();
             string text = address.Text.Trim();
             int colon = text.LastIndexOf(':');
-            InfoSystem device;
+            InfoSystem device = null;
             try
             {
                 if (colon > 0)
@@ -54,19 +55,19 @@ namespace Main
                     port.Open();
                     device = new InfoSystem(port);
                 }
+                bool connected = device.DeviceConnect();
+                Log($"Connect {text}: {(connected ? "connected" : "failed")} {device.m_Message.Trim()}");
+                if (!connected)
+                    device = null;
             }
             catch (Exception ex)
             {
                 Log($"Connect {text}: {ex.Message}");
-                link?.Dispose();
-                link = null;
-                return;
+                device = null;
             }
-            bool connected = device.DeviceConnect();
-            Log($"Connect {text}: {(connected ? "connected" : "failed")} {device.m_Message.Trim()}");
-            if (!connected)
+            if (device == null)
             {
-                link.Dispose();
+                link?.Dispose();
                 link = null;
                 return;
             }
