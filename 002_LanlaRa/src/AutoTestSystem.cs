@@ -46,9 +46,10 @@ namespace LanlaRa
         public int DefaultTimeOut { get; set; }
         public bool IsTesting { get; private set; }
         private string defaultPortName = "COM1";
-        // The DeviceAddress setting (host:port) is the endpoint that "0.0.0.0:0" connects to.
-        private EndPoint defaultEndpoint = new IPEndPoint(IPAddress.Parse(deviceAddress[0]), int.Parse(deviceAddress[1]));
-        private static readonly string[] deviceAddress = ConfigurationManager.AppSettings["DeviceAddress"].Split(':');
+        // The DeviceAddress setting (host:port) is the endpoint that "0.0.0.0:0" connects to; a
+        // serial port name there leaves none.
+        private EndPoint defaultEndpoint = deviceAddress.Length == 2 ? new IPEndPoint(IPAddress.Parse(deviceAddress[0]), int.Parse(deviceAddress[1])) : null;
+        private static readonly string[] deviceAddress = (ConfigurationManager.AppSettings["DeviceAddress"] ?? "").Split(':');
         private string lastReadHexStr = string.Empty;
         private string lastReadFileStr = string.Empty;
         /// <summary>
