@@ -36,6 +36,7 @@ namespace Tests
         public void Dispose()
         {
             Environment.CurrentDirectory = oldDir;
+            Directory.Delete(workDir, true);
         }
 
         [Fact]
