@@ -45,7 +45,7 @@ namespace Main
                 CommandResponse response = device.SendCommand(cmd, value, (CommandTypes)Enum.Parse(typeof(CommandTypes), type));
                 answer = response.Value;
                 log($"OCR {type} {cmd}: result {response.Result} {response.Value}");
-                return response.Result > 0;
+                return response.IsSuccess;
             };
             dialog.ImageGet = (out Bitmap image, int type) =>
             {

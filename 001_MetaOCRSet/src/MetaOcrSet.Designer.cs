@@ -158,7 +158,7 @@ namespace MetaOCRSet
             this.Controls.AddRange(new Control[] { this.panel_ImageWnd, imageBar, this.panel1, this.statusStrip1, this.toolStrip1 });
             this.Name = "MetaOcrSet";
             this.ShowIcon = false;
-            this.StartPosition = FormStartPosition.CenterParent;
+            this.StartPosition = FormStartPosition.CenterScreen;
             this.Text = "OCR";
         }
 

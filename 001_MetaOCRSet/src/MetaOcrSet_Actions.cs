@@ -13,8 +13,8 @@ namespace MetaOCRSet
     public partial class MetaOcrSet : Form
     {
         /// <summary>
-        /// Moves a top-level task one place down. It copies the task to index+1 and then removes
-        /// the original, which is still at its old index. The tree is rebuilt from metaOcrSetDatas,
+        /// Moves a top-level task one place down. It copies the task to index+2, after its lower
+        /// neighbour, and then removes the original, which is still at its old index. The tree is rebuilt from metaOcrSetDatas,
         /// so the list order is the task order.
         /// </summary>
         private void MovDown(TreeNode objNode) 
@@ -25,7 +25,7 @@ namespace MetaOCRSet
             {
                 if (objNode.Level == 0 && objNode.Index != treeView1.Nodes.Count - 1)
                 {
-                    metaOcrSetDatas.Insert(objNode.Index + 1, metaOcrSetDatas[objNode.Index]);
+                    metaOcrSetDatas.Insert(objNode.Index + 2, metaOcrSetDatas[objNode.Index]);
                     metaOcrSetDatas.RemoveAt(objNode.Index);
                     ReloadTreeview();
                     lab_state_Info.Text = LogTag() + "Task Move Down";
