@@ -25,13 +25,18 @@ namespace Tests
         private const string Sn = "FV300A2612001";
         private readonly List<IDisposable> links = new List<IDisposable>();
 
-        public void Dispose() => links.ForEach(l => l.Dispose());
+        public void Dispose()
+        {
+            lock (links)
+                links.ForEach(l => l.Dispose());
+        }
 
         private static byte[] Bytes(string s) => s.Select(c => (byte)c).ToArray();
 
         private T Keep<T>(T link) where T : IDisposable
         {
-            links.Add(link);
+            lock (links)
+                links.Add(link);
             return link;
         }
 
@@ -395,11 +400,14 @@ namespace Tests
             Assert.Equal(-2, info.SendCommand("INFTYP", CommandTypes.Read).Result);
         }
 
-        private static string DeviceIp()
+        /// <summary>The UDP jobs reach whichever stand-in holds UDP 4096; it must be this run's.</summary>
+        private static void AssertDeviceIp(string ip)
         {
-            var socket = Device.Connect();
-            using (socket)
-                return new InfoSystem(socket) { State = ConnectionState.Connected }.SendCommand("TRAIPA", CommandTypes.Read).Value;
+            using (var socket = Device.Connect())
+            {
+                string value = new InfoSystem(socket) { State = ConnectionState.Connected }.SendCommand("TRAIPA", CommandTypes.Read).Value;
+                Assert.True(value == ip, $"TRAIPA is {value}, not {ip}: does another stand-in hold UDP 4096?");
+            }
         }
 
         [Fact]
@@ -412,7 +420,7 @@ namespace Tests
             Assert.Contains(found, e => ((IPEndPoint)e).Port == 4096);
             discover.SetTempIpByUdp("", "10.1.2.3", "255.255.0.0", "10.1.0.1");
             Thread.Sleep(100);
-            Assert.Equal("10.1.2.3", DeviceIp());
+            AssertDeviceIp("10.1.2.3");
             discover.SetTempIpByUdp("10.1.2.3", "127.0.0.1", "255.0.0.0", "");
         }
 
@@ -426,7 +434,7 @@ namespace Tests
             Assert.Contains(net.SearchDevice(index, 800, 200, false), d => d.Name == "Reader-1");
             net.SetTempIpByUdp(index, "0.0.0.0", "10.4.5.6", "255.255.0.0", "10.4.0.1");
             Thread.Sleep(100);
-            Assert.Equal("10.4.5.6", DeviceIp());
+            AssertDeviceIp("10.4.5.6");
             net.SetTempIpByUdp(index, "10.4.5.6", "127.0.0.1", "255.0.0.0", "");
         }
 
