@@ -14,8 +14,8 @@ namespace MetaOCRSet
     {
         /// <summary>
         /// Moves a top-level task one place down. It copies the task to index+2, after its lower
-        /// neighbour, and then removes the original, which is still at its old index. The tree is rebuilt from metaOcrSetDatas,
-        /// so the list order is the task order.
+        /// neighbour, and then removes the original, which is still at its old index. The tree is
+        /// rebuilt from metaOcrSetDatas, so the list order is the task order.
         /// </summary>
         private void MovDown(TreeNode objNode) 
         {
