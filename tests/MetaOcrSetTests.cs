@@ -279,6 +279,7 @@ namespace Tests
                 F<TextBox>(set, "tb_Diy").Text = "a1 b1";
                 Click(set, "btn_AddRule_Click");
                 Assert.Equal(new[] { "第3字符:数字和ab", "第5字符:数字" }, Tree(set).Cast<TreeNode>().Select(n => n.Text));
+                Assert.Equal(new[] { "0316162", "051" }, F<List<string>>(set, "editCharsList"));
                 F<CheckBox>(set, "ck_Diy").Checked = false;
                 F<CheckBox>(set, "ck_Num").Checked = false;
                 Click(set, "btn_AddRule_Click");
