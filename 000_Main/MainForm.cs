@@ -15,7 +15,7 @@ namespace Main
         private readonly FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 32 };
         private readonly FlowLayoutPanel settingsPanel = new FlowLayoutPanel
         {
-            Dock = DockStyle.Left, Width = 320, AutoScroll = true,
+            Dock = DockStyle.Left, Width = 360, AutoScroll = true,
             FlowDirection = FlowDirection.TopDown, WrapContents = false
         };
         private Dorrovan.SDK2.InfoSystem info;
@@ -24,7 +24,7 @@ namespace Main
         public MainForm()
         {
             Text = "Dorrovan";
-            ClientSize = new Size(900, 600);
+            ClientSize = new Size(1000, 640);
             address.Text = ConfigurationManager.AppSettings["DeviceAddress"];
             buttons.Controls.Add(address);
             InitDevice();

@@ -39,7 +39,7 @@ namespace Tests
             listener.Stop();
             Folder = Path.Combine(Path.GetTempPath(), "device-" + Port);
             process = Process.Start(new ProcessStartInfo("python3",
-                $"-u \"{Path.Combine(Root, "stubs/device/device.py")}\" --port {Port} --pty --dir \"{Folder}\"")
+                $"-u \"{Path.Combine(Root, "stubs/device/device.py")}\" --port {Port} --pty --exit-with-parent --dir \"{Folder}\"")
             {
                 UseShellExecute = false, RedirectStandardOutput = true
             });

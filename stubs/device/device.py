@@ -754,6 +754,8 @@ def main():
     parser.add_argument("--port", type=int, default=4096, help="TCP port (default 4096)")
     parser.add_argument("--udp-port", type=int, default=4096, help="UDP search port (default 4096)")
     parser.add_argument("--pty", action="store_true", help="also serve the device on a pty")
+    parser.add_argument("--exit-with-parent", action="store_true",
+                        help="stop when the program that started it is gone (the tests use it)")
     parser.add_argument("--dir", default=os.path.join(tempfile.gettempdir(), "device-files"),
                         help="where uploads and files go (default <temp>/device-files)")
     args = parser.parse_args()
@@ -782,11 +784,11 @@ def main():
     print("listening tcp 127.0.0.1:%d udp %s" % (args.port, udp_text), flush=True)
     for t in threads:
         t.start()
-    # Runs until killed, or until the program that started it is gone (a test host that exits
-    # without stopping it), so that no orphan keeps holding the ports.
+    # Runs until killed, or with --exit-with-parent until the program that started it is gone (a
+    # test host that exits without stopping it), so that no orphan keeps holding the ports.
     parent = os.getppid()
     try:
-        while os.getppid() == parent:
+        while not args.exit_with_parent or os.getppid() == parent:
             time.sleep(0.5)
     except KeyboardInterrupt:
         pass
