@@ -282,6 +282,14 @@ namespace Tests
         }
 
         [Fact]
+        public void GetLastImage_of_a_given_size_is_the_picture_GetLastImage_takes()
+        {
+            var info = Lan();
+            byte[] last = info.GetLastImage().StreamImage.ToArray();
+            Assert.Equal(last, info.GetLastImage(640, 480).StreamImage.ToArray());
+        }
+
+        [Fact]
         public void GetLastFalImages_splits_the_failed_images()
         {
             var info = Lan();

@@ -229,6 +229,15 @@ namespace Tests
         }
 
         [Fact]
+        public void GetLastImage_of_a_given_size_is_the_picture_GetLastImage_takes()
+        {
+            var info = Lan();
+            byte[] last = info.GetLastImage().StreamImage.ToArray();
+            Assert.Equal(last, info.GetLastImage(640, 480).StreamImage.ToArray());
+            info.DeviceDisConnect();
+        }
+
+        [Fact]
         public void CameraStart_streams_pictures_until_CameraStop()
         {
             var info = Lan();

@@ -498,12 +498,11 @@ namespace Dorrovan.SDK2
                 int count = this.Readbytes(data, 500);
                 // A Readbytes failure gives -2, and that would make this Write throw.
                 imagestream.Write(data, 0, count);
-                if (imagestream.Length > width * height)
-                {
-                    imagestream.Position = 0L;
+                if (imagestream.Length > width * height + 9)
                     break;
-                }
             }
+            // The reply starts with the ACK and the 8-digit size; the picture follows them.
+            imagestream = new MemoryStream(imagestream.ToArray(), 9, (int)imagestream.Length - 9);
             return 1;
         }
 
