@@ -173,6 +173,29 @@ namespace Tests
         }
 
         [Fact]
+        public void Int_TypedNumberIsTakenWhenTheFocusMoves()
+        {
+            using (var form = new Form())
+            {
+                var ctrl = new IntSetCtrl("0", "0", "0", "16", "");
+                var other = new TextBox { Top = 60 };
+                form.Controls.AddRange(new Control[] { ctrl, other });
+                var changes = Changes(ctrl);
+                form.Show();
+                var box = Part<TextBox>(Part<IntegerInput>(ctrl));
+                foreach (string typed in new[] { "9", "5" })
+                {
+                    box.Focus();
+                    box.Text = typed; // what a key press does to the box
+                    other.Focus();
+                    Application.DoEvents();
+                }
+                Assert.Equal(new[] { "9", "5" }, changes);
+                Assert.Equal(5, Part<IntegerInput>(ctrl).Value);
+            }
+        }
+
+        [Fact]
         public void Range_SpinChangesTheValue_AndReportsItsLimits()
         {
             var ctrl = new RangeValueSetCtrl("7", "7", "-5", "50");

@@ -207,6 +207,15 @@ namespace DevComponents.Editors
             get { return (int)Maximum; }
             set { Maximum = value; }
         }
+
+        // NumericUpDown marks its own text write with ChangingText and clears the mark only when
+        // the text changes; a write of the text already shown would leave it set, and the user's
+        // next keystroke would be taken for the control's own write and ignored.
+        protected override void UpdateEditText()
+        {
+            base.UpdateEditText();
+            ChangingText = false;
+        }
     }
 
     /// <summary>An IPv4 address box: Value is the dotted address, or null when the text is none.</summary>
