@@ -32,13 +32,13 @@ namespace Main
         }
 
         /// <summary>
-        /// The dialog on the device's OTS rule (else "OCR&amp;END") and image size, its delegates
-        /// joined to <paramref name="device"/> and <paramref name="log"/>.
+        /// The dialog on the rule the device returns for OTS Get (else "OCR&amp;END") and its image
+        /// size, its delegates joined to <paramref name="device"/> and <paramref name="log"/>.
         /// </summary>
         public static MetaOcrSet CreateOcrDialog(InfoSystem device, Action<string> log)
         {
-            string rule = CommonUtils.GetTableResult(device.ConfigParameters.MTable, "OTS", "Value");
-            var dialog = new MetaOcrSet(rule.Length > 0 ? rule : "OCR&END", device.Name, "zh");
+            CommandResponse rule = device.SendCommand("OTS", CommandTypes.Get);
+            var dialog = new MetaOcrSet(rule.IsSuccess && rule.Value.Length > 0 ? rule.Value : "OCR&END", device.Name, "zh");
             dialog.SetImageSize(device.ImageSize.Width, device.ImageSize.Height);
             dialog.SendAndReceive = (string cmd, string value, string type, ref string answer) =>
             {

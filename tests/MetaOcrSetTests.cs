@@ -507,7 +507,7 @@ namespace Tests
                 var info = new InfoSystem(socket);
                 Assert.True(info.DeviceConnect());
                 string stored = info.SendCommand("OTS", "", CommandTypes.Get).Value;
-                string sent = "OCR&TTC2&TRC12;LTP0;TXS10;TXE500;TYS20;TYE400;CHC15;BGT11;CHC27;BGT20&TRC21;ANI1-10;ANA110;BGT10&END";
+                string sent = Rule2;
                 var log = new List<string>();
                 using (var d = MainForm.CreateOcrDialog(info, log.Add))
                 using (Answer(box => box.DialogResult = DialogResult.OK))
@@ -520,6 +520,8 @@ namespace Tests
                     Call(d, "RuleParse", "OCR&END");
                     Click(d, "ts_OCR_Query_Click");
                     Assert.Equal(sent, Rule(d));
+                    using (var again = MainForm.CreateOcrDialog(info, log.Add))
+                        Assert.Equal(sent, Rule(again));
 
                     Click(d, "ts_OCR_Image_Click");
                     Assert.Equal($"{info.ImageSize.Width},{info.ImageSize.Height}", F<Label>(d, "lab_ImageSize").Text);

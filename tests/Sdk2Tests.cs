@@ -216,14 +216,18 @@ namespace Tests
         }
 
         [Fact]
-        public void Download_sends_the_value_after_the_devices_ack()
+        public void Download_sends_the_value_after_the_devices_ack_and_Get_reads_a_long_value_back()
         {
-            var info = Lan();
-            string rule = info.SendCommand("OTS", CommandTypes.Get).Value;
-            var down = info.SendCommand("OTS", "OCR&TTC1&END", CommandTypes.Download);
-            Assert.Equal((1, true), (down.Result, down.IsSuccess));
-            Assert.Equal("OCR&TTC1&END", info.SendCommand("OTS", CommandTypes.Get).Value);
-            info.SendCommand("OTS", rule, CommandTypes.Download);
+            // two tasks with a character list (CDS): over 127 bytes, so Get's reply length is 82 hi lo
+            const string longRule = "OCR&TTC2&TRC12;LTP0;TXS10;TXE500;TYS20;TYE400;CHC15;BGT11;HEI110;HEA150;CDS1011,024,0314142;CHC27;BGT20&TRC21;LTP2;TOS5;TOY6;TOA0;ANI1-10;ANA110;BGT10&END";
+            foreach (var info in new[] { Lan(), Connected(new InfoSystem(Serial())) })
+            {
+                string rule = info.SendCommand("OTS", CommandTypes.Get).Value;
+                var down = info.SendCommand("OTS", longRule, CommandTypes.Download);
+                Assert.Equal((1, true), (down.Result, down.IsSuccess));
+                Assert.Equal(longRule, info.SendCommand("OTS", CommandTypes.Get).Value);
+                info.SendCommand("OTS", rule, CommandTypes.Download);
+            }
         }
 
         [Fact]

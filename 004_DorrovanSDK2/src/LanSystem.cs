@@ -416,7 +416,9 @@ namespace Dorrovan.SDK2
 
         /// <summary>
         /// Reads a reply of unknown length: it keeps reading while more bytes arrive within a short
-        /// quiet gap, stops after 30000 bytes, and decodes the bytes as GB2312.
+        /// quiet gap, stops after 30000 bytes, and decodes the bytes as GB2312, or one character
+        /// per byte when a length field of 0x81..0x83 follows the lead byte (a framed reply over 127
+        /// bytes), as CommandResponse reads it.
         /// </summary>
         public int GReadbytes(out string strAnswer)
         {
@@ -458,7 +460,7 @@ namespace Dorrovan.SDK2
                         break;
                 }
                 while (this.BytesToRead() > 0);
-                strAnswer = Encoding.GetEncoding("GB2312").GetString(data, 0, destinationIndex);
+                strAnswer = Encoding.GetEncoding(data[1] >= 0x81 && data[1] <= 0x83 ? "ISO-8859-1" : "GB2312").GetString(data, 0, destinationIndex);
                 return destinationIndex;
             }
             catch (TimeoutException ex)

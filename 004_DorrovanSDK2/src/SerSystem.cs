@@ -474,7 +474,8 @@ namespace Dorrovan.SDK2
         {
             // Returns -1 unless more than one byte is buffered within about 2 s. Otherwise it
             // reads until the port stays quiet, stops early past 40000 bytes, and decodes as
-            // GB2312.
+            // GB2312, or one character per byte when a length field of 0x81..0x83 follows the
+            // lead byte (a framed reply over 127 bytes), as CommandResponse reads it.
             strAnswer = string.Empty;
             Thread.Sleep(10);
             const int MAX_BUF = 4096 * 10;
@@ -534,7 +535,7 @@ namespace Dorrovan.SDK2
             }
             while (BytesToRead() > 0);
 
-            strAnswer = Encoding.GetEncoding("GB2312").GetString(buffer, 0, count);
+            strAnswer = Encoding.GetEncoding(buffer[1] >= 0x81 && buffer[1] <= 0x83 ? "ISO-8859-1" : "GB2312").GetString(buffer, 0, count);
             return 1;
         }
         /// <summary>
