@@ -10,12 +10,14 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Starts the device stand-in (stubs/device/device.py) once for the whole run, on a free TCP
-    /// port, UDP 4096 (where the SDKs send their search) and a pty for serial.
+    /// Starts the device stand-in (stubs/device/device.py) on a free TCP port, UDP 4096 (where the
+    /// SDKs send their search) and a pty for serial; it is started again only to change between
+    /// 004's firmware and the legacy one (--legacy) that 003 reads.
     /// </summary>
     public static class Device
     {
         private static Process process;
+        private static bool legacy;
         public static int Port { get; private set; }
         public static string Pty { get; private set; }
         public static string Folder { get; private set; }
@@ -29,17 +31,23 @@ namespace Tests
             return dir;
         }
 
-        public static void Start()
+        public static void Start(bool legacy = false)
         {
             if (process != null && !process.HasExited)
-                return;
+            {
+                if (Device.legacy == legacy)
+                    return;
+                process.Kill();
+                process.WaitForExit();
+            }
+            Device.legacy = legacy;
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             Folder = Path.Combine(Path.GetTempPath(), "device-" + Port);
             process = Process.Start(new ProcessStartInfo("python3",
-                $"-u \"{Path.Combine(Root, "stubs/device/device.py")}\" --port {Port} --pty --exit-with-parent --dir \"{Folder}\"")
+                $"-u \"{Path.Combine(Root, "stubs/device/device.py")}\" --port {Port} --pty --exit-with-parent --dir \"{Folder}\"" + (legacy ? " --legacy" : ""))
             {
                 UseShellExecute = false, RedirectStandardOutput = true
             });
@@ -53,9 +61,9 @@ namespace Tests
         }
 
         /// <summary>A socket connected to the stand-in.</summary>
-        public static Socket Connect()
+        public static Socket Connect(bool legacy = false)
         {
-            Start();
+            Start(legacy);
             var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             socket.Connect(IPAddress.Loopback, Port);
             return socket;

@@ -61,7 +61,7 @@ namespace Tests
         /// <summary>A connected InfoSystem on a new TCP link to the stand-in.</summary>
         private static InfoSystem Lan()
         {
-            var info = new InfoSystem(Device.Connect());
+            var info = new InfoSystem(Device.Connect(legacy: true));
             Assert.True(info.DeviceConnect(), info.m_Message);
             return info;
         }
@@ -69,7 +69,7 @@ namespace Tests
         /// <summary>A connected InfoSystem on the stand-in's pty at 115200.</summary>
         private static InfoSystem Serial(out SerialPort port)
         {
-            Device.Start();
+            Device.Start(legacy: true);
             port = new SerialPort(Device.Pty, 115200);
             port.Open();
             var info = new InfoSystem(port);
@@ -96,14 +96,14 @@ namespace Tests
         [Fact]
         public void DeviceConnect_over_a_socket_reads_the_config_and_listens_for_udp_pushes()
         {
-            var info = new InfoSystem(Device.Connect());
+            var info = new InfoSystem(Device.Connect(legacy: true));
             var udp = new List<string>();
             info.UdpMessageArrived += (s, e) => udp.Add(Encoding.UTF8.GetString(e.Message));
             Assert.True(info.DeviceConnect(), info.m_Message);
             Assert.Equal(ConnectionState.Connected, info.State);
             Assert.Equal(DeviceNames.FV300, info.DeviceN);
             Assert.Equal(new Size(640, 480), info.ImageSize);
-            Assert.Equal("FW20261201", info.EquipmentVersionInfos.FirmwareVersion);
+            Assert.Equal(("FW20261201", "FV300A2612001"), (info.EquipmentVersionInfos.FirmwareVersion, info.EquipmentVersionInfos.EquipmentSerialNumber));
             Assert.Equal(new[] { "Default", "Line2" }, info.ConfigParameters.SetNames.Values);
             Assert.Contains(udp, m => m.StartsWith("udp listen on:"));
             info.DeviceDisConnect();
@@ -112,16 +112,16 @@ namespace Tests
         [Fact]
         public void DeviceConnect_over_a_TcpClient_and_a_serial_port()
         {
-            Device.Start();
+            Device.Start(legacy: true);
             var client = new TcpClient("127.0.0.1", Device.Port);
             var info = new InfoSystem(client);
             Assert.True(info.DeviceConnect(), info.m_Message);
-            Assert.Equal("Reader-1", info.ShowName);
+            Assert.Equal(("Reader-1", "FV300A2612001"), (info.ShowName, info.EquipmentVersionInfos.EquipmentSerialNumber));
             info.DeviceDisConnect();
             client.Close();
             var serial = Serial(out var port);
             Assert.Equal(115200, serial.ConnectParameters.BaudRate);
-            Assert.Equal(("FV300", 8), (serial.Name, serial.ConnectParameters.DataBits));
+            Assert.Equal(("FV300", 8, "FV300A2612001"), (serial.Name, serial.ConnectParameters.DataBits, serial.EquipmentVersionInfos.EquipmentSerialNumber));
             port.Close();
         }
 
@@ -153,7 +153,7 @@ namespace Tests
         [Fact]
         public void ReadDeviceSn_returns_the_serial_number_over_lan_and_serial()
         {
-            var info = new InfoSystem(Device.Connect());
+            var info = new InfoSystem(Device.Connect(legacy: true));
             Assert.Equal("FV300A2612001", info.ReadDeviceSn());
             Assert.Equal(DeviceNames.FV300, info.DeviceN);
             var port = new SerialPort(Device.Pty, 115200);
@@ -271,7 +271,7 @@ namespace Tests
         [Fact]
         public void SendTriggerON_pushes_the_decoded_picture_by_udp()
         {
-            var info = new InfoSystem(Device.Connect());
+            var info = new InfoSystem(Device.Connect(legacy: true));
             var messages = new List<ResponseArrivedEventArgs>();
             var got = new ManualResetEventSlim();
             info.UdpMessageArrived += (s, e) => { lock (messages) messages.Add(e); if (e.Type == ResponseType.Message && e.StreamData.Length > 0) got.Set(); };
@@ -321,7 +321,7 @@ namespace Tests
         [Fact]
         public void DeviceDiscover_finds_the_device_and_sets_its_address()
         {
-            Device.Start();
+            Device.Start(legacy: true);
             var discover = new DeviceDiscover(IPAddress.Loopback);
             Assert.Contains(new IPEndPoint(IPAddress.Loopback, 4096), discover.Search(800, 200, false));
             discover.SetTempIpByUdp("", "127.0.0.2", "255.255.0.0");

@@ -4,9 +4,10 @@
 A plain program that keeps one device's state (its configuration table, serial number, set
 names, stored values, a picture it makes up from its image size, files it is sent) and answers
 both SDKs from that state: 003's legacy frames (no length byte) and 004's frames with a length
-byte, each answered in the framing of the SDK that asked.
+byte, each answered in the framing of the SDK that asked. Get frames look alike in both, so with
+--legacy it answers every Get plain (06 value 0D), as the firmware that 003 reads does.
 
-    python3 stubs/device/device.py [--port 4096] [--udp-port 4096] [--pty] [--dir FOLDER]
+    python3 stubs/device/device.py [--port 4096] [--udp-port 4096] [--pty] [--legacy] [--dir FOLDER]
 
 It listens on 127.0.0.1 only: TCP --port (any number of clients, a thread each), the UDP device
 search on --udp-port, and with --pty a pseudo terminal that serves the same device as a serial
@@ -91,8 +92,9 @@ def framed_answer(ok, letter, payload):
 class Device:
     """The device's state, shared by every connection."""
 
-    def __init__(self, folder):
+    def __init__(self, folder, legacy=False):
         self.folder = folder
+        self.legacy = legacy     # --legacy: every Get is answered plain
         os.makedirs(folder, exist_ok=True)
         self.lock = threading.RLock()
         self.rows = [dict(zip(COLUMNS, [v.encode("gb2312") for v in row] + [b"", b""]))
@@ -377,8 +379,8 @@ class Session:
             self.send(data)
 
     def answer(self, ok, letter, payload, legacy_payload=None):
-        """A reply in the framing of the SDK that asked."""
-        if self.legacy:
+        """A reply in the framing of the SDK that asked (a Get plain with --legacy)."""
+        if self.legacy or (letter == b"G" and self.device.legacy):
             lead = bytes([ACK if ok else NAK])
             self.reply(lead + (payload if legacy_payload is None else legacy_payload) + b"\r")
         else:
@@ -476,7 +478,7 @@ class Session:
         elif body == b"SNH":
             # The same frame is answered plain in ReadDeviceSn (after an INFTYP read) and framed
             # in 004's DeviceConnect (after SFL); 003's DeviceConnect sends it after SFL too and
-            # can't be told apart from 004 there, so it gets the framed form (see device.md).
+            # can't be told apart from 004 there: it gets the plain form with --legacy.
             if self.legacy or self.last == b"RINFTYP":
                 self.reply(b"\x06" + dev.sn + b"\r")
             else:
@@ -754,12 +756,14 @@ def main():
     parser.add_argument("--port", type=int, default=4096, help="TCP port (default 4096)")
     parser.add_argument("--udp-port", type=int, default=4096, help="UDP search port (default 4096)")
     parser.add_argument("--pty", action="store_true", help="also serve the device on a pty")
+    parser.add_argument("--legacy", action="store_true",
+                        help="answer Get requests plain, as the firmware that 003 reads does")
     parser.add_argument("--exit-with-parent", action="store_true",
                         help="stop when the program that started it is gone (the tests use it)")
     parser.add_argument("--dir", default=os.path.join(tempfile.gettempdir(), "device-files"),
                         help="where uploads and files go (default <temp>/device-files)")
     args = parser.parse_args()
-    device = Device(os.path.abspath(args.dir))
+    device = Device(os.path.abspath(args.dir), args.legacy)
     threads = []
     if args.pty:
         master, slave = os.openpty()
