@@ -40,6 +40,8 @@ namespace Tests
                 process.Kill();
                 process.WaitForExit();
             }
+            if (process == null) // once: it stops whichever stand-in runs at exit
+                AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { process.Kill(); } catch { } };
             Device.legacy = legacy;
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -51,7 +53,6 @@ namespace Tests
             {
                 UseShellExecute = false, RedirectStandardOutput = true
             });
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { process.Kill(); } catch { } };
             string line;
             while ((line = process.StandardOutput.ReadLine()) != null && !line.StartsWith("listening"))
                 if (line.StartsWith("pty "))
