@@ -348,7 +348,7 @@ namespace MetaOCRSet
             }
             ImageCount = imageStreamList.Count;
             //由于删除的情况特殊，放到这里来调整
-            if (CurrentImageIndex < ImageCount - 1)
+            if (CurrentImageIndex > ImageCount - 1)
             {
                 CurrentImageIndex = ImageCount - 1;
             }
@@ -874,14 +874,16 @@ namespace MetaOCRSet
         {
 
             // A fresh bitmap is drawn on every move, so only the current dashed frame is shown and
-            // earlier frames are cleared.
+            // earlier frames are cleared; the previous one is disposed.
             Bitmap bmp = new Bitmap(thisBox.Width, thisBox.Height);
             Graphics drh = Graphics.FromImage(bmp);
             Pen p = new Pen(color, 2);
             if (!bSolid)
                 p.DashStyle = DashStyle.Dash;
             drh.DrawRectangle(p, rect);
+            Image old = thisBox.Image;
             thisBox.Image = bmp;
+            old?.Dispose();
             p.Dispose();
             drh.Dispose();
         }
