@@ -116,6 +116,10 @@ namespace Tests
             Part<ButtonX>(ctrl).PerformClick();
             Assert.Equal(new[] { "0x434445" }, changes);
             Assert.Equal("CDE", ctrl.ActualValue(ctrl.Value));
+            box.Text = "44546";
+            Part<ButtonX>(ctrl).PerformClick();
+            Assert.Equal("0x044546", ctrl.Value);
+            Assert.Equal("\u0004EF", ctrl.ActualValue(ctrl.Value));
             Assert.Equal("NULL", ctrl.MeaningOfValue(""));
             box.Text = "A";
             Part<ButtonX>(ctrl).PerformClick();

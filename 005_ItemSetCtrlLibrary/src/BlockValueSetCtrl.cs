@@ -53,7 +53,7 @@ namespace ItemSetCtrlLibrary
         
         private void button1_Click(object sender, EventArgs e)
         {
-            this.Value = textBox1.Text;
+            this.Value = textBox1.Text.Trim();
             // The button stays disabled until the next edit runs the check again.
             button1.Enabled = false;
         }

@@ -90,9 +90,9 @@ namespace ItemSetCtrlLibrary
                 MessageBox.Show("Format Error,Not Hex String");
                 return;
             }
-            if (s.Length == 1)
+            if (s.Length % 2 == 1)
             {
-                // Example: "A" is stored as "0x0A".
+                // Example: "A" is stored as "0x0A", and "ABC" as "0x0ABC".
                 s = "0" + s;
             }
             Value = "0x" + s;
@@ -104,7 +104,7 @@ namespace ItemSetCtrlLibrary
         private void textBox1_TextChanged(object sender, EventArgs e)
         {
             string s = textBox1.Text.Trim();
-            // n bytes allow 2n-1 to 2n digits, since a single digit gets a leading 0. Example: min
+            // n bytes allow 2n-1 to 2n digits, since an odd count gets a leading 0. Example: min
             // 1 and max 4 accept 1 to 8 digits. Empty text only gets past this check when min is
             // 0.
             if ((minValue != 0 && s.Length < minValue * 2 - 1) || s.Length > maxValue * 2)
@@ -125,7 +125,7 @@ namespace ItemSetCtrlLibrary
                 ValueTipMsg = "Format Error,Not Hex String";
                 return;
             }
-            if (s.Length == 1)
+            if (s.Length % 2 == 1)
             {
                 s = "0" + s;
             }

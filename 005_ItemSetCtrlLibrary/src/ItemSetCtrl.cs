@@ -309,7 +309,7 @@ namespace ItemSetCtrlLibrary
             using (Brush bk = new System.Drawing.SolidBrush(tt.ForeColor))
             {
                 // The text is centered on one line, with no wrapping or trimming.
-                StringFormat stringFormat = new StringFormat();
+                using StringFormat stringFormat = new StringFormat();
                 stringFormat.Alignment = StringAlignment.Center;
                 stringFormat.LineAlignment = StringAlignment.Center;
                 stringFormat.FormatFlags = StringFormatFlags.NoWrap;
