@@ -117,7 +117,8 @@ namespace Tests
                     Item(Ops(Receive(300)), Is(ConditionType.ReceiveResult, false)), // nothing came
                     Item(Ops(Send("1G")), Is(ConditionType.SendResult, false)),
                     Item(Ops(Close(), Send("11"), Receive()), Is(ConditionType.SendResult, false), Is(ConditionType.ReceiveResult, false)),
-                    Item(Ops(Connect("127.0.0.1")), Is(ConditionType.TcpStatus, false)),
+                    // a failed reconnect leaves the link closed, also when it was open
+                    Item(Ops(Connect(), Connect("127.0.0.1")), Is(ConditionType.TcpStatus, false)),
                     Item(Ops(Op(OperateType.Wait, 0), Op(OperateType.Wait, 20000), Op(OperateType.None), Op((OperateType)99))));
                 Assert.Equal(Enumerable.Repeat(2, 8), run.Results);
                 Assert.Contains("等待时间值20000范围不正确", run.Log);
@@ -149,14 +150,20 @@ namespace Tests
         {
             File.WriteAllBytes("Script/up.bmp", new byte[] { 1, 2, 3 });
             File.WriteAllBytes("Rom/fw.bin", Enumerable.Range(0, 3000).Select(i => (byte)i).ToArray());
+            var dropping = new TcpListener(IPAddress.Loopback, 0); // a device that drops the link at once
+            dropping.Start();
+            dropping.BeginAcceptSocket(r => dropping.EndAcceptSocket(r).Close(), null);
             var run = RunItems(
                 Item(Ops(Connect(), Special(14)), Is(ConditionType.SpecialOperateResult)),
                 Item(Ops(Special(1, "AUTO01 414243")), Is(ConditionType.SpecialOperateResult)),
                 Item(Ops(Special(1, "AUTO01  414243")), Is(ConditionType.SpecialOperateResult, false)),
                 Item(Ops(Special(2, "up.bmp")), Is(ConditionType.SpecialOperateResult)),
                 Item(Ops(Special(3, "fw.bin")), Is(ConditionType.SpecialOperateResult)),
-                Item(Ops(Special(99)), Is(ConditionType.SpecialOperateResult, false)));
-            Assert.Equal(Enumerable.Repeat(2, 6), run.Results);
+                Item(Ops(Special(99)), Is(ConditionType.SpecialOperateResult, false)),
+                Item(Ops(Connect("127.0.0.1:" + ((IPEndPoint)dropping.LocalEndpoint).Port), Op(OperateType.Wait, 100), Special(2, "up.bmp"),
+                    Special(2, "up.bmp")), Is(ConditionType.SpecialOperateResult, false)));
+            dropping.Stop();
+            Assert.Equal(Enumerable.Repeat(2, 7), run.Results);
             Assert.Equal("ABC", File.ReadAllText(Path.Combine(Device.Folder, "AUTO01")));
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(Device.Folder, "DM0.bmp")));
             Assert.Equal(File.ReadAllBytes("Rom/fw.bin"), File.ReadAllBytes(Path.Combine(Device.Folder, "fw.bin")));

@@ -89,7 +89,7 @@ namespace LanlaRa
 
        /// <summary>
        /// Raised by InfoSystem, possibly on a thread other than the test thread, while imageQueue
-       /// is also used by the test thread. Image and decode failures are logged and swallowed so
+       /// is also used by the test thread; both lock it. Image and decode failures are logged and swallowed so
        /// that one bad response does not end the handler. RAW has no such guard.
        /// </summary>
        private void _infoSystem_ResponseArrived(object sender, ResponseArrivedEventArgs e)
@@ -529,7 +529,7 @@ namespace LanlaRa
                     {
                         string savename = Environment.CurrentDirectory + "/Script/" + operate.SpecialOperateParameter.Replace("{#}", count.ToString());
                         count++;
-                        FileHelper.StreamToFile(imageQueue.Dequeue(), savename);
+                        lock (imageQueue) FileHelper.StreamToFile(imageQueue.Dequeue(), savename);
                     }
                     return new Result(true, string.Format("{0}成功保存{1}张原图", message, count));
                 }
@@ -572,7 +572,7 @@ namespace LanlaRa
                   string savename = Environment.CurrentDirectory + "/Script/" + operate.SpecialOperateParameter.Replace("{#}", "0");
                   if ( imageQueue.Count > 0)
                   {
-                      FileHelper.StreamToFile(imageQueue.Dequeue(), savename);
+                      lock (imageQueue) FileHelper.StreamToFile(imageQueue.Dequeue(), savename);
                       return new Result(true, message + "成功");
                   }
                   else
@@ -733,8 +733,15 @@ namespace LanlaRa
             }
             string savename=Environment.CurrentDirectory + "/Script/" + operate.SpecialOperateParameter;
             // Raw bytes are written to the socket before the SDK image download starts, followed
-            // by the serial wait.
-            TcpClient1.Send(new byte[] {0x02, 0x44, 0x0D, 0x44, 0x43, 0x50, 0x03 });
+            // by the serial wait. A link the device has dropped fails the operate.
+            try
+            {
+                TcpClient1.Send(new byte[] {0x02, 0x44, 0x0D, 0x44, 0x43, 0x50, 0x03 });
+            }
+            catch (SocketException ex)
+            {
+                return new Result(false, message + ex.Message);
+            }
             Thread.Sleep(serialPortWaitTime);
             
             if (_infoSystem.ImageDown(savename, "DM0.bmp") == 1)
@@ -785,6 +792,7 @@ namespace LanlaRa
                     if (TcpClient1!=null && TcpClient1.Connected)
                     {
                         TcpClient1.Close();
+                        _isTcpConnect = false;
                     }
                     // A fresh socket is needed because a closed Socket cannot reconnect.
                     // SetTcpConnect then rebinds InfoSystem to it.
@@ -1076,6 +1084,7 @@ namespace LanlaRa
         private void AddImage2Buffer(MemoryStream memoryStream)
         {
             // Keeps at most 20 images by dropping the oldest first.
+            lock (imageQueue)
             if (imageQueue.Count>=20)
             {
                 imageQueue.Dequeue();
