@@ -6,8 +6,10 @@ using System.IO.Ports;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Dorrovan.SDK;
 using Xunit;
 
@@ -56,6 +58,108 @@ namespace Tests
             Assert.True(CommonUtils.IsBytesInIndex(bytes, 3, Bytes("RAW")));
             Assert.False(CommonUtils.IsBytesInIndex(bytes, 2, Bytes("RAW")));
             Assert.False(CommonUtils.IsBytesInIndex(bytes, 4, Bytes("RAW")));
+        }
+
+        /// <summary>
+        /// Answers each request frame (up to its ETX) with the parts answer gives, 100 ms apart, until
+        /// the link closes.
+        /// </summary>
+        private static void Serve(Func<byte[], int> read, Action<byte[]> write, Func<string, string[]> answer)
+        {
+            var frame = "";
+            var one = new byte[1];
+            try
+            {
+                while (read(one) == 1)
+                {
+                    frame += (char)one[0];
+                    if (one[0] != 3)
+                        continue;
+                    foreach (var part in answer(frame))
+                    {
+                        write(Bytes(part));
+                        Thread.Sleep(100);
+                    }
+                    frame = "";
+                }
+            }
+            catch (SocketException)
+            {
+            }
+        }
+
+        /// <summary>A socket to a peer on loopback that answers as Serve does.</summary>
+        private static Socket Peer(Func<string, string[]> answer)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                using (var server = listener.AcceptSocket())
+                {
+                    listener.Stop();
+                    Serve(server.Receive, b => server.Send(b), answer);
+                }
+            }) { IsBackground = true }.Start();
+            var client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            client.Connect((IPEndPoint)listener.LocalEndpoint);
+            return client;
+        }
+
+        [DllImport("libc")] private static extern int posix_openpt(int flags);
+        [DllImport("libc")] private static extern int grantpt(int fd);
+        [DllImport("libc")] private static extern int unlockpt(int fd);
+        [DllImport("libc")] private static extern IntPtr ptsname(int fd);
+        [DllImport("libc")] private static extern IntPtr read(int fd, byte[] buffer, IntPtr count);
+        [DllImport("libc")] private static extern IntPtr write(int fd, byte[] buffer, IntPtr count);
+        [DllImport("libc")] private static extern int close(int fd);
+
+        /// <summary>A serial port on a new pty whose other end answers as Serve does.</summary>
+        private static SerialPort PtyPeer(Func<string, string[]> answer)
+        {
+            int master = posix_openpt(0x102); // O_RDWR | O_NOCTTY
+            grantpt(master);
+            unlockpt(master);
+            var port = new SerialPort(Marshal.PtrToStringAnsi(ptsname(master)), 115200);
+            port.Open();
+            new Thread(() =>
+            {
+                Serve(b => (int)read(master, b, (IntPtr)b.Length), b => write(master, b, (IntPtr)b.Length), answer);
+                close(master);
+            }) { IsBackground = true }.Start();
+            return port;
+        }
+
+        /// <summary>GetLastFalImages of an FV30 that answers the FAL request with these parts, over a pty or a socket.</summary>
+        private static ImageResponse FailImages(bool serial, string[] parts)
+        {
+            Func<string, string[]> answer = frame => frame.EndsWith("FAL\x03") ? parts : new string[0];
+            var port = serial ? PtyPeer(answer) : null;
+            var socket = serial ? null : Peer(answer);
+            var info = serial ? new InfoSystem(port) : new InfoSystem(socket);
+            info.State = ConnectionState.Connected;
+            info.DeviceN = DeviceNames.FV30;
+            var images = info.GetLastFalImages();
+            port?.Close();
+            socket?.Close();
+            return images;
+        }
+
+        [Fact]
+        public void GetLastFalImages_takes_a_count_in_parts_and_fails_when_the_camera_stops_partway()
+        {
+            string image = "00040002" + new string('p', 8) + new string('i', 512);
+            var replies = new[]
+            {
+                new[] { "\x06N", "O01" + image + "\r" },        // "NO" and the count in two parts
+                new[] { "\x06NO01", "0004" },                    // half an image header, then nothing
+                new[] { "\x06NO01" + image.Substring(0, 116) }, // 100 of the 512 info bytes, then nothing
+            };
+            var runs = replies.SelectMany(parts => new[] { true, false }.Select(serial =>
+                Task.Factory.StartNew(() => FailImages(serial, parts), TaskCreationOptions.LongRunning))).ToArray();
+            Task.WaitAll(runs, 20000);
+            Assert.Equal("1 1 -1 -1 -1 -1", string.Join(" ", runs.Select(r => r.IsCompleted ? r.Result.Result.ToString() : "hangs")));
+            Assert.Equal((4, 4), (runs[0].Result.FailImageList[0].Width, runs[1].Result.FailImageList[0].Width));
         }
 
         /// <summary>A connected InfoSystem on a new TCP link to the stand-in.</summary>

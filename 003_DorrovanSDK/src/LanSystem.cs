@@ -535,21 +535,35 @@ namespace Dorrovan.SDK
                 if (data1[0] == 6)
                 {
                     data1 = new byte[4];
-                    int num2 = this.Readbytes(data1, 500);
+                    // "NO" and the count may arrive in parts; each part is waited for up to 500 ms.
+                    int num2 = 0;
+                    while (num2 < data1.Length)
+                    {
+                        int read = this.Readbytes(data1, num2, data1.Length - num2, 500);
+                        if (read <= 0)
+                            return -1;
+                        num2 += read;
+                    }
                     if (data1[0] == 78 && data1[1] == 79)
                     {
                         int result;
                         if (int.TryParse(Encoding.ASCII.GetString(data1).Substring(2, 2), out result))
                         {
                             count = result;
+                            int waits = 0;
                             while (failImages.Count < count)
                             {
-                                // Waits with no time limit until a full 8-byte header is
-                                // available.
+                                // Waits up to 1000 polls at 5 ms, about 5 s, until a full 8-byte
+                                // header is available.
                                 if (this.BytesToRead() < 8)
+                                {
+                                    if (++waits == 1000)
+                                        return -1;
                                     Thread.Sleep(5);
+                                }
                                 else
                                 {
+                                    waits = 0;
                                     data1 = new byte[8];
                                     int num3 = this.Readbytes(data1, 500);
                                     string s = Encoding.ASCII.GetString(data1);
@@ -591,9 +605,15 @@ namespace Dorrovan.SDK
                                     byte[] para = new byte[512];
                                     int num7 = 0;
                                     // Keeps reading until all 512 parameter bytes have arrived,
-                                    // since a single read can return fewer.
+                                    // since a single read can return fewer; a failed read (-2)
+                                    // ends the batch.
                                     while (num7 < 512)
-                                        num7 += this.Readbytes(para, num7, para.Length - num7, -1);
+                                    {
+                                        int read = this.Readbytes(para, num7, para.Length - num7, -1);
+                                        if (read <= 0)
+                                            return -1;
+                                        num7 += read;
+                                    }
                                     failImages.Add(new FailImage(num4, num5, imagestream, para));
                                 }
                             }

@@ -966,7 +966,15 @@ namespace Dorrovan.SDK
                 {
                     //读取"NO"
                     array1 = new byte[4];
-                    length = Readbytes(array1, 500);
+                    // "NO" and the count may arrive in parts; each part is waited for up to 500 ms.
+                    length = 0;
+                    while (length < array1.Length)
+                    {
+                        int read = Readbytes(array1, length, array1.Length - length, 500);
+                        if (read <= 0)
+                            return -1;
+                        length += read;
+                    }
 
                     if (array1[0] == 'N' && array1[1] == 'O')
                     {
@@ -978,14 +986,19 @@ namespace Dorrovan.SDK
                         if (int.TryParse(Encoding.ASCII.GetString(array1).Substring(2, 2), out nCount))
                         {
                             count = nCount;
+                            int waits = 0;
                             while (failImages.Count < count)
                             {
                                 //等待图像开始
                                 if (BytesToRead() < 8)
                                 {
+                                    // Up to 1000 polls at 5 ms, about 5 s, for each image header.
+                                    if (++waits == 1000)
+                                        return -1;
                                     System.Threading.Thread.Sleep(5);
                                     continue;
                                 }
+                                waits = 0;
                                 array1 = new byte[8];
                                 length = Readbytes(array1, 500);
                                 string strImageDimensions = Encoding.ASCII.GetString(array1);
@@ -1040,7 +1053,13 @@ namespace Dorrovan.SDK
                                 byte[] info = new byte[512];
                                 int location = 0;
                                 while (location < 512)
-                                    location += Readbytes(info, location, info.Length - location, -1);
+                                {
+                                    // A failed read (-2) ends the batch instead of moving location back.
+                                    int read = Readbytes(info, location, info.Length - location, -1);
+                                    if (read <= 0)
+                                        return -1;
+                                    location += read;
+                                }
                                 failImages.Add(new FailImage(width, height, imagestream, info));
                             }
 
