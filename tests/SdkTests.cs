@@ -130,6 +130,18 @@ namespace Tests
             return port;
         }
 
+        [Fact]
+        public void DeviceConnect_fails_on_a_config_reply_it_cannot_read()
+        {
+            // A short error reply, and a table whose row is shorter than its header.
+            foreach (var config in new[] { "ERR", "Tag,FullTag,FullTagCh,Value,ValueRange,CmdType,ValueRefKey,Set_Get,Group,Unit,DefaultValue\r\nINF,INFTYP" })
+            {
+                var info = new InfoSystem(Peer(frame => frame.EndsWith("SFL\x03") ? new[] { "\x06" + config + "\r" } : new string[0]));
+                Assert.False(info.DeviceConnect());
+                Assert.Equal(ConnectionState.Disconnected, info.State);
+            }
+        }
+
         /// <summary>GetLastFalImages of an FV30 that answers the FAL request with these parts, over a pty or a socket.</summary>
         private static ImageResponse FailImages(bool serial, string[] parts)
         {

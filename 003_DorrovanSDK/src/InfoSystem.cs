@@ -2333,6 +2333,8 @@ namespace Dorrovan.SDK
                     return false;
                 }
             }
+            else
+                return false;
 
             // The timestamp is updated only on success, so a failure is retried on the next call
             // without the cache delay.
@@ -3180,7 +3182,7 @@ namespace Dorrovan.SDK
         {
             // "Tag" is looked for only in the first 12 chars. If found after position 0, the
             // preceding header is cut off and the format is marked as version 2.
-            int index = answer.IndexOf("Tag", 0, 12);
+            int index = answer.IndexOf("Tag", 0, Math.Min(12, answer.Length));
             string normalStr, ot;
             if (index > 0)//第一行不是tag时去掉
             {
