@@ -142,6 +142,21 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void A_window_change_keeps_the_image_size_when_the_device_refuses_a_window_read()
+        {
+            // The combined tags with DECWVL refused, and the single tags with DECWDB refused.
+            foreach (var refused in new[] { new[] { "DECWVL" }, new[] { "DECWHL", "DECWDB" } })
+            {
+                var info = new InfoSystem(Peer(frame => frame[1] == 'M' ? new[] { "\x06\r" }
+                    : refused.Any(frame.Contains) ? new[] { "\x15\r" }
+                    : new[] { "\x06" + frame.Substring(3, 6) + (frame.Contains("DECWDE") ? "\x7f\x7f\x7f\x7f\x7f\x7f\x7f" + "1" : "00000639") + "\r" }))
+                { State = ConnectionState.Connected, DeviceN = DeviceNames.FV300, ImageSize = new Size(640, 480) };
+                Assert.Equal("06", info.SendCommand("DECWDE", "1", CommendTypes.Menu).Value);
+                Assert.Equal(new Size(640, 480), info.ImageSize);
+            }
+        }
+
         /// <summary>GetLastFalImages of an FV30 that answers the FAL request with these parts, over a pty or a socket.</summary>
         private static ImageResponse FailImages(bool serial, string[] parts)
         {

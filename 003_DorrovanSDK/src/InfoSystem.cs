@@ -3116,7 +3116,8 @@ namespace Dorrovan.SDK
                                 {
                                     // A window change re-reads the window from the device rather
                                     // than trusting the value just written. The combined tags are
-                                    // tried first, then the 4 single tags.
+                                    // tried first, then the 4 single tags; a failed read leaves
+                                    // ImageSize as it was.
                                     var responses1 = SendCommand("DECWDE", CommendTypes.Read);
                                     if (responses1.Result > 0 && responses1.Value == "1")
                                     {
@@ -3125,6 +3126,8 @@ namespace Dorrovan.SDK
                                         if (responseHL.Result > 0)
                                         {
                                             CommendResponse responseVL = SendCommand("DECWVL", CommendTypes.Read);
+                                            if (responseVL.Result <= 0)
+                                                return;
                                             tagValues[0] = responseVL.Value.Substring(0, 4);
                                             tagValues[1] = responseVL.Value.Substring(4, 4);
                                             tagValues[2] = responseHL.Value.Substring(0, 4);
@@ -3137,7 +3140,7 @@ namespace Dorrovan.SDK
                                             {
                                                 var responseGet = SendCommand(tags[index], CommendTypes.Read);
                                                 if (responseGet.Result <= 0)
-                                                    break;
+                                                    return;
                                                 tagValues[index] = responseGet.Value;
                                             }
                                         }
