@@ -282,6 +282,21 @@ namespace Tests
         }
 
         [Fact]
+        public void DeviceConnect_keeps_seven_data_bits_under_even_parity()
+        {
+            var info = Lan();
+            Assert.Equal("06", info.SendCommand("TRAPAR", "2", CommendTypes.Menu).Value);
+            Assert.Equal("06", info.SendCommand("TRAD&S", "0", CommendTypes.Menu).Value);
+            info.DeviceDisConnect();
+            var other = Lan();
+            var read = (other.ConnectParameters.DataBits, other.ConnectParameters.StopBits, other.ConnectParameters.Parity);
+            other.SendCommand("TRAD&S", "2", CommendTypes.Menu);
+            other.SendCommand("TRAPAR", "0", CommendTypes.Menu);
+            other.DeviceDisConnect();
+            Assert.Equal((7, StopBits.One, Parity.Even), read);
+        }
+
+        [Fact]
         public void ReadDeviceSn_returns_the_serial_number_over_lan_and_serial()
         {
             var info = new InfoSystem(Device.Connect(legacy: true));

@@ -2322,8 +2322,8 @@ namespace Dorrovan.SDK
                     else
                         return false;
                     ParameterParse("TRABAD", CommonUtils.GetTableResult(tptable, "TRABAD", "Value"));
-                    ParameterParse("TRAD&S", CommonUtils.GetTableResult(tptable, "TRAD&S", "Value"));
                     ParameterParse("TRAPAR", CommonUtils.GetTableResult(tptable, "TRAPAR", "Value"));
+                    ParameterParse("TRAD&S", CommonUtils.GetTableResult(tptable, "TRAD&S", "Value"));
                     ConnectParameters.IP = CommonUtils.GetTableResult(tptable, "TRAIPA", "Value");
                     ConnectParameters.Mask = CommonUtils.GetTableResult(tptable, "TRAMSK", "Value");
                 }
@@ -3032,8 +3032,7 @@ namespace Dorrovan.SDK
                     dataBits = 0;
                     stopBits = StopBits.One;
                     // When parity is None the frame is forced to 8N1 whatever the value is. TRAPAR
-                    // below does the same, so the order TRABAD, TRAD&S, TRAPAR in UpdateConfig
-                    // makes the final parity win.
+                    // below does the same, so UpdateConfig parses TRAPAR before TRAD&S.
                     if (ConnectParameters.Parity == Parity.None)
                     {
                         ConnectParameters.DataBits = 8;
