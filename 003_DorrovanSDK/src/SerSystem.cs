@@ -781,6 +781,7 @@ namespace Dorrovan.SDK
                     {
                         _serialPort.Read(answer, readlen, onceReadLen);
                         readlen = readlen + onceReadLen;
+                        lastintervalreadnull = 10;
                         if (readlen == answerlen) return readlen;
                         // An empty endtag skips the check, so the read ends on a full buffer or on
                         // silence.
@@ -797,7 +798,6 @@ namespace Dorrovan.SDK
                                 }
                                 return readlen;
                             }
-                            lastintervalreadnull = 10;
                         }
                     }
                     else
