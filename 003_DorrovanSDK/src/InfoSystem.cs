@@ -1282,9 +1282,7 @@ namespace Dorrovan.SDK
                             var temp = DateTime.Now;   //计算取图速度
                             var spantime = temp.Subtract(dt1);
                             double imageSpeed = 0;
-                            // Only the millisecond part (0..999) of the interval is stored.
-                            // Intervals of 1 s or more wrap around and overstate the speed.
-                            speedsarray[speedindex] = spantime.Milliseconds;
+                            speedsarray[speedindex] = (int)spantime.TotalMilliseconds;
                             if (speedindex < 4)
                                 speedindex++;
                             else
@@ -1599,7 +1597,7 @@ namespace Dorrovan.SDK
                                     var temp = DateTime.Now;   //计算取图速度
                                     var spantime = temp.Subtract(dt1);
                                     double imageSpeed = 0;
-                                    speedsarray[speedindex] = spantime.Milliseconds;
+                                    speedsarray[speedindex] = (int)spantime.TotalMilliseconds;
                                     if (speedindex < 4)
                                         speedindex++;
                                     else
@@ -1658,10 +1656,7 @@ namespace Dorrovan.SDK
                                 break;
                             }
                         case "MSG":
-                            // The whole buffer is written, not receiveBytes. A short read would
-                            // append stale zero bytes, and the length check below would then drop
-                            // the message.
-                            memoryStream2.Write(sensorData1, 0, sensorData1.Length);
+                            memoryStream2.Write(sensorData1, 0, receiveBytes);
                             if (memoryStream2.Length < dataLengthAll)
                                 continue;
                             else
@@ -1989,7 +1984,7 @@ namespace Dorrovan.SDK
                                     var temp = DateTime.Now;   //计算取图速度
                                     var spantime = temp.Subtract(dt1);
                                     double imageSpeed = 0;
-                                    speedsarray[speedindex] = spantime.Milliseconds;
+                                    speedsarray[speedindex] = (int)spantime.TotalMilliseconds;
                                     if (speedindex < 4)
                                         speedindex++;
                                     else
@@ -2063,7 +2058,7 @@ namespace Dorrovan.SDK
                                 break;
                             }
                         case "MSG":
-                            memoryStream2.Write(sensorData1, 0, sensorData1.Length);
+                            memoryStream2.Write(sensorData1, 0, receiveBytes);
                             if (memoryStream2.Length < dataLengthAll)
                                 continue;
                             else
@@ -3241,7 +3236,7 @@ namespace Dorrovan.SDK
                         // The first line "sizeNNNN" gives the expected total name length. Every
                         // later "s#" line is a set name keyed by its line index.
                         if (currLineStr.Length == 8 && currLineStr.StartsWith("size"))
-                            length = int.Parse(currLineStr.Substring(4, 4));
+                            int.TryParse(currLineStr.Substring(4, 4), out length);
                     }
                     if (k > 0 && currLineStr.Length > 2 && currLineStr.StartsWith("s#"))
                         setNamesList.Add(k, currLineStr.Substring(2));
