@@ -7,10 +7,12 @@ using System.IO.Ports;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Dorrovan.SDK2;
+using Microsoft.Win32.SafeHandles;
 using Xunit;
 using ConnectionState = Dorrovan.SDK2.ConnectionState;
 
@@ -72,6 +74,37 @@ namespace Tests
             var client = Keep(new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp));
             client.Connect((IPEndPoint)listener.LocalEndpoint);
             return client;
+        }
+
+        [DllImport("libc")] private static extern int posix_openpt(int flags);
+        [DllImport("libc")] private static extern int grantpt(int fd);
+        [DllImport("libc")] private static extern int unlockpt(int fd);
+        [DllImport("libc")] private static extern IntPtr ptsname(int fd);
+        [DllImport("libc")] private static extern IntPtr read(int fd, byte[] buffer, IntPtr count);
+        [DllImport("libc")] private static extern IntPtr write(int fd, byte[] buffer, IntPtr count);
+
+        /// <summary>
+        /// A serial port on a pty of its own, whose other end answers the first request with the
+        /// parts, 300 ms apart (a reply that arrives in pieces, or stops), and then stays silent.
+        /// </summary>
+        private SerialPort SerialPeer(params byte[][] parts)
+        {
+            int master = posix_openpt(0x102); // O_RDWR | O_NOCTTY
+            grantpt(master);
+            unlockpt(master);
+            var port = Keep(new SerialPort(Marshal.PtrToStringAnsi(ptsname(master)), 115200));
+            Keep(new SafeFileHandle((IntPtr)master, true));
+            port.Open();
+            Task.Run(() =>
+            {
+                read(master, new byte[4096], (IntPtr)4096);
+                for (int i = 0; i < parts.Length; i++)
+                {
+                    Thread.Sleep(i > 0 ? 300 : 0);
+                    write(master, parts[i], (IntPtr)parts[i].Length);
+                }
+            });
+            return port;
         }
 
         private static Size BmpSize(MemoryStream stream)
@@ -141,6 +174,41 @@ namespace Tests
             var image = info.GetImage();
             Assert.Equal(1, image.Result);
             Assert.Equal(Bytes("\xFF\xD8jpeg\xFF\xD9\x03"), image.StreamData.ToArray());
+        }
+
+        [Fact]
+        public void Failed_images_give_up_when_the_device_stops_mid_reply()
+        {
+            byte[] image = Bytes("00040002abcdefgh").Concat(new byte[512]).ToArray();
+            byte[] fewer = Bytes("\x06NO02").Concat(image).ToArray(); // two announced, one sent
+            byte[] stalled = Bytes("\x06NO01").Concat(image.Take(120)).ToArray(); // stops in the 512 parameter bytes
+            var runs = new[] { new InfoSystem(Peer(fewer)), new InfoSystem(Peer(stalled)), new InfoSystem(SerialPeer(fewer)), new InfoSystem(SerialPeer(stalled)) }
+                .Select(info =>
+                {
+                    info.State = ConnectionState.Connected;
+                    info.DeviceN = DeviceNames.FV30;
+                    return Task.Run(() => info.GetLastFalImages().Result);
+                }).ToArray();
+            Assert.True(Task.WaitAll(runs, 15000));
+            Assert.All(runs, r => Assert.Equal(-1, r.Result));
+        }
+
+        [Fact]
+        public void Serial_replies_that_arrive_in_pieces_are_read_whole()
+        {
+            InfoSystem Peered(params byte[][] parts) => new InfoSystem(SerialPeer(parts)) { State = ConnectionState.Connected, DeviceN = DeviceNames.FV30 };
+            var image = Peered(Bytes("\x06"), Bytes("00040002abcdefgh\r")).GetLastImage();
+            Assert.Equal(1, image.Result);
+            Assert.Equal(new Size(4, 2), BmpSize(image.StreamImage));
+            var fal = Peered(Bytes("\x06NO"), Bytes("0100040002abcdefgh").Concat(new byte[512]).Concat(Bytes("\r")).ToArray()).GetLastFalImages();
+            Assert.Equal((1, 1), (fal.Result, fal.FailImageList.Count));
+            var get = Peered(Bytes("\x06\x09" + "0GFW2026"), Bytes("\r")).SendCommand("INFFMW", CommandTypes.Get);
+            Assert.Equal((1, "FW2026"), (get.Result, get.Value));
+            // over 40960 bytes, the last ones buffered while the first 38000 are read: the read
+            // stops at the buffer's end, so the frame is incomplete
+            var longer = Peered(Bytes("\x06\x82\xA2\x18").Concat(Enumerable.Repeat((byte)'x', 37996)).ToArray(), Enumerable.Repeat((byte)'x', 3499).Concat(Bytes("\r")).ToArray())
+                .SendCommand("OTS", CommandTypes.Get);
+            Assert.Equal(0, longer.Result);
         }
 
         // ---- jobs against the stand-in ----

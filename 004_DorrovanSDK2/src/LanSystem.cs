@@ -632,14 +632,20 @@ namespace Dorrovan.SDK2
                         if (int.TryParse(Encoding.ASCII.GetString(data1).Substring(2, 2), out result))
                         {
                             count = result;
+                            int wait = 0;
                             while (failImages.Count < count)
                             {
-                                // Waits with no time limit until a full 8-byte header is
-                                // available.
+                                // Waits until a full 8-byte header is available, for up to 1000
+                                // polls of 5 ms, as for the pixels below.
                                 if (this.BytesToRead() < 8)
+                                {
+                                    if (++wait == 1000)
+                                        return -1;
                                     Thread.Sleep(5);
+                                }
                                 else
                                 {
+                                    wait = 0;
                                     data1 = new byte[8];
                                     int num3 = this.Readbytes(data1, 500);
                                     string s = Encoding.ASCII.GetString(data1);
@@ -693,9 +699,14 @@ namespace Dorrovan.SDK2
                                     byte[] para = new byte[512];
                                     int num7 = 0;
                                     // Keeps reading until all 512 parameter bytes have arrived,
-                                    // since a single read can return fewer.
+                                    // since a single read can return fewer; a failed read gives -1.
                                     while (num7 < 512)
-                                        num7 += this.Readbytes(para, num7, para.Length - num7, -1);
+                                    {
+                                        int num6 = this.Readbytes(para, num7, para.Length - num7, -1);
+                                        if (num6 < 0)
+                                            return -1;
+                                        num7 += num6;
+                                    }
                                     failImages.Add(new FailImage(num4, num5, imagestream, para));
                                 }
                             }

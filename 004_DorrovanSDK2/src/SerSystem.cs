@@ -60,6 +60,9 @@ namespace Dorrovan.SDK2
                 Readbytes(valData, 500);
                 if (valData[0] == 0x06)
                 {
+                    // At serial speed the header may still be on its way after the ACK.
+                    for (int i = 0; i < 1000 && BytesToRead() < 8; i++)
+                        Thread.Sleep(5);
                     //判断字节是否读取完毕
                     if (BytesToRead() >= 8)
                     {
@@ -472,10 +475,11 @@ namespace Dorrovan.SDK2
         /// <returns></returns>
         public int GReadBytes(out string strAnswer, int timeout)
         {
-            // Returns -1 unless more than one byte is buffered within about 2 s. Otherwise it
-            // reads until the port stays quiet, stops early past 40000 bytes, and decodes as
-            // GB2312, or one character per byte when a length field of 0x81..0x83 follows the
-            // lead byte (a framed reply over 127 bytes), as CommandResponse reads it.
+            // Returns -1 unless more than one byte is buffered within about 2 s (a later chunk may
+            // be a single byte). Otherwise it reads until the port stays quiet, stops early past
+            // 40000 bytes, and decodes as GB2312, or one character per byte when a length field of
+            // 0x81..0x83 follows the lead byte (a framed reply over 127 bytes), as CommandResponse
+            // reads it.
             strAnswer = string.Empty;
             Thread.Sleep(10);
             const int MAX_BUF = 4096 * 10;
@@ -488,7 +492,7 @@ namespace Dorrovan.SDK2
                 //循环等待读取结束
                 for (int ii = 0; ii < 200; ++ii)
                 {
-                    if (_serialPort.BytesToRead > 1)
+                    if (_serialPort.BytesToRead > (count == 0 ? 1 : 0))
                     {
                         break;
                     }
@@ -499,7 +503,7 @@ namespace Dorrovan.SDK2
                     Thread.Sleep(10);
                 }
 
-                int iCount = _serialPort.Read(buffer, count, _serialPort.BytesToRead);
+                int iCount = _serialPort.Read(buffer, count, Math.Min(MAX_BUF - count, _serialPort.BytesToRead));
                 count += iCount;
 
                 if (count > 40000)
@@ -811,6 +815,8 @@ namespace Dorrovan.SDK2
                 if (valData[0] == 0x06)
                 {
                     //取数据标识
+                    for (int i = 0; i < 1000 && BytesToRead() < 4; i++)
+                        Thread.Sleep(5);
                     valData = new Byte[4];
                     ilen = Readbytes(valData, 500);
                     if (valData[0] == 'N' && valData[1] == 'O')
@@ -819,15 +825,20 @@ namespace Dorrovan.SDK2
                         if (int.TryParse(Encoding.ASCII.GetString(valData).Substring(2, 2), out num))
                         {
                             count = num;
+                            int wait = 0;
                             while (failImages.Count < count)
                             {
-                                // Polls every 5 ms until the 8-byte header is buffered.
+                                // Polls every 5 ms until the 8-byte header is buffered, for up to
+                                // 1000 polls, as for the pixels below.
                                 if (BytesToRead() < 8)
                                 {
+                                    if (++wait == 1000)
+                                        return -1;
                                     Thread.Sleep(5);
                                 }
                                 else
                                 {
+                                    wait = 0;
                                     valData = new Byte[8];
                                     ilen = Readbytes(valData, 500);
                                     string strvalue = Encoding.ASCII.GetString(valData);
@@ -876,7 +887,10 @@ namespace Dorrovan.SDK2
                                     int maskRead = 0;
                                     while (maskRead < 512)
                                     {
-                                        maskRead += Readbytes(image, maskRead, image.Length - maskRead, -1);
+                                        int read = Readbytes(image, maskRead, image.Length - maskRead, -1);
+                                        if (read < 0)
+                                            return -1;
+                                        maskRead += read;
                                     }
                                     failImages.Add(new FailImage(width, height, img, image));
                                 }
