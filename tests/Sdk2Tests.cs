@@ -58,8 +58,11 @@ namespace Tests
             return port;
         }
 
-        /// <summary>A socket to a peer on loopback that answers the first request with reply (null: never answers).</summary>
-        private Socket Peer(byte[] reply)
+        /// <summary>
+        /// A socket to a peer on loopback that answers each request with the next reply (null: no
+        /// answer to that one) and none after the last.
+        /// </summary>
+        private Socket Peer(params byte[][] replies)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -67,9 +70,12 @@ namespace Tests
             {
                 var server = Keep(listener.AcceptSocket());
                 listener.Stop();
-                server.Receive(new byte[4096]);
-                if (reply != null)
-                    server.Send(reply);
+                foreach (var reply in replies ?? new byte[0][])
+                {
+                    server.Receive(new byte[4096]);
+                    if (reply != null)
+                        server.Send(reply);
+                }
             });
             var client = Keep(new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp));
             client.Connect((IPEndPoint)listener.LocalEndpoint);
@@ -142,6 +148,7 @@ namespace Tests
             var plain = new CommandResponse("G", 5, "\x06" + "CSV\r", ts);
             Assert.Equal((1, "CSV", ""), (plain.Result, plain.Value, plain.State));
             Assert.Equal((-1, "No return data received"), (new CommandResponse(-1, "", ts).Result, new CommandResponse(-1, "", ts).Value));
+            Assert.Equal((-1, "No return data received"), (new CommandResponse("G", -1, "", ts).Result, new CommandResponse("G", -1, "", ts).Value));
             Assert.Equal((-2, "Data send failure "), (new CommandResponse(-2, ts).Result, new CommandResponse(-2, ts).Value));
         }
 
@@ -174,6 +181,45 @@ namespace Tests
             var image = info.GetImage();
             Assert.Equal(1, image.Result);
             Assert.Equal(Bytes("\xFF\xD8jpeg\xFF\xD9\x03"), image.StreamData.ToArray());
+        }
+
+        [Fact]
+        public void A_window_change_keeps_the_size_when_a_bound_read_fails()
+        {
+            byte[] ack = Bytes("\x06\x0B" + "0MDECWDE06\r"), on = Bytes("\x06\x0A" + "0RDECWDE1\r");
+            // each time the device takes DECWDE = 1 and reads it back; then it fails DECWVL after
+            // DECWHL, and the next time DECWHL and then DECWDT
+            var info = new InfoSystem(Peer(ack, on, Bytes("\x06\x11" + "0RDECWHL00000639\r"), null, ack, on, null, null))
+            {
+                State = ConnectionState.Connected, DeviceN = DeviceNames.FV300, DefaultTimeOut = 100, ImageSize = new Size(640, 480)
+            };
+            for (int i = 0; i < 2; i++)
+            {
+                var set = info.SendCommand("DECWDE", "1", CommandTypes.Menu);
+                Assert.Equal((1, "06"), (set.Result, set.Value));
+            }
+            Assert.Equal(new Size(640, 480), info.ImageSize);
+        }
+
+        [Fact]
+        public void Legacy_stream_finds_its_frames_again_after_a_malformed_one()
+        {
+            // 4×3 pictures; the 512-byte trailer carries a decode result and ends FF 03 0D 0A
+            byte[] frame = Bytes("00040003abcdefghijkl" + "MSGCODE123456\xFF").Concat(new byte[494]).Concat(Bytes("\xFF\x03\r\n")).ToArray();
+            byte[] stream = Bytes("XXXX0003junk\xFF\x03\r\n").Concat(frame).Concat(frame).ToArray();
+            var info = new InfoSystem(Peer(stream)) { State = ConnectionState.Connected };
+            var types = new List<ResponseType>();
+            var idle = new ManualResetEventSlim();
+            info.ResponseArrived += (s, e) =>
+            {
+                lock (types) types.Add(e.Type);
+                if (e.Type == ResponseType.ErrorMessage && Encoding.ASCII.GetString(e.Message).StartsWith("TimeOut"))
+                    idle.Set();
+            };
+            Assert.True(info.CameraStart(new Size(4, 3), 100));
+            Assert.True(idle.Wait(5000));
+            lock (types)
+                Assert.Equal(2, types.Count(t => t == ResponseType.BarCodeImage));
         }
 
         [Fact]
@@ -261,6 +307,13 @@ namespace Tests
             Assert.Equal("8", info.SendCommand("TRABAD", CommandTypes.Read).Value);
             Assert.Equal("15", info.SendCommand("INFTYP", "X", CommandTypes.Menu).Value);
             info.SendCommand("TRABAD", "9", CommandTypes.Menu);
+            // odd parity with 7 data bits: a new connect reads both
+            info.SendCommand("TRAPAR", "1", CommandTypes.Menu);
+            info.SendCommand("TRAD&S", "0", CommandTypes.Menu);
+            var serial = Lan().ConnectParameters;
+            info.SendCommand("TRAD&S", "2", CommandTypes.Menu);
+            info.SendCommand("TRAPAR", "0", CommandTypes.Menu);
+            Assert.Equal((7, StopBits.One, Parity.Odd), (serial.DataBits, serial.StopBits, serial.Parity));
         }
 
         [Fact]

@@ -101,8 +101,9 @@ namespace Dorrovan.SDK2
         /// <param name="ts">消耗时间</param>
         public CommandResponse(string cmdtype, int result, string data, TimeSpan ts)
         {
-            // This constructor never copies result into Result. Result keeps its default -2 on the
-            // -2 and -1 paths and becomes 0 or 1 below.
+            // Result keeps -2 or -1 on those paths and becomes 0 or 1 below.
+            this.Result = result;
+            this.CommandTime = ts;
             if (result == -2)
             {
                 this.Value = "Data send failure ";

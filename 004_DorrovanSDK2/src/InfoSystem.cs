@@ -707,6 +707,8 @@ namespace Dorrovan.SDK2
 								break;
 							}
 						}
+						// The skipped bytes belong to no frame; the next one starts in a fresh buffer.
+						memoryStream = new MemoryStream();
 						flag = true;
 					}
 					int num9 = BytesToRead();
@@ -1932,11 +1934,11 @@ namespace Dorrovan.SDK2
 							break;
 						}
 					}
-					// Order matters. TRAD&S reads the parity already stored, and TRAPAR then
-					// forces 8 data bits and 1 stop bit when parity is None.
+					// Order matters. TRAD&S reads the parity already stored, so TRAPAR comes first;
+					// with parity None both force 8 data bits and 1 stop bit.
 					ParameterParse("TRABAD", CommonUtils.GetTableResult(mTable, "TRABAD", "Value"));
-					ParameterParse("TRAD&S", CommonUtils.GetTableResult(mTable, "TRAD&S", "Value"));
 					ParameterParse("TRAPAR", CommonUtils.GetTableResult(mTable, "TRAPAR", "Value"));
+					ParameterParse("TRAD&S", CommonUtils.GetTableResult(mTable, "TRAD&S", "Value"));
 					ConnectParameters.IP = CommonUtils.GetTableResult(mTable, "TRAIPA", "Value");
 					ConnectParameters.Mask = CommonUtils.GetTableResult(mTable, "TRAMSK", "Value");
 				}
@@ -2830,7 +2832,7 @@ namespace Dorrovan.SDK2
 			case "DECWVL":
 				// A window change re-reads the window from the device. The HL/VL pair is tried
 				// first, then the four single bounds. The size uses the same inclusive,
-				// multiple-of-8 rule as UpdateConfig.
+				// multiple-of-8 rule as UpdateConfig; a failed bound read leaves it as it was.
 				switch (DeviceN)
 				{
 				case DeviceNames.FS36N:
@@ -2852,6 +2854,10 @@ namespace Dorrovan.SDK2
 						if (commandResponse2.Result > 0)
 						{
 							CommandResponse commandResponse3 = SendCommand("DECWVL", CommandTypes.Read);
+							if (commandResponse3.Result <= 0)
+							{
+								return;
+							}
 							array3[0] = commandResponse3.Value.Substring(0, 4);
 							array3[1] = commandResponse3.Value.Substring(4, 4);
 							array3[2] = commandResponse2.Value.Substring(0, 4);
@@ -2871,7 +2877,7 @@ namespace Dorrovan.SDK2
 								CommandResponse commandResponse4 = SendCommand(array4[num6], CommandTypes.Read);
 								if (commandResponse4.Result <= 0)
 								{
-									break;
+									return;
 								}
 								array3[num6] = commandResponse4.Value;
 							}
