@@ -555,6 +555,13 @@ namespace Tests
             Thread.Sleep(100);
             AssertDeviceIp("10.1.2.3");
             discover.SetTempIpByUdp("10.1.2.3", "127.0.0.1", "255.0.0.0", "");
+            // two instances on two local addresses search at once; the first ends last and must
+            // close its own socket (127.0.0.2:8192, "0200007F:2000" in /proc/net/udp)
+            var first = Task.Run(() => new DeviceDiscover(IPAddress.Parse("127.0.0.2")).Search(800, 600, false));
+            Thread.Sleep(150);
+            Assert.NotEmpty(new DeviceDiscover(IPAddress.Parse("127.0.0.3")).Search(800, 200, false));
+            Assert.NotEmpty(first.Result);
+            Assert.DoesNotContain("0200007F:2000", File.ReadAllText("/proc/net/udp"));
         }
 
         [Fact]
@@ -564,7 +571,14 @@ namespace Tests
             var net = new NetInterfaceUtils();
             int index = net.NetInterfaceInfos.FindIndex(i => i.IsUp && !i.Ipv4address.Equals(IPAddress.None));
             Assert.True(index >= 0, net.ToString());
-            Assert.Contains(net.SearchDevice(index, 800, 200, false), d => d.Name == "Reader-1");
+            // a stray one-byte datagram reaches the search socket while it waits for replies
+            var search = Task.Run(() => net.SearchDevice(index, 800, 200, false));
+            using (var stray = new UdpClient())
+                for (int i = 0; i < 3; i++, Thread.Sleep(50))
+                    stray.Send(new byte[1], 1, new IPEndPoint(net.NetInterfaceInfos[index].Ipv4address, 8192));
+            Assert.Contains(search.Result, d => d.Name == "Reader-1");
+            // the same device found by two searches is one device
+            Assert.Single(search.Result.Union(net.SearchDevice(index, 800, 200, false)));
             net.SetTempIpByUdp(index, "0.0.0.0", "10.4.5.6", "255.255.0.0", "10.4.0.1");
             Thread.Sleep(100);
             AssertDeviceIp("10.4.5.6");

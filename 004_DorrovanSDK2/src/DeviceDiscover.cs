@@ -9,13 +9,12 @@ namespace Dorrovan.SDK2
 {
     /// <summary>
     /// Finds devices by broadcasting a request on UDP port 4096 and collecting replies on local
-    /// port 8192. The socket is static, so two instances searching at once share and close the same
-    /// socket.
+    /// port 8192. Each instance has its own socket.
     /// </summary>
     public class DeviceDiscover
     {
         
-        private static Socket Udpclient;
+        private Socket Udpclient;
         private List<EndPoint> m_PointList = new List<EndPoint>();
         public List<string> DeviceMessages = new List<string>();
         public bool IsSearching { get; private set; }

@@ -54,6 +54,9 @@ namespace Dorrovan.SDK2
 
             foreach (var item in udpDatas)
             {
+                // A datagram too short to hold the two framing bytes is no device's reply.
+                if (item.Data.Length < 2)
+                    continue;
                 var devicedata = new OnlineDeviceInfo();
                 devicedata.IpEndPoint = item.RemoteEndPoint;
 
@@ -293,7 +296,7 @@ namespace Dorrovan.SDK2
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return ToString().GetHashCode();
         }
 
         public override string ToString()
