@@ -181,10 +181,10 @@ namespace Dorrovan.SDK2
                 else if (cmdtype.StartsWith("T"))
                 {
                     // ACK and NAK both give Result 1. The first and last characters are dropped
-                    // without checking the terminator.
+                    // without checking the terminator; a lone ACK or NAK gives an empty Value.
                     if (data.StartsWith("\x06") || data.StartsWith("\x15"))
                     {
-                        this.Value = data.Substring(1, data.Length - 2);
+                        this.Value = data.Substring(1, Math.Max(0, data.Length - 2));
                         this.Result = 1;
                     }
                     else

@@ -744,7 +744,7 @@ namespace Dorrovan.SDK2
         {
             // StringToDataTable closes this stream through its reader, and its 11-column header
             // rule applies.
-            FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read);
+            using FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read);
             DataTable dt = StringToDataTable(fs);
             fs.Close();
             return dt;
@@ -763,7 +763,7 @@ namespace Dorrovan.SDK2
             // than the header throws IndexOutOfRangeException, and extra fields are dropped.
             DataTable csvData = new DataTable();
             List<string> fvlist = new List<string>();
-            FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read);
+            using FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read);
             Encoding encoding = Encoding.GetEncoding("GB2312");
 
 

@@ -814,7 +814,7 @@ namespace Dorrovan.SDK2
 								double imageSpeed = 0.0;
 								// The ring index num cycles 0..4. The speed is only computed when
 								// the fifth slot has just been filled, and num then wraps to 0.
-								array[num] = timeSpan.Milliseconds;
+								array[num] = (int)timeSpan.TotalMilliseconds;
 								if (num < 4)
 								{
 									num++;
@@ -1192,7 +1192,7 @@ namespace Dorrovan.SDK2
 								DateTime now = DateTime.Now;
 								TimeSpan timeSpan = now.Subtract(dateTime);
 								double imageSpeed = 0.0;
-								array[num] = timeSpan.Milliseconds;
+								array[num] = (int)timeSpan.TotalMilliseconds;
 								if (num < 4)
 								{
 									num++;
@@ -1618,7 +1618,7 @@ namespace Dorrovan.SDK2
 								DateTime now = DateTime.Now;
 								TimeSpan timeSpan = now.Subtract(dateTime);
 								double imageSpeed = 0.0;
-								array[num] = timeSpan.Milliseconds;
+								array[num] = (int)timeSpan.TotalMilliseconds;
 								if (num < 4)
 								{
 									num++;

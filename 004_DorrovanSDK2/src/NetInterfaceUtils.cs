@@ -238,7 +238,7 @@ namespace Dorrovan.SDK2
                 {
                     Name = inf.Name,
                     Description = inf.Description,
-                    Speed = (int)inf.Speed,
+                    Speed = inf.Speed,
                     IsUp = inf.OperationalStatus == OperationalStatus.Up,
                 };
 
@@ -318,6 +318,6 @@ namespace Dorrovan.SDK2
 
         public IPAddress Ipv4mask { get; set; } = IPAddress.None;
 
-        public int Speed { get; set; }
+        public long Speed { get; set; }
     }
 }

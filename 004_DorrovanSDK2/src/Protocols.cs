@@ -86,9 +86,9 @@ namespace Dorrovan.SDK2
             byte[] emptyData = new byte[originalWidth * originalHeight];
             byte[] table = AddBmpImageInfosHeaderTable(originalWidth, originalHeight);
             byte[] image = AddBmpImageInfosHeader(originalWidth, originalHeight);
-            // Pixel offset is 14 + 40 + 1024 = 1078; e.g. 100x50 gives a file size of 5000 + 1078
-            // = 6078.
-            byte[] head = AddBmpImageHeader(originalWidth * originalHeight, image.Length + table.Length);
+            // Pixel offset is 14 + 40 + 1024 = 1078; rows are padded to 4 bytes, e.g. 100x50 gives a
+            // file size of 5000 + 1078 = 6078 and 101x50 104 × 50 + 1078 = 6278.
+            byte[] head = AddBmpImageHeader((originalWidth * 8 + 31) / 32 * 4 * originalHeight, image.Length + table.Length);
             memoryStream.Write(head, 0, head.Length);
             memoryStream.Write(image, 0, image.Length);
             memoryStream.Write(table, 0, table.Length);
@@ -157,8 +157,8 @@ namespace Dorrovan.SDK2
             string beginCmdStr;
             string fillingOf = "";//cmdval不足指定长度时的填充方向
             string cmdChar = type.ToString().Substring(0, 1).ToUpper();
-            // The address byte becomes a character through the system ANSI code page.
-            beginCmdStr = Encoding.Default.GetString(new Byte[] { deviceaddress }) + cmdChar + '\r';
+            // The address byte becomes the character of the same code, which Getbytes turns back.
+            beginCmdStr = CommonUtils.BytesToCharString(new Byte[] { deviceaddress }, 0, 1) + cmdChar + '\r';
             switch (type)
             {
                 case CommandTypes.Menu:
