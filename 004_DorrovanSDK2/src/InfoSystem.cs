@@ -570,6 +570,8 @@ namespace Dorrovan.SDK2
             }
             // The receiver thread starts before the start command is sent, so no early frame is
             // missed. If the send fails, the thread is left running until its own timeout.
+            // IsReceiving is set before it runs, so a CameraStop or CameraStart right away sees it.
+            this.IsReceiving = true;
             this._imageAutoReceiveThread.Start();
             if (this.SendCommandOnly("CSMON", "", CommandTypes.Control) < 0)
             {
@@ -631,7 +633,6 @@ namespace Dorrovan.SDK2
 
 		private void ImageAutoReceiveThread(int timeout)
 		{
-			IsReceiving = true;
 			DateTime dateTime = DateTime.Now;
 			int[] array = new int[5];
 			int num = 0;
@@ -941,7 +942,6 @@ namespace Dorrovan.SDK2
 
 		private void NewImageAutoReceiveThread(int timeout)
 		{
-			IsReceiving = true;
 			DateTime dateTime = DateTime.Now;
 			int[] array = new int[5];
 			int num = 0;
@@ -1242,7 +1242,7 @@ namespace Dorrovan.SDK2
 						}
 						else if (text6 == "MSG")
 						{
-							memoryStream2.Write(array6, 0, array6.Length);
+							memoryStream2.Write(array6, 0, num12);
 							// MSG bodies accumulate until the announced length is reached. The
 							// message is only raised when the length matches exactly.
 							if (memoryStream2.Length < num6)
@@ -1330,7 +1330,6 @@ namespace Dorrovan.SDK2
 
 		private void UsbImageAutoReceiveThread(int timeout)
 		{
-			IsReceiving = true;
 			DateTime dateTime = DateTime.Now;
 			int[] array = new int[5];
 			int num = 0;
@@ -1664,7 +1663,7 @@ namespace Dorrovan.SDK2
 						}
 						else if (text6 == "MSG")
 						{
-							memoryStream2.Write(array5, 0, array5.Length);
+							memoryStream2.Write(array5, 0, num14);
 							if (memoryStream2.Length < num6)
 							{
 								continue;
@@ -1947,6 +1946,11 @@ namespace Dorrovan.SDK2
 					m_Message = m_Message + "\nUpdate Config File Fail. " + ex.Message;
 					return false;
 				}
+			}
+			else
+			{
+				// No table was parsed (ConfigFile adds the parse error to m_Message).
+				return false;
 			}
 			// The timestamp is only set on success, so a failed read is retried on the next call.
 			lastConfigUpdateTime = DateTime.Now;

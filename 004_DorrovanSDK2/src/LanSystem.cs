@@ -169,7 +169,10 @@ namespace Dorrovan.SDK2
                     {
                         Thread.Sleep(1);
                         if (index == 2999)
+                        {
+                            info = "Send Rom Name，No Answer";
                             return false;
+                        }
                         if (this.BytesToRead() > 0)
                             break;
                     }
@@ -909,7 +912,8 @@ namespace Dorrovan.SDK2
         }
 
         /// <summary>
-        /// A zero-byte read means the peer has closed, so after a 2 s pause a reconnect is tried.
+        /// Bytes already waiting show the link is up and are left for the next read. Otherwise a
+        /// zero-byte read means the peer has closed, so after a 2 s pause a reconnect is tried.
         /// Timeouts and other errors are ignored.
         /// </summary>
         public void CheckConnect()
@@ -917,6 +921,8 @@ namespace Dorrovan.SDK2
             byte[] data = new byte[512];
             try
             {
+                if (this.BytesToRead() > 0)
+                    return;
                 NetworkStream stream = this.GetStream();
                 stream.ReadTimeout = 100;
                 if (stream.Read(data, 0, data.Length) != 0)
@@ -940,11 +946,13 @@ namespace Dorrovan.SDK2
                         case LanSystem.ConnectType.TcpSocket:
                             Socket tcpSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                             tcpSocket.Connect(this._EndPoint);
+                            this._tcpSocket.Close();
                             this._tcpSocket = tcpSocket;
                             break;
                         case LanSystem.ConnectType.Tcpclient:
                             TcpClient tcpClient = new TcpClient();
                             tcpClient.Connect(new IPEndPoint(IPAddress.Parse(this._EndPoint.ToString().Substring(0, this._EndPoint.ToString().IndexOf(':'))), int.Parse(this._EndPoint.ToString().Substring(this._EndPoint.ToString().IndexOf(':') + 1))));
+                            this._tcpClient.Close();
                             this._tcpClient = tcpClient;
                             break;
                     }

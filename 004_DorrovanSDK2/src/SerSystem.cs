@@ -235,11 +235,13 @@ namespace Dorrovan.SDK2
             // 0x1E00000 is 31,457,280 bytes (30 MiB).
             if (fileSize > 0x1E00000)
             {
+                fileStream.Close();
                 info = "数据超过30M，无法传输";
                 return false;
             }
             if (fileSize < 1024)
             {
+                fileStream.Close();
                 info = "文件大小过小，请确认是否正确";
                 return false;
             }
