@@ -621,8 +621,8 @@ namespace Dorrovan.SDK2
                 waitMillisecond = 10;
 
                 // Ends when answer is full, when the last tagLength bytes equal endtag and nothing
-                // follows within 5 ms, or after 10 empty polls of 4 ms. The tag is tested only at
-                // the end of each chunk.
+                // follows within 5 ms, or after 10 empty polls of 4 ms in a row. The tag is tested
+                // only at the end of each chunk.
                 while (true)
                 {
                     int read = _serialPort.BytesToRead;
@@ -636,6 +636,7 @@ namespace Dorrovan.SDK2
                     {
                         _serialPort.Read(answer, index, read);
                         index += read;
+                        waitMillisecond = 10;
                         if (index == answerLength)
                         {
                             return index;
@@ -650,9 +651,6 @@ namespace Dorrovan.SDK2
                                     continue;
                                 return index;
                             }
-                            // The idle budget is refilled only when a tag is in use; with an empty
-                            // endtag the ten empty polls count across the whole read.
-                            waitMillisecond = 10;
                         }
                     }
                     else
