@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -60,6 +61,33 @@ namespace Tests
             if (line == null)
                 throw new InvalidOperationException("the device stand-in did not start");
         }
+
+        [DllImport("libc")] private static extern int posix_openpt(int flags);
+        [DllImport("libc")] private static extern int grantpt(int fd);
+        [DllImport("libc")] private static extern int unlockpt(int fd);
+        [DllImport("libc")] private static extern IntPtr ptsname(int fd);
+        [DllImport("libc")] private static extern IntPtr read(int fd, byte[] buffer, IntPtr count);
+        [DllImport("libc")] private static extern IntPtr write(int fd, byte[] buffer, IntPtr count);
+        [DllImport("libc")] private static extern int close(int fd);
+
+        /// <summary>
+        /// A new pty of a test's own, for a peer that answers as the stand-in does not: returns its
+        /// master end, and in name the serial port name of its other end.
+        /// </summary>
+        public static int OpenPty(out string name)
+        {
+            int master = posix_openpt(0x102); // O_RDWR | O_NOCTTY
+            grantpt(master);
+            unlockpt(master);
+            name = Marshal.PtrToStringAnsi(ptsname(master));
+            return master;
+        }
+
+        public static int Read(int fd, byte[] buffer) => (int)read(fd, buffer, (IntPtr)buffer.Length);
+
+        public static void Write(int fd, byte[] buffer) => write(fd, buffer, (IntPtr)buffer.Length);
+
+        public static void Close(int fd) => close(fd);
 
         /// <summary>A socket connected to the stand-in.</summary>
         public static Socket Connect(bool legacy = false)

@@ -7,7 +7,6 @@ using System.IO.Ports;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -82,32 +81,23 @@ namespace Tests
             return client;
         }
 
-        [DllImport("libc")] private static extern int posix_openpt(int flags);
-        [DllImport("libc")] private static extern int grantpt(int fd);
-        [DllImport("libc")] private static extern int unlockpt(int fd);
-        [DllImport("libc")] private static extern IntPtr ptsname(int fd);
-        [DllImport("libc")] private static extern IntPtr read(int fd, byte[] buffer, IntPtr count);
-        [DllImport("libc")] private static extern IntPtr write(int fd, byte[] buffer, IntPtr count);
-
         /// <summary>
         /// A serial port on a pty of its own, whose other end answers the first request with the
         /// parts, 300 ms apart (a reply that arrives in pieces, or stops), and then stays silent.
         /// </summary>
         private SerialPort SerialPeer(params byte[][] parts)
         {
-            int master = posix_openpt(0x102); // O_RDWR | O_NOCTTY
-            grantpt(master);
-            unlockpt(master);
-            var port = Keep(new SerialPort(Marshal.PtrToStringAnsi(ptsname(master)), 115200));
+            int master = Device.OpenPty(out var name);
+            var port = Keep(new SerialPort(name, 115200));
             Keep(new SafeFileHandle((IntPtr)master, true));
             port.Open();
             Task.Run(() =>
             {
-                read(master, new byte[4096], (IntPtr)4096);
+                Device.Read(master, new byte[4096]);
                 for (int i = 0; i < parts.Length; i++)
                 {
                     Thread.Sleep(i > 0 ? 300 : 0);
-                    write(master, parts[i], (IntPtr)parts[i].Length);
+                    Device.Write(master, parts[i]);
                 }
             });
             return port;

@@ -6,7 +6,6 @@ using System.IO.Ports;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -106,26 +105,16 @@ namespace Tests
             return client;
         }
 
-        [DllImport("libc")] private static extern int posix_openpt(int flags);
-        [DllImport("libc")] private static extern int grantpt(int fd);
-        [DllImport("libc")] private static extern int unlockpt(int fd);
-        [DllImport("libc")] private static extern IntPtr ptsname(int fd);
-        [DllImport("libc")] private static extern IntPtr read(int fd, byte[] buffer, IntPtr count);
-        [DllImport("libc")] private static extern IntPtr write(int fd, byte[] buffer, IntPtr count);
-        [DllImport("libc")] private static extern int close(int fd);
-
         /// <summary>A serial port on a new pty whose other end answers as Serve does.</summary>
         private static SerialPort PtyPeer(Func<string, string[]> answer)
         {
-            int master = posix_openpt(0x102); // O_RDWR | O_NOCTTY
-            grantpt(master);
-            unlockpt(master);
-            var port = new SerialPort(Marshal.PtrToStringAnsi(ptsname(master)), 115200);
+            int master = Device.OpenPty(out var name);
+            var port = new SerialPort(name, 115200);
             port.Open();
             new Thread(() =>
             {
-                Serve(b => (int)read(master, b, (IntPtr)b.Length), b => write(master, b, (IntPtr)b.Length), answer);
-                close(master);
+                Serve(b => Device.Read(master, b), b => Device.Write(master, b), answer);
+                Device.Close(master);
             }) { IsBackground = true }.Start();
             return port;
         }
