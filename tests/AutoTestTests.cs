@@ -43,9 +43,9 @@ namespace Tests
         public void SampleTableRunsEveryItemToEndSuccess()
         {
             TestTable table;
-            using (var stream = File.OpenRead(Path.Combine(Device.Root, "000_Main/AutoTest.xml")))
+            using (var stream = File.OpenRead(Path.Combine(Device.Root, "Main/AutoTest.xml")))
                 table = (TestTable)new XmlSerializer(typeof(TestTable)).Deserialize(stream);
-            File.Copy(Path.Combine(Device.Root, "000_Main/Script/DM0.bmp"), "Script/DM0.bmp");
+            File.Copy(Path.Combine(Device.Root, "Main/Script/DM0.bmp"), "Script/DM0.bmp");
             foreach (var operate in table.items.SelectMany(i => i.Actions).SelectMany(a => a.Operates).Where(o => o.Type == OperateType.Tcp))
                 operate.RemoteAddress = operate.RemoteAddress.Replace("0.0.0.0:0", Tcp); // the stand-in's port, not the setting's
 

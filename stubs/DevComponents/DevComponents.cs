@@ -1,5 +1,5 @@
-// Stand-in for DevComponents DotNetBar, the commercial control library that 001_MetaOCRSet and
-// 005_ItemSetCtrlLibrary use and that no package registry serves. Each type is a plain WinForms
+// Stand-in for DevComponents DotNetBar, the commercial control library that MetaOCRSet and
+// ItemSetCtrlLibrary use and that no package registry serves. Each type is a plain WinForms
 // control with only the members those callers use; the look-only settings are stored, not drawn.
 using System;
 using System.ComponentModel;
