@@ -16,7 +16,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 002 AutoTestSystem: small test tables run against the device stand-in, started as the main
+    /// LanlaRa's AutoTestSystem: small test tables run against the device stand-in, started as the main
     /// form starts them (new AutoTestSystem(table, logger), AutoTestStart, TestResultChanged).
     /// </summary>
     public class AutoTestTests : IDisposable

@@ -13,7 +13,7 @@ namespace Tests
     /// <summary>
     /// Starts the device stand-in (stubs/device/device.py) on a free TCP port, UDP 4096 (where the
     /// SDKs send their search) and a pty for serial; it is started again only to change between
-    /// 004's firmware and the legacy one (--legacy) that 003 reads.
+    /// Dorrovan.SDK2's firmware and the legacy one (--legacy) that Dorrovan.SDK reads.
     /// </summary>
     public static class Device
     {

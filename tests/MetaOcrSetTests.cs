@@ -16,7 +16,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The OCR-rule dialog (001): each job run through the handlers a click runs, the rule format
+    /// The OCR-rule dialog (MetaOCRSet): each job run through the handlers a click runs, the rule format
     /// it rests on, and the main form's join to the device stand-in.
     /// </summary>
     public class MetaOcrSetTests

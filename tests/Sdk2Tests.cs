@@ -18,7 +18,7 @@ using ConnectionState = Dorrovan.SDK2.ConnectionState;
 namespace Tests
 {
     /// <summary>
-    /// 004 (namespace Dorrovan.SDK2): its frames and replies, and each job against the device
+    /// Dorrovan.SDK2: its frames and replies, and each job against the device
     /// stand-in (an FV300 with a 640×480 decode window, INFNAM Reader-1, SN FV300A2612001).
     /// </summary>
     public class Sdk2Tests : IDisposable

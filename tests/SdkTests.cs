@@ -15,7 +15,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 003 (namespace Dorrovan.SDK): its legacy frames and replies, and each job against the device
+    /// Dorrovan.SDK: its legacy frames and replies, and each job against the device
     /// stand-in.
     /// </summary>
     public class SdkTests

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The nine setting controls of 005, each used as the user does: edit, then 确认 where there is one.</summary>
+    /// <summary>The nine setting controls of ItemSetCtrlLibrary, each used as the user does: edit, then 确认 where there is one.</summary>
     public class SettingCtrlTests
     {
         private static T Part<T>(Control ctrl) where T : Control => ctrl.Controls.OfType<T>().Single();

@@ -251,6 +251,6 @@ namespace DevComponents.Editors
 
 namespace DevComponents.AdvTree
 {
-    /// <summary>Placeholder: 001 imports this namespace but uses none of its types.</summary>
+    /// <summary>Placeholder: MetaOCRSet imports this namespace but uses none of its types.</summary>
     public static class AdvTreePlaceholder { }
 }

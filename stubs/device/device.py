@@ -3,9 +3,10 @@
 
 A plain program that keeps one device's state (its configuration table, serial number, set
 names, stored values, a picture it makes up from its image size, files it is sent) and answers
-both SDKs from that state: 003's legacy frames (no length byte) and 004's frames with a length
-byte, each answered in the framing of the SDK that asked. Get frames look alike in both, so with
---legacy it answers every Get plain (06 value 0D), as the firmware that 003 reads does.
+both SDKs from that state: Dorrovan.SDK's legacy frames (no length byte) and Dorrovan.SDK2's
+frames with a length byte, each answered in the framing of the SDK that asked. Get frames look
+alike in both, so with --legacy it answers every Get plain (06 value 0D), as the firmware that
+Dorrovan.SDK reads does.
 
     python3 stubs/device/device.py [--port 4096] [--udp-port 4096] [--pty] [--legacy] [--dir FOLDER]
 
@@ -105,7 +106,7 @@ class Device:
         self.set_names = [b"Default", b"Line2"]
         self.shots = 0           # pictures taken so far; each capture makes a new one
         self.last_success = 0    # the shot of the last decoded picture
-        self.push_sock = None    # UDP socket for REMON pushes (003 over TCP)
+        self.push_sock = None    # UDP socket for REMON pushes (Dorrovan.SDK over TCP)
 
     # ---- the configuration table ----
     def row(self, tag):
@@ -130,7 +131,7 @@ class Device:
         return True
 
     def config_csv(self):
-        # The header starts with Tag (the 3-letter group): 003 cuts whatever precedes "Tag".
+        # The header starts with Tag (the 3-letter group): Dorrovan.SDK cuts whatever precedes "Tag".
         lines = [b"Tag," + ",".join(COLUMNS).encode()]
         # The SDKs split every line on commas, so a comma in a value (an OCR rule's character
         # list) is shown as a full-width comma; reads of the tag return the value itself.
@@ -287,13 +288,13 @@ class Device:
                 return f.read()
         return None
 
-    # ---- UDP pushes (003 registers its port with REMON) ----
+    # ---- UDP pushes (Dorrovan.SDK registers its port with REMON) ----
     def push(self, port, shot):
         """Sends a shot's picture and its text by UDP to 127.0.0.1:port."""
         with self.lock:
             if self.push_sock is None:
                 self.push_sock = socket.socket(socket.AF_INET, socket.SOCK_DGRAM)
-                # a source port in 9001..9010, as 003 expects, but none that its listener takes
+                # a source port in 9001..9010, as Dorrovan.SDK expects, but none that its listener takes
                 for p in [9001, 9002, 9004, 9005, 9007, 9008, 9010, 0]:
                     try:
                         self.push_sock.bind(("127.0.0.1", p))
@@ -329,7 +330,7 @@ class Session:
 
     def reset(self):
         self.buf = bytearray()
-        self.legacy = None       # True after a 003 frame, False after a 004 frame
+        self.legacy = None       # True after a Dorrovan.SDK frame, False after a Dorrovan.SDK2 frame
         self.last = b""          # the previous request's letter and tag
         self.streaming = False
         self.ending = False      # the stream was ended by the trigger-off string
@@ -477,8 +478,8 @@ class Session:
             self.reply(b"\x06" + dev.config_csv() + b"\r")
         elif body == b"SNH":
             # The same frame is answered plain in ReadDeviceSn (after an INFTYP read) and framed
-            # in 004's DeviceConnect (after SFL); 003's DeviceConnect sends it after SFL too and
-            # can't be told apart from 004 there: it gets the plain form with --legacy.
+            # in Dorrovan.SDK2's DeviceConnect (after SFL); Dorrovan.SDK's sends it after SFL too and
+            # can't be told apart from Dorrovan.SDK2 there: it gets the plain form with --legacy.
             if self.legacy or self.last == b"RINFTYP":
                 self.reply(b"\x06" + dev.sn + b"\r")
             else:
@@ -644,7 +645,7 @@ class Session:
             self.device.save(name, bytes(data[:size] if size else data))
 
     def trigger(self, on):
-        """A trigger string: on takes and decodes a picture (003 over TCP gets it by UDP); off
+        """A trigger string: on takes and decodes a picture (Dorrovan.SDK over TCP gets it by UDP); off
         ends a running picture stream, which closes with END."""
         if on:
             shot = self.device.capture()
@@ -744,7 +745,7 @@ def serve_udp(device, sock):
                 device.set_value(b"TRAIPA", fields[1])
                 device.set_value(b"TRAMSK", fields[2])
         elif data[:1] == b"\x02" and data[-1:] == b"\r" and len(data[1:-1].split(b" ")) == 3:
-            # 003's temporary address: 02 + "devIp ip mask" + 0D
+            # Dorrovan.SDK's temporary address: 02 + "devIp ip mask" + 0D
             fields = data[1:-1].split(b" ")
             if fields[0] in (b"0.0.0.0", b"127.0.0.1", device.value(b"TRAIPA")):
                 device.set_value(b"TRAIPA", fields[1])
@@ -757,7 +758,7 @@ def main():
     parser.add_argument("--udp-port", type=int, default=4096, help="UDP search port (default 4096)")
     parser.add_argument("--pty", action="store_true", help="also serve the device on a pty")
     parser.add_argument("--legacy", action="store_true",
-                        help="answer Get requests plain, as the firmware that 003 reads does")
+                        help="answer Get requests plain, as the firmware that Dorrovan.SDK reads does")
     parser.add_argument("--exit-with-parent", action="store_true",
                         help="stop when the program that started it is gone (the tests use it)")
     parser.add_argument("--dir", default=os.path.join(tempfile.gettempdir(), "device-files"),
