@@ -147,21 +147,21 @@ namespace ItemSetCtrlLibrary
 
         private string HexToString(string strHex)
         {
-            string a = "";
+            string text = "";
             if (strHex.Length > 1)
             {
-                string[] b = new string[strHex.Length / 2];
-                byte[] c = new byte[b.Length];
-                for (int i = 0; i < b.Length; i++)
+                string[] hexPairs = new string[strHex.Length / 2];
+                byte[] bytes = new byte[hexPairs.Length];
+                for (int i = 0; i < hexPairs.Length; i++)
                 {
-                    b[i] = strHex.Substring(i * 2, 2);
-                    c[i] = Convert.ToByte(b[i], 16);
+                    hexPairs[i] = strHex.Substring(i * 2, 2);
+                    bytes[i] = Convert.ToByte(hexPairs[i], 16);
                     // A zero byte is shown as a space.
-                    if (c[i] == 0) c[i] = 0x20;
+                    if (bytes[i] == 0) bytes[i] = 0x20;
                 }
-                a = c.Aggregate(a, (current, t) => current + ((char) t));
+                text = bytes.Aggregate(text, (current, t) => current + ((char) t));
             }
-            return a;
+            return text;
         }
 
         protected override void Dispose(bool disposing)
