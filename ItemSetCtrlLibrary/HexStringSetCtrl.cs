@@ -12,8 +12,8 @@ namespace ItemSetCtrlLibrary
         private ButtonX button1;
         private TextBox textBox1;
         private LabelX labelX1;
-        private int minValue = 1;
-        private int maxValue = 8;
+        private int minBytes = 1;
+        private int maxBytes = 8;
 
         public HexStringSetCtrl(string val, string dft, string min, string max) : base(val, dft)
         {
@@ -23,21 +23,21 @@ namespace ItemSetCtrlLibrary
             // defaults 1 and 8. The button is disabled at the end of the constructor for that
             // reason.
             textBox1.Text = GetValue(Value);
-            minValue = Convert.ToInt32(min);
-            maxValue = Convert.ToInt32(max);
+            minBytes = Convert.ToInt32(min);
+            maxBytes = Convert.ToInt32(max);
             // Ranges are in bytes. A min outside 0..8 becomes 1, a max outside 1..8 becomes 1, and
             // then max is raised to min. Example: min 0 and max 10 give 0..1.
-            if (minValue > 8 || minValue < 0)
+            if (minBytes > 8 || minBytes < 0)
             {
-                minValue = 1;
+                minBytes = 1;
             }
-            if (maxValue > 8 || maxValue < 1)
+            if (maxBytes > 8 || maxBytes < 1)
             {
-                maxValue = 1;
+                maxBytes = 1;
             }
-            if (maxValue < minValue)
+            if (maxBytes < minBytes)
             {
-                maxValue = minValue;
+                maxBytes = minBytes;
             }
             button1.Enabled = false;
         }
@@ -107,10 +107,10 @@ namespace ItemSetCtrlLibrary
             // n bytes allow 2n-1 to 2n digits, since an odd count gets a leading 0. Example: min
             // 1 and max 4 accept 1 to 8 digits. Empty text only gets past this check when min is
             // 0.
-            if ((minValue != 0 && s.Length < minValue * 2 - 1) || s.Length > maxValue * 2)
+            if ((minBytes != 0 && s.Length < minBytes * 2 - 1) || s.Length > maxBytes * 2)
             {
                 button1.Enabled = false;
-                ValueTipMsg = $@"Error,Input Length Range: {minValue * 2} ~ {maxValue * 2}";
+                ValueTipMsg = $@"Error,Input Length Range: {minBytes * 2} ~ {maxBytes * 2}";
                 return;
             }
             if (s.Length < 1)
