@@ -22,7 +22,7 @@ namespace ItemSetCtrlLibrary
             // This runs before min and max are read, so the TextChanged it raises uses the
             // defaults 1 and 8. The button is disabled at the end of the constructor for that
             // reason.
-            textBox1.Text = GetValue(Value);
+            textBox1.Text = StripHexPrefix(Value);
             minBytes = Convert.ToInt32(min);
             maxBytes = Convert.ToInt32(max);
             // Ranges are in bytes. A min outside 0..8 becomes 1, a max outside 1..8 becomes 1, and
@@ -53,7 +53,7 @@ namespace ItemSetCtrlLibrary
             set
             {
                 base.Value = value;
-                textBox1.Text = GetValue(Value);
+                textBox1.Text = StripHexPrefix(Value);
             }
         }
 
@@ -133,7 +133,7 @@ namespace ItemSetCtrlLibrary
             button1.Enabled = true;
         }
 
-        private string GetValue(string value)
+        private string StripHexPrefix(string value)
         {
             if (value.Length > 1)
             {
