@@ -306,7 +306,7 @@ namespace ItemSetCtrlLibrary
                 e.DrawBorder();
             }
 
-            using (Brush bk = new System.Drawing.SolidBrush(tt.ForeColor))
+            using (Brush textBrush = new System.Drawing.SolidBrush(tt.ForeColor))
             {
                 // The text is centered on one line, with no wrapping or trimming.
                 using StringFormat stringFormat = new StringFormat();
@@ -314,7 +314,7 @@ namespace ItemSetCtrlLibrary
                 stringFormat.LineAlignment = StringAlignment.Center;
                 stringFormat.FormatFlags = StringFormatFlags.NoWrap;
                 stringFormat.Trimming = StringTrimming.None;
-                e.Graphics.DrawString(e.ToolTipText, e.Font, bk, e.Bounds, stringFormat);
+                e.Graphics.DrawString(e.ToolTipText, e.Font, textBrush, e.Bounds, stringFormat);
             }
         }
         #endregion
