@@ -947,15 +947,15 @@ namespace LanlaRa
                 // instead of reading.
                 if (operate.TimeOut < 0)
                 {
-                    return ReadDate(operate.ClientNumber,DefaultTimeOut);
+                    return ReadData(operate.ClientNumber,DefaultTimeOut);
                 }
                 else if (operate.TimeOut == 0)
                 {
-                    return ReadDate(operate.ClientNumber, 0);
+                    return ReadData(operate.ClientNumber, 0);
                 }
                 else
                 {
-                    return ReadDate(operate.ClientNumber, operate.TimeOut);
+                    return ReadData(operate.ClientNumber, operate.TimeOut);
                 }
             }
             catch (Exception ex)
@@ -983,7 +983,7 @@ namespace LanlaRa
         /// The last read is cleared first, so a failed read leaves it empty. A flush (timeout 0)
         /// also counts as a successful read.
         /// </summary>
-        private Result ReadDate(int clientNumber,int timeOut)
+        private Result ReadData(int clientNumber,int timeOut)
         {
             lastReadHexStr = string.Empty;
             string result = string.Empty;
@@ -994,12 +994,12 @@ namespace LanlaRa
                     case 0: //默认通道操作
                         if (_isTcpConnect)
                         {
-                           lastReadHexStr=TcpReadDate(timeOut);
+                           lastReadHexStr=TcpReadData(timeOut);
                            result = "TCP接收数据为：" + lastReadHexStr;
                         }
                         else if (_isComOpen)
                         {
-                            lastReadHexStr = SerialPortReadDate(timeOut); 
+                            lastReadHexStr = SerialPortReadData(timeOut); 
                             result = "串口接收数据为：" + lastReadHexStr;
                         }
                         else
@@ -1011,12 +1011,12 @@ namespace LanlaRa
                         break;
 
                     case 1: //TCP连接操作
-                       lastReadHexStr= TcpReadDate(timeOut);
+                       lastReadHexStr= TcpReadData(timeOut);
                        result = "TCP接收数据为：" + lastReadHexStr;
                         break;
 
                     case 2: //串口操作
-                        lastReadHexStr = SerialPortReadDate(timeOut);
+                        lastReadHexStr = SerialPortReadData(timeOut);
                         result = "串口接收数据为：" + lastReadHexStr;
                         break;
                     default:
@@ -1036,7 +1036,7 @@ namespace LanlaRa
         /// Returns at most 2048 bytes from one Receive, so a longer reply is split across reads. A
         /// timeout throws and marks the read failed.
         /// </summary>
-        private string TcpReadDate(int timeOut)
+        private string TcpReadData(int timeOut)
         {
             if (timeOut == 0)//将缓存数据全部清掉
             {
@@ -1051,7 +1051,7 @@ namespace LanlaRa
             int lent = TcpClient1.Receive(buffer);
             return CommonUtils.BytesToHex(buffer, 0, lent).Replace(" ","");
         }
-        private string SerialPortReadDate(int timeOut)
+        private string SerialPortReadData(int timeOut)
         {
             if (timeOut == 0)
             {
