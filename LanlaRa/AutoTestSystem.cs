@@ -489,8 +489,8 @@ namespace LanlaRa
            
             // "{D}" in the parameter is replaced with the current directory before the parameter
             // is passed to the script runner. Exit code 0 means success.
-            var inoreturn = CommonHelper.InvokeExcute(operate.SpecialOperateParameter.Replace("{D}",Environment.CurrentDirectory));
-            return new Result(inoreturn.ExitCode == 0, string.Format("exitCode:{0}|message:{1}", inoreturn.ExitCode, inoreturn.Message));
+            var scriptResult = CommonHelper.InvokeExcute(operate.SpecialOperateParameter.Replace("{D}",Environment.CurrentDirectory));
+            return new Result(scriptResult.ExitCode == 0, string.Format("exitCode:{0}|message:{1}", scriptResult.ExitCode, scriptResult.Message));
         }
 
         private Result ExcuteCameraOff()
@@ -636,11 +636,11 @@ namespace LanlaRa
             // queued, so older buffered images may be pushed out.
             if (operate.SpecialOperateParameter == "FAL")
             {
-                var imagest = _infoSystem.GetLastFalImages();
-                var result = CommonHelper.GetResponseResult(imagest.Result);
+                var images = _infoSystem.GetLastFalImages();
+                var result = CommonHelper.GetResponseResult(images.Result);
                 if (result.Success)
                 {
-                    foreach (var image in imagest.FailImageList)
+                    foreach (var image in images.FailImageList)
                     {
                         AddImage2Buffer(image.StreamImage);
                     }
@@ -695,11 +695,11 @@ namespace LanlaRa
 
             // On failure the file buffer is cleared, so a later save writes an empty file rather
             // than stale data.
-            var commdnr = _infoSystem.SendCommand(operate.SpecialOperateParameter, CommendTypes.T);
-            var result = CommonHelper.GetResponseResult(commdnr.Result);
+            var response = _infoSystem.SendCommand(operate.SpecialOperateParameter, CommendTypes.T);
+            var result = CommonHelper.GetResponseResult(response.Result);
             if (result.Success)
             {
-                lastReadFileStr = commdnr.Value;
+                lastReadFileStr = response.Value;
             }
             else
             {
@@ -768,8 +768,8 @@ namespace LanlaRa
             string[] strs = operate.SpecialOperateParameter.Split(' ');
             if (strs.Length == 2 && strs[0].Length > 0 && strs[1].Length > 1)
             {
-                var commdnr = _infoSystem.SendCommand(strs[0], CommonHelper.HexToBytes(strs[1]), CommendTypes.WCommand);
-                var result = CommonHelper.GetResponseResult(commdnr.Result);
+                var response = _infoSystem.SendCommand(strs[0], CommonHelper.HexToBytes(strs[1]), CommendTypes.WCommand);
+                var result = CommonHelper.GetResponseResult(response.Result);
                 return new Result(result.Success, message + result.Message);
             }
             else
@@ -1048,8 +1048,8 @@ namespace LanlaRa
             }
             byte[] buffer = new byte[2048];
             TcpClient1.ReceiveTimeout = timeOut;
-            int lent = TcpClient1.Receive(buffer);
-            return CommonUtils.BytesToHex(buffer, 0, lent).Replace(" ","");
+            int bytesRead = TcpClient1.Receive(buffer);
+            return CommonUtils.BytesToHex(buffer, 0, bytesRead).Replace(" ","");
         }
         private string SerialPortReadData(int timeOut)
         {
@@ -1077,8 +1077,8 @@ namespace LanlaRa
             }
             Thread.Sleep(serialPortWaitTime);
             // Reads whatever has arrived after the pause, capped at 2048 bytes.
-            int clent = SerialPort1.Read(buffer, 0, SerialPort1.BytesToRead < 2048 ? SerialPort1.BytesToRead : 2048);
-            return CommonUtils.BytesToHex(buffer,0,clent).Replace(" ","");//获得十六进制形式，便于查看
+            int bytesRead = SerialPort1.Read(buffer, 0, SerialPort1.BytesToRead < 2048 ? SerialPort1.BytesToRead : 2048);
+            return CommonUtils.BytesToHex(buffer,0,bytesRead).Replace(" ","");//获得十六进制形式，便于查看
         }
 
         private void AddImage2Buffer(MemoryStream memoryStream)
