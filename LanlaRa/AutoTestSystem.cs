@@ -247,10 +247,7 @@ namespace LanlaRa
                             {
                                 _logger.Error("测试不通过：" + eachTestMessage);
                                 // 打印错误的时刻
-                                System.DateTime currentTime = new System.DateTime();
-                                currentTime = System.DateTime.Now;
-                                string current = currentTime.ToString("[HH:mm:ss]");
-                                eachTestMessage = current + eachTestMessage;
+                                eachTestMessage = DateTime.Now.ToString("[HH:mm:ss]") + eachTestMessage;
 
                                 eachTestResult = -1;
                                 break;
