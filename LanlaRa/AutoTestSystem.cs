@@ -216,17 +216,17 @@ namespace LanlaRa
                     }
                     foreach(ActionCondition condition in eachTestItem.Actions[actionIndex].Conditions)
                     {
-                        var testCondition = IsConditonPass(condition);
-                        _logger.Info("条件"+(testCondition.Success?"通过:":"不通过:")+testCondition.Message);
-                        if (testCondition.Success)
+                        var conditionResult = IsConditonPass(condition);
+                        _logger.Info("条件"+(conditionResult.Success?"通过:":"不通过:")+conditionResult.Message);
+                        if (conditionResult.Success)
                         {
-                            eachTestMessage += testCondition.Message;
+                            eachTestMessage += conditionResult.Message;
                         }
                         else 
                         {
                             // On failure, the message is replaced with only the failing condition,
                             // and the rest are skipped.
-                            eachTestMessage =testCondition.Message;
+                            eachTestMessage =conditionResult.Message;
                             isThisActionPass = false;
                             break;
                         }
@@ -256,14 +256,14 @@ namespace LanlaRa
                             {
                                 // A failed operate is only logged. It does not change the item
                                 // result, so a later condition must check for it.
-                                var testOperate = ExectuteOperate(eachOperate);
-                                if (!testOperate.Success)
+                                var operateResult = ExectuteOperate(eachOperate);
+                                if (!operateResult.Success)
                                 {
-                                    _logger.Error("操作执行失败：" + testOperate.Message);
+                                    _logger.Error("操作执行失败：" + operateResult.Message);
                                 }
                                 else
                                 {
-                                    _logger.Info("操作执行成功：" + testOperate.Message);
+                                    _logger.Info("操作执行成功：" + operateResult.Message);
                                 }
                             }
                         }
@@ -983,7 +983,7 @@ namespace LanlaRa
         private Result ReadData(int clientNumber,int timeOut)
         {
             lastReadHexStr = string.Empty;
-            string result = string.Empty;
+            string message = string.Empty;
             try
             {
                 switch (clientNumber)
@@ -992,35 +992,35 @@ namespace LanlaRa
                         if (_isTcpConnect)
                         {
                            lastReadHexStr=TcpReadData(timeOut);
-                           result = "TCP接收数据为：" + lastReadHexStr;
+                           message = "TCP接收数据为：" + lastReadHexStr;
                         }
                         else if (_isComOpen)
                         {
                             lastReadHexStr = SerialPortReadData(timeOut); 
-                            result = "串口接收数据为：" + lastReadHexStr;
+                            message = "串口接收数据为：" + lastReadHexStr;
                         }
                         else
                         {
                              isLastReadSuccess = false;
-                            result += "错误|没有可用的连接";
-                            return new Result(isLastReadSuccess, result);
+                            message += "错误|没有可用的连接";
+                            return new Result(isLastReadSuccess, message);
                         }
                         break;
 
                     case 1: //TCP连接操作
                        lastReadHexStr= TcpReadData(timeOut);
-                       result = "TCP接收数据为：" + lastReadHexStr;
+                       message = "TCP接收数据为：" + lastReadHexStr;
                         break;
 
                     case 2: //串口操作
                         lastReadHexStr = SerialPortReadData(timeOut);
-                        result = "串口接收数据为：" + lastReadHexStr;
+                        message = "串口接收数据为：" + lastReadHexStr;
                         break;
                     default:
                         break;
                 }
                 isLastReadSuccess = true;
-                return new Result(isLastReadSuccess, result);
+                return new Result(isLastReadSuccess, message);
             }
             catch (Exception ex)
             {
