@@ -226,7 +226,7 @@ namespace Dorrovan.SDK2
         private bool YmodemTransmit(string path, FileStream fileStream, InfoSystem.ProcessIncreasedEventHandle ProcessIncreased, ref string info)
         {
             RaiseProcessIncreased(ProcessIncreased, 0);
-            DateTime dtime = DateTime.Now;
+            DateTime startTime = DateTime.Now;
             int packetNumber = 0x00;
             int invertedPacketNumber = 0xFF;
             byte[] data = new byte[1024];
@@ -245,9 +245,9 @@ namespace Dorrovan.SDK2
                 info = "文件大小过小，请确认是否正确";
                 return false;
             }
-            int cuIndex = 0;
+            int sentBlocks = 0;
             // Block count rounded up, e.g. 2500 bytes gives 3; also reported as the size in K.
-            int totalLength = fileSize / 1024 + (fileSize % 1024 != 0 ? 1 : 0);
+            int blockCount = fileSize / 1024 + (fileSize % 1024 != 0 ? 1 : 0);
 
             try
             {
@@ -300,13 +300,13 @@ namespace Dorrovan.SDK2
                         info = "Can't send a packet";
                         return false;
                     }
-                    cuIndex++;
-                    if (cuIndex > totalLength)
+                    sentBlocks++;
+                    if (sentBlocks > blockCount)
                     {
-                        cuIndex = totalLength;
+                        sentBlocks = blockCount;
                     }
                     // E.g. block 3 of 3 gives 10 + 70*3/3 = 80.
-                    RaiseProcessIncreased(ProcessIncreased, nValue: 10 + 70 * cuIndex / totalLength);
+                    RaiseProcessIncreased(ProcessIncreased, nValue: 10 + 70 * sentBlocks / blockCount);
                 }
                 while (1024 == length);
 
@@ -326,11 +326,10 @@ namespace Dorrovan.SDK2
                 // Packet 0 with all-zero data ends the batch; no reply is awaited for it.
                 SendYmodemClosingPacket(0x02, packetNumber, invertedPacketNumber, data, 1024, crc, 0x02);
                 RaiseProcessIncreased(ProcessIncreased, 90);
-                DateTime dTime = DateTime.Now;
-                TimeSpan timeSpan = dTime.Subtract(dtime);
+                TimeSpan timeSpan = DateTime.Now.Subtract(startTime);
                 info = "文件传输完成\n" +
                     "耗时:" + timeSpan.Minutes.ToString() + "分" + timeSpan.Seconds.ToString() + "秒" + "\n"
-                    + "大小:" + totalLength.ToString() + "K";
+                    + "大小:" + blockCount.ToString() + "K";
                 return true;
             }
             catch (TimeoutException)
@@ -600,7 +599,7 @@ namespace Dorrovan.SDK2
             if (timeout == -1)
                 timeout = DefaultTimeout <= 0 ? 500 : DefaultTimeout;
             _serialPort.ReadTimeout = timeout;
-            int tagLength, answerLength, index, waitMillisecond, i;
+            int tagLength, answerLength, index, pollsLeft, i;
             try
             {
                 // Each pass sleeps 10 ms, so the wait for the first byte is about timeout x 10 ms,
@@ -618,7 +617,7 @@ namespace Dorrovan.SDK2
                 tagLength = endtag.Length;
                 answerLength = answer.Length;
                 index = 0;
-                waitMillisecond = 10;
+                pollsLeft = 10;
 
                 // Ends when answer is full, when the last tagLength bytes equal endtag and nothing
                 // follows within 5 ms, or after 10 empty polls of 4 ms in a row. The tag is tested
@@ -636,7 +635,7 @@ namespace Dorrovan.SDK2
                     {
                         _serialPort.Read(answer, index, read);
                         index += read;
-                        waitMillisecond = 10;
+                        pollsLeft = 10;
                         if (index == answerLength)
                         {
                             return index;
@@ -655,11 +654,11 @@ namespace Dorrovan.SDK2
                     }
                     else
                     {
-                        if (waitMillisecond == 0)
+                        if (pollsLeft == 0)
                         {
                             return index;
                         }
-                        waitMillisecond--;
+                        pollsLeft--;
                         Thread.Sleep(4);
                     }
                 }
@@ -883,16 +882,16 @@ namespace Dorrovan.SDK2
                                     }
 
                                     //读取512个字符图形掩模
-                                    Byte[] image = new Byte[512];
+                                    Byte[] mask = new Byte[512];
                                     int maskRead = 0;
                                     while (maskRead < 512)
                                     {
-                                        int read = Readbytes(image, maskRead, image.Length - maskRead, -1);
+                                        int read = Readbytes(mask, maskRead, mask.Length - maskRead, -1);
                                         if (read < 0)
                                             return -1;
                                         maskRead += read;
                                     }
-                                    failImages.Add(new FailImage(width, height, img, image));
+                                    failImages.Add(new FailImage(width, height, img, mask));
                                 }
                             }
                             //<CR>
