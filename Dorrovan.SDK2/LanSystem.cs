@@ -89,7 +89,7 @@ namespace Dorrovan.SDK2
                     // instead.
                     do
                     {
-                        count = ((Stream)fileStream).Read(buffer, 0, 1024);
+                        count = fileStream.Read(buffer, 0, 1024);
                         if (count == 0)
                             break;
                         this.Sendbytes(buffer, 0, count);
@@ -159,11 +159,11 @@ namespace Dorrovan.SDK2
                 }
                 try
                 {
-                    int num1 = (int)fileStream.Length;
-                    int num2 = 0;
+                    int fileSize = (int)fileStream.Length;
+                    int sentChunks = 0;
                     // Chunk count used for the progress percentage, rounded up: 2048 bytes give 4
                     // and 2049 bytes give 5, as in SerSystem.
-                    int num3 = num1 / 512 + (num1 % 512 != 0 ? 1 : 0);
+                    int chunkCount = fileSize / 512 + (fileSize % 512 != 0 ? 1 : 0);
                     byte[] data1 = new byte[100];
                     for (int index = 0; index < 3000; ++index)
                     {
@@ -189,26 +189,25 @@ namespace Dorrovan.SDK2
                             this.RaiseProcessIncreased(ProcessIncreased, 10);
                             byte[] buffer = new byte[512];
                             // Per-chunk pause in milliseconds for the stopwatch Sleep; it rises to
-                            // 0.5 ms only when num2 equals 512 and more than 600 ms have passed
+                            // 0.5 ms only when sentChunks equals 512 and more than 600 ms have passed
                             // since the start.
                             double time = 0.05;
                             int count;
                             do
                             {
-                                count = ((Stream)fileStream).Read(buffer, 0, 512);
+                                count = fileStream.Read(buffer, 0, 512);
                                 if (count != 0)
                                 {
                                     this.Sendbytes(buffer, 0, count);
-                                    num2++;
+                                    sentChunks++;
                                     LanSystem.Sleep(time);
-                                    if (num2 == 512)
+                                    if (sentChunks == 512)
                                     {
-                                      DateTime dateTime = DateTime.Now;
-                                        if (dateTime.Subtract(now).TotalMilliseconds > 600.0)
+                                        if (DateTime.Now.Subtract(now).TotalMilliseconds > 600.0)
                                             time = 0.5;
                                     }
-                                    // num2 counts the chunks sent, so this climbs to 80.
-                                    this.RaiseProcessIncreased(ProcessIncreased, 10 + 70 * num2 / num3);
+                                    // sentChunks counts the chunks sent, so this climbs to 80.
+                                    this.RaiseProcessIncreased(ProcessIncreased, 10 + 70 * sentChunks / chunkCount);
                                 }
                                 else
                                   break;
@@ -291,7 +290,7 @@ namespace Dorrovan.SDK2
         {
             if (ProcessIncreased == null)
                 return;
-            ProcessIncreased((object)this, new ProcessIncreasedEventArgs(nValue));
+            ProcessIncreased(this, new ProcessIncreasedEventArgs(nValue));
         }
 
         public int Sendbytes(byte[] data)
@@ -315,8 +314,8 @@ namespace Dorrovan.SDK2
             try
             {
                 NetworkStream stream = this.GetStream();
-                if (((Stream)stream).CanWrite)
-                  ((Stream)stream).Write(data, offset, length);
+                if (stream.CanWrite)
+                  stream.Write(data, offset, length);
                 else
                     num = -2;
             }
@@ -484,7 +483,7 @@ namespace Dorrovan.SDK2
         public int ImageRead(int length, int width, int height, ref MemoryStream imagestream)
         {
             byte[] data = new byte[2048];
-            while ((long)imagestream.Length < (long)(length + 7))
+            while (imagestream.Length < length + 7)
             {
                 if (this.BytesToRead() < 1)
                 {
@@ -556,7 +555,7 @@ namespace Dorrovan.SDK2
                     imagestream = new MemoryStream();
                     // Stops once the stream holds more than width × height bytes, so it takes one
                     // extra byte; a 100 × 50 image ends at 5001 bytes or more.
-                    while ((long)imagestream.Length < (long)(size + 1))
+                    while (imagestream.Length < size + 1)
                     {
                         if (this.BytesToRead() < 1)
                         {
@@ -652,18 +651,18 @@ namespace Dorrovan.SDK2
                                     data1 = new byte[8];
                                     int num3 = this.Readbytes(data1, 500);
                                     string s = Encoding.ASCII.GetString(data1);
-                                    int num4;
-                                    int num5;
+                                    int width;
+                                    int height;
                                     if (int.TryParse(s.Substring(0, 4), out result))
                                     {
                                         if (result > 0 && result < 3000)
                                         {
-                                            num4 = result;
+                                            width = result;
                                             if (int.TryParse(s.Substring(4, 4), out result))
                                             {
                                                 if (result > 0 && result < 3000)
                                                 {
-                                                    num5 = result;
+                                                    height = result;
                                                 }
                                                 else
                                                     return -1;
@@ -677,7 +676,7 @@ namespace Dorrovan.SDK2
                                     else
                                         return -1;
                                     MemoryStream imagestream = new MemoryStream();
-                                    while ((long)imagestream.Length < (long)(num4 * num5))
+                                    while (imagestream.Length < width * height)
                                     {
                                         if (this.BytesToRead() < 1)
                                         {
@@ -695,22 +694,22 @@ namespace Dorrovan.SDK2
                                         }
                                         // Asks only for the bytes still missing, so the read never
                                         // runs into the parameter block that follows the pixels.
-                                        data1 = new byte[num4 * num5 - (int)imagestream.Length];
+                                        data1 = new byte[width * height - (int)imagestream.Length];
                                         int count1 = this.Readbytes(data1, 0, data1.Length, -1);
                                         imagestream.Write(data1, 0, count1);
                                     }
                                     byte[] para = new byte[512];
-                                    int num7 = 0;
+                                    int paraRead = 0;
                                     // Keeps reading until all 512 parameter bytes have arrived,
                                     // since a single read can return fewer; a failed read gives -1.
-                                    while (num7 < 512)
+                                    while (paraRead < 512)
                                     {
-                                        int num6 = this.Readbytes(para, num7, para.Length - num7, -1);
-                                        if (num6 < 0)
+                                        int read = this.Readbytes(para, paraRead, para.Length - paraRead, -1);
+                                        if (read < 0)
                                             return -1;
-                                        num7 += num6;
+                                        paraRead += read;
                                     }
-                                    failImages.Add(new FailImage(num4, num5, imagestream, para));
+                                    failImages.Add(new FailImage(width, height, imagestream, para));
                                 }
                             }
                             data1 = new byte[1];
@@ -786,7 +785,7 @@ namespace Dorrovan.SDK2
                     if (!int.TryParse(s.Substring(8, 4), out result) || result <= 0 || result >= 3000)
                         return -1;
                     height = result;
-                    while ((long)stream.Length < (long)(count * height * width))
+                    while (stream.Length < count * height * width)
                     {
                         if (this.BytesToRead() < 1)
                         {
@@ -893,13 +892,13 @@ namespace Dorrovan.SDK2
                 case LanSystem.ConnectType.Tcpclient:
                     return this._tcpClient.GetStream();
                 default:
-                    return (NetworkStream)null;
+                    return null;
             }
         }
 
         public void Close()
         {
-            ((Stream)this.GetStream()).Close();
+            this.GetStream().Close();
             switch (this.ConnectT)
             {
                 case LanSystem.ConnectType.TcpSocket:
