@@ -80,10 +80,9 @@ namespace Dorrovan.SDK2
 
         public int SetTempIpByUdp(int index, string deviceIp, string ip, string mask, string gateway)
         {
-            byte[] cmdsend = Protocols.CreateCmd((byte)0, "REGIP", deviceIp + ";" + ip + ";" + mask + ";" + gateway, CommandTypes.Control);
+            byte[] cmdsend = Protocols.CreateCmd(0, "REGIP", deviceIp + ";" + ip + ";" + mask + ";" + gateway, CommandTypes.Control);
             // Gives the number of UDP replies received, not a status code.
-            int ret = UdpBroadCast(index, cmdsend,400,100,false).Count;
-            return ret;
+            return UdpBroadCast(index, cmdsend,400,100,false).Count;
         }
 
         /// <summary>

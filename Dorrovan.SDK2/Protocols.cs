@@ -242,7 +242,7 @@ namespace Dorrovan.SDK2
             // content may be at most 1019 characters.
             string rawStr = state.ToString().Substring(0, 1) + type.ToString().Substring(0, 1).ToUpper() + content + '\r';
             byte[] length = GetCmdHexLength(rawStr.Length);
-            rawStr = (isOk ? ((char)0X06).ToString() : ((char)0X15).ToString()) + CommonUtils.BytesToCharString(length, 0, length.Length) + rawStr;
+            rawStr = (isOk ? GoodCommand : BadParameters) + CommonUtils.BytesToCharString(length, 0, length.Length) + rawStr;
             return CommonUtils.Getbytes(rawStr);
         }
 
@@ -370,12 +370,12 @@ namespace Dorrovan.SDK2
             header[23] = 0x00;
 
             header[24] = 0x20;
-            header[25] = (byte)78;
+            header[25] = 78;
             header[26] = 0x00;
             header[27] = 0x00;
 
             header[28] = 0x20;
-            header[29] = (byte)78;
+            header[29] = 78;
             header[30] = 0x00;
             header[31] = 0x00;
 
