@@ -108,15 +108,15 @@ namespace Dorrovan.SDK2
 		public static byte[] GetMacAddress(IPAddress address)
 		{
 			// The buffer is six bytes because that is a MAC address. On success, SendARP reports
-			// the filled length in num.
-			byte[] array = new byte[6];
-			uint num = (uint)array.Length;
+			// the filled length in macAddressLength.
+			byte[] macAddress = new byte[6];
+			uint macAddressLength = (uint)macAddress.Length;
 			byte[] addressBytes = address.GetAddressBytes();
-			if (SendARP(((uint)addressBytes[3] << 24) + ((uint)addressBytes[2] << 16) + ((uint)addressBytes[1] << 8) + addressBytes[0], 0u, array, ref num) != 0)
+			if (SendARP(((uint)addressBytes[3] << 24) + ((uint)addressBytes[2] << 16) + ((uint)addressBytes[1] << 8) + addressBytes[0], 0u, macAddress, ref macAddressLength) != 0)
 			{
 				throw new Exception("The ARP request failed.");
 			}
-			return array;
+			return macAddress;
 		}
 
         public bool DeviceConnect()
@@ -151,26 +151,26 @@ namespace Dorrovan.SDK2
                     SN = "无";
                 }
 
-                string FMW = "无";
-                string PCC = "无";
-                string vID = "无";
-                string fMW = CommonUtils.GetTableResult(ConfigParameters.MTable, "INFFMW", "Value");
-                if (fMW != string.Empty)
+                string firmware = "无";
+                string decoding = "无";
+                string engine = "无";
+                string tableFirmware = CommonUtils.GetTableResult(ConfigParameters.MTable, "INFFMW", "Value");
+                if (tableFirmware != string.Empty)
                 {
-                    FMW = fMW;
+                    firmware = tableFirmware;
                 }
-                string pCC = CommonUtils.GetTableResult(ConfigParameters.MTable, "INFDEC", "Value");
-                if (pCC != string.Empty)
+                string tableDecoding = CommonUtils.GetTableResult(ConfigParameters.MTable, "INFDEC", "Value");
+                if (tableDecoding != string.Empty)
                 {
-                    PCC = pCC;
+                    decoding = tableDecoding;
                 }
-                string vEN = CommonUtils.GetTableResult(ConfigParameters.MTable, "INFENG", "Value");
-                if (vEN != string.Empty)
+                string tableEngine = CommonUtils.GetTableResult(ConfigParameters.MTable, "INFENG", "Value");
+                if (tableEngine != string.Empty)
                 {
-                    vID = vEN;
+                    engine = tableEngine;
                 }
                 string name = string.IsNullOrEmpty(ShowName) ? Name : ShowName;
-                EquipmentVersionInfos = new DeviceInfo(name, FMW, SN, PCC, vID);
+                EquipmentVersionInfos = new DeviceInfo(name, firmware, SN, decoding, engine);
                 if (ConnectT == ConnectType.Tcpclient || ConnectT == ConnectType.TcpSocket)
                 {
                     try
@@ -265,7 +265,7 @@ namespace Dorrovan.SDK2
 			// -2 is the result whenever the command is refused because the link is down or a
 			// stream is running.
 			int result = -2;
-			string text = type.ToString();
+			string typeName = type.ToString();
 			CommendT = type;
 			CommandResponse commandResponse;
 			// Get and Download have their own exchange. All other types send, then read a single
@@ -316,7 +316,7 @@ namespace Dorrovan.SDK2
 			}
 			// A successful command of a type whose name starts with M and is acknowledged with
 			// "06" is mirrored into the local connection and trigger settings.
-			if (text.StartsWith("M") && commandResponse.Result == 1 && commandResponse.Value == "06")
+			if (typeName.StartsWith("M") && commandResponse.Result == 1 && commandResponse.Value == "06")
 			{
 				Updata(cmdStr, cmdval);
 			}
@@ -1844,23 +1844,23 @@ namespace Dorrovan.SDK2
 						}
 						break;
 					}
-					string text = string.Empty;
+					string windowMode = string.Empty;
 					// DECWDE takes priority over OPTWDE. A value of "1" means a decode window is
 					// active. Any value other than "1" or "0" makes the whole update fail.
 					if (string.IsNullOrEmpty(CommonUtils.GetTableResult(mTable, "DECWDE", "Value")))
 					{
-						text = CommonUtils.GetTableResult(mTable, "OPTWDE", "Value");
+						windowMode = CommonUtils.GetTableResult(mTable, "OPTWDE", "Value");
 					}
 					else
 					{
-						text = CommonUtils.GetTableResult(mTable, "DECWDE", "Value");
+						windowMode = CommonUtils.GetTableResult(mTable, "DECWDE", "Value");
 					}
-					if (text == "1")
+					if (windowMode == "1")
 					{
-						string text2 = string.Empty;
-						string text3 = string.Empty;
-						string text4 = string.Empty;
-						string text5 = string.Empty;
+						string top = string.Empty;
+						string bottom = string.Empty;
+						string left = string.Empty;
+						string right = string.Empty;
 						// Window bounds come from the combined HL/VL keys (two 4-digit numbers
 						// each) when present. Otherwise they come from four separate
 						// top/bottom/left/right keys.
@@ -1868,40 +1868,40 @@ namespace Dorrovan.SDK2
 						{
 							if (string.IsNullOrEmpty(CommonUtils.GetTableResult(mTable, "OPTWHL", "Value")))
 							{
-								text2 = CommonUtils.GetTableResult(mTable, "DECWDT", "Value");
-								text3 = CommonUtils.GetTableResult(mTable, "DECWDB", "Value");
-								text4 = CommonUtils.GetTableResult(mTable, "DECWDL", "Value");
-								text5 = CommonUtils.GetTableResult(mTable, "DECWDR", "Value");
+								top = CommonUtils.GetTableResult(mTable, "DECWDT", "Value");
+								bottom = CommonUtils.GetTableResult(mTable, "DECWDB", "Value");
+								left = CommonUtils.GetTableResult(mTable, "DECWDL", "Value");
+								right = CommonUtils.GetTableResult(mTable, "DECWDR", "Value");
 							}
 							else
 							{
-								string text6 = CommonUtils.GetTableResult(mTable, "OPTWHL", "Value");
-								text4 = text6.Substring(0, 4);
-								text5 = text6.Substring(4, 4);
-								string text7 = CommonUtils.GetTableResult(mTable, "OPTWVL", "Value");
-								text2 = text7.Substring(0, 4);
-								text3 = text7.Substring(4, 4);
+								string horizontal = CommonUtils.GetTableResult(mTable, "OPTWHL", "Value");
+								left = horizontal.Substring(0, 4);
+								right = horizontal.Substring(4, 4);
+								string vertical = CommonUtils.GetTableResult(mTable, "OPTWVL", "Value");
+								top = vertical.Substring(0, 4);
+								bottom = vertical.Substring(4, 4);
 							}
 						}
 						else
 						{
-							string text8 = CommonUtils.GetTableResult(mTable, "DECWHL", "Value");
-							text4 = text8.Substring(0, 4);
-							text5 = text8.Substring(4, 4);
-							string text9 = CommonUtils.GetTableResult(mTable, "DECWVL", "Value");
-							text2 = text9.Substring(0, 4);
-							text3 = text9.Substring(4, 4);
+							string horizontal = CommonUtils.GetTableResult(mTable, "DECWHL", "Value");
+							left = horizontal.Substring(0, 4);
+							right = horizontal.Substring(4, 4);
+							string vertical = CommonUtils.GetTableResult(mTable, "DECWVL", "Value");
+							top = vertical.Substring(0, 4);
+							bottom = vertical.Substring(4, 4);
 						}
 						// Inclusive bounds, rounded down to a multiple of 8. For example, left
 						// 0000 and right 1283 give 1284, which rounds to 1280. Left 0 and right
 						// 1279 give exactly 1280.
-						int width = (int.Parse(text5) - int.Parse(text4) + 1) / 8 * 8;
-						int height = (int.Parse(text3) - int.Parse(text2) + 1) / 8 * 8;
+						int width = (int.Parse(right) - int.Parse(left) + 1) / 8 * 8;
+						int height = (int.Parse(bottom) - int.Parse(top) + 1) / 8 * 8;
 						ImageSize = new Size(width, height);
 					}
 					else
 					{
-						if (!(text == "0"))
+						if (!(windowMode == "0"))
 						{
 							return false;
 						}
@@ -2306,33 +2306,33 @@ namespace Dorrovan.SDK2
 		/// </summary>
 		private CommandResponse SendTCommand(string cmdStr, Dictionary<string, string> valueT, int time)
 		{
-			string text = "";
+			string cmdval = "";
 			DateTime now = DateTime.Now;
-			foreach (string text2 in valueT.Keys)
+			foreach (string key in valueT.Keys)
 			{
-				string text4;
-				if (text2.Length == 6)
+				string tag;
+				if (key.Length == 6)
 				{
-					text4 = text2.Substring(3);
+					tag = key.Substring(3);
 				}
 				else
 				{
-					if (text2.Length != 3)
+					if (key.Length != 3)
 					{
 						return new CommandResponse(-2, DateTime.Now.Subtract(now));
 					}
-					text4 = text2;
+					tag = key;
 				}
-				if (valueT[text2].Length > 0 && valueT[text2].Length < 21)
+				if (valueT[key].Length > 0 && valueT[key].Length < 21)
 				{
-					text = text + text4 + valueT[text2].Length.ToString("x2").ToUpper() + valueT[text2];
+					cmdval = cmdval + tag + valueT[key].Length.ToString("x2").ToUpper() + valueT[key];
 				}
 				else
 				{
 					return new CommandResponse(-2, DateTime.Now.Subtract(now));
 				}
 			}
-			int num = SendCommandOnly(cmdStr, text, CommandTypes.T);
+			int num = SendCommandOnly(cmdStr, cmdval, CommandTypes.T);
 			if (num > 0)
 			{
 				string answerstr;
@@ -2853,7 +2853,7 @@ namespace Dorrovan.SDK2
 					CommandResponse commandResponse = SendCommand("DECWDE", CommandTypes.Read);
 					if (commandResponse.Result > 0 && commandResponse.Value == "1")
 					{
-						string[] array3 = new string[4];
+						string[] bounds = new string[4];
 						CommandResponse commandResponse2 = SendCommand("DECWHL", CommandTypes.Read);
 						if (commandResponse2.Result > 0)
 						{
@@ -2862,33 +2862,33 @@ namespace Dorrovan.SDK2
 							{
 								return;
 							}
-							array3[0] = commandResponse3.Value.Substring(0, 4);
-							array3[1] = commandResponse3.Value.Substring(4, 4);
-							array3[2] = commandResponse2.Value.Substring(0, 4);
-							array3[3] = commandResponse2.Value.Substring(4, 4);
+							bounds[0] = commandResponse3.Value.Substring(0, 4);
+							bounds[1] = commandResponse3.Value.Substring(4, 4);
+							bounds[2] = commandResponse2.Value.Substring(0, 4);
+							bounds[3] = commandResponse2.Value.Substring(4, 4);
 						}
 						else
 						{
-							string[] array4 = new string[]
+							string[] boundTags = new string[]
 							{
 								"DECWDT",
 								"DECWDB",
 								"DECWDL",
 								"DECWDR"
 							};
-							for (int num6 = 0; num6 < array4.Length; num6++)
+							for (int i = 0; i < boundTags.Length; i++)
 							{
-								CommandResponse commandResponse4 = SendCommand(array4[num6], CommandTypes.Read);
+								CommandResponse commandResponse4 = SendCommand(boundTags[i], CommandTypes.Read);
 								if (commandResponse4.Result <= 0)
 								{
 									return;
 								}
-								array3[num6] = commandResponse4.Value;
+								bounds[i] = commandResponse4.Value;
 							}
 						}
-						int num7 = (int.Parse(array3[3]) - int.Parse(array3[2]) + 1) / 8 * 8;
-						int num8 = (int.Parse(array3[1]) - int.Parse(array3[0]) + 1) / 8 * 8;
-						ImageSize = new Size(num7, num8);
+						int width = (int.Parse(bounds[3]) - int.Parse(bounds[2]) + 1) / 8 * 8;
+						int height = (int.Parse(bounds[1]) - int.Parse(bounds[0]) + 1) / 8 * 8;
+						ImageSize = new Size(width, height);
 						break;
 					}
 					switch (DeviceN)
