@@ -636,15 +636,15 @@ namespace Dorrovan.SDK2
 			DateTime dateTime = DateTime.Now;
 			int[] array = new int[5];
 			int num = 0;
-			int num2 = 0;
-			int num3 = 512;
+			int pixelCount = 0;
+			int trailerLength = 512;
 			// Expected frame length is width × height pixel bytes plus a 512-byte trailer.
 			// ImageSize must already hold the camera size here, but the first header received
 			// overwrites it anyway.
-			int num4 = ImageSize.Width * ImageSize.Height + num3;
-			bool flag = true;
+			int frameLength = ImageSize.Width * ImageSize.Height + trailerLength;
+			bool inSync = true;
 			MemoryStream memoryStream = new MemoryStream();
-			bool flag2 = true;
+			bool awaitingHeader = true;
 			int num5 = 0;
 			int num6 = 10;
 			while (IsReceiving)
@@ -667,7 +667,7 @@ namespace Dorrovan.SDK2
 				else
 				{
 					num5 = 0;
-					if (!flag)
+					if (!inSync)
 					{
 						// Resync pattern. After a bad frame, bytes are discarded until FF 03 0D 0A
 						// has been seen back to back. num7 is the index of the next byte to match,
@@ -710,11 +710,11 @@ namespace Dorrovan.SDK2
 						}
 						// The skipped bytes belong to no frame; the next one starts in a fresh buffer.
 						memoryStream = new MemoryStream();
-						flag = true;
+						inSync = true;
 					}
 					int num9 = BytesToRead();
 					int num10;
-					if (flag2)
+					if (awaitingHeader)
 					{
 						// The old format starts every frame with an 8-character ASCII header.
 						// Nothing is read until all 8 bytes are available, so the header is never
@@ -737,7 +737,7 @@ namespace Dorrovan.SDK2
 						}
 						// Reads only up to the end of the current frame, so bytes of the next
 						// header are never swallowed into this one.
-						if (num4 - (int)memoryStream.Length > num9)
+						if (frameLength - (int)memoryStream.Length > num9)
 						{
 							num10 = num9;
 						}
@@ -745,48 +745,48 @@ namespace Dorrovan.SDK2
 						{
 							// When the frame is already complete or overfull, at least 1 byte is
 							// still read so the loop keeps moving.
-							num10 = ((num4 - (int)memoryStream.Length > 0) ? (num4 - (int)memoryStream.Length) : 1);
+							num10 = ((frameLength - (int)memoryStream.Length > 0) ? (frameLength - (int)memoryStream.Length) : 1);
 						}
 					}
 					byte[] array4 = new byte[num10];
 					try
 					{
 						int num11 = Readbytes(array4, 0, array4.Length, -1);
-						if (flag2 && num11 == 8)
+						if (awaitingHeader && num11 == 8)
 						{
 							string text = Encoding.ASCII.GetString(array4);
-							int width;
+							int dimension;
 							// Header layout: 4 digits of width, then 4 digits of height. Each must
 							// parse and lie in 1..2999, or the stream is marked for resync.
-							if (!int.TryParse(text.Substring(0, 4), out width))
+							if (!int.TryParse(text.Substring(0, 4), out dimension))
 							{
 								RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("old Image Format ErrorX"));
-								flag = false;
+								inSync = false;
 							}
-							else if (!(width > 0 && width < 3000))
+							else if (!(dimension > 0 && dimension < 3000))
 							{
 								RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("Image Format ErrorXL"));
-								flag = false;
+								inSync = false;
 							}
 							else
 							{
-								ImageSize.Width = width;
-								if (!int.TryParse(text.Substring(4, 4), out width))
+								ImageSize.Width = dimension;
+								if (!int.TryParse(text.Substring(4, 4), out dimension))
 								{
 									RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("Image Format ErrorY"));
-									flag = false;
+									inSync = false;
 								}
-								else if (!(width > 0 && width < 3000))
+								else if (!(dimension > 0 && dimension < 3000))
 								{
 									RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("Image Format ErrorYL"));
-									flag = false;
+									inSync = false;
 								}
 								else
 								{
-									ImageSize.Height = width;
-									num2 = ImageSize.Width * ImageSize.Height;
-									num4 = ImageSize.Width * ImageSize.Height + num3;
-									flag2 = false;
+									ImageSize.Height = dimension;
+									pixelCount = ImageSize.Width * ImageSize.Height;
+									frameLength = ImageSize.Width * ImageSize.Height + trailerLength;
+									awaitingHeader = false;
 								}
 							}
 						}
@@ -808,7 +808,7 @@ namespace Dorrovan.SDK2
 								CameraStop();
 								break;
 							}
-							if (num12 >= num4)
+							if (num12 >= frameLength)
 							{
 								DateTime now = DateTime.Now;
 								TimeSpan timeSpan = now.Subtract(dateTime);
@@ -829,27 +829,27 @@ namespace Dorrovan.SDK2
 									// five intervals summing to 500 ms gives 1310720 × 5000 / (500
 									// × 1048576) = 12.5. On the other four frames of each cycle
 									// the reported speed stays 0.
-									imageSpeed = (double)num2 * 1000.0 * 5.0 / ((array[0] + array[1] + array[2] + array[3] + array[4]) * 1024.0 * 1024.0);
+									imageSpeed = pixelCount * 1000.0 * 5.0 / ((array[0] + array[1] + array[2] + array[3] + array[4]) * 1024.0 * 1024.0);
 								}
 								dateTime = DateTime.Now;
 								// The frame is only decoded when fewer than 5 frames are queued.
 								// Otherwise it is dropped so the reader can catch up. Above 30
 								// queued frames, streaming stops altogether.
-								if (BytesToRead() < 5 * num4)
+								if (BytesToRead() < 5 * frameLength)
 								{
-									byte[] srcBytes = new byte[num2];
+									byte[] srcBytes = new byte[pixelCount];
 									memoryStream.Position = 0L;
-									memoryStream.Read(srcBytes, 0, num2);
+									memoryStream.Read(srcBytes, 0, pixelCount);
 									MemoryStream memoryStream2 = Protocols.RawToBmp(srcBytes, ImageSize.Width, ImageSize.Height);
 									memoryStream2.Position = 0L;
 									// The trailer is only inspected when the frame length is
 									// exact. A longer buffer means the framing is lost and
 									// triggers a resync.
-									if (num12 == num4)
+									if (num12 == frameLength)
 									{
 										memoryStream.Position = (long)(ImageSize.Width * ImageSize.Height);
-										byte[] array5 = new byte[num3];
-										memoryStream.Read(array5, 0, num3);
+										byte[] array5 = new byte[trailerLength];
+										memoryStream.Read(array5, 0, trailerLength);
 										int num13 = 0;
 										// The trailer must begin with a fixed three-byte marker to
 										// carry decode results. Without it, the image is reported
@@ -863,7 +863,7 @@ namespace Dorrovan.SDK2
 										}
 										else
 										{
-											for (int j = 3; j < num3; j++)
+											for (int j = 3; j < trailerLength; j++)
 											{
 												if (array5[j] == 255)
 												{
@@ -888,19 +888,19 @@ namespace Dorrovan.SDK2
 										}
 										// A well-formed trailer ends with byte 10. Otherwise the
 										// next frame is preceded by a resync scan.
-										if (array5[num3 - 1] != 10 && flag)
+										if (array5[trailerLength - 1] != 10 && inSync)
 										{
-											flag = false;
+											inSync = false;
 											RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("Image Data Error"));
 										}
 									}
-									else if (memoryStream.Length > (long)num4)
+									else if (memoryStream.Length > frameLength)
 									{
-										flag = false;
+										inSync = false;
 										RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("Image Data Out Error"));
 									}
 								}
-								else if (BytesToRead() > num4 * 30)
+								else if (BytesToRead() > frameLength * 30)
 								{
 									IsReceiving = false;
 									RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("Data volume exceeds processing capacity;may be other programs using a lot of CPU resources."));
@@ -909,7 +909,7 @@ namespace Dorrovan.SDK2
 								// Each finished frame starts a fresh buffer and waits for a new
 								// 8-byte header. The socket retry budget is also refilled.
 								memoryStream = new MemoryStream();
-								flag2 = true;
+								awaitingHeader = true;
 								num12 = 0;
 								num6 = 10;
 							}
@@ -949,14 +949,14 @@ namespace Dorrovan.SDK2
 			MemoryStream memoryStream2 = new MemoryStream();
 			byte[] array2 = new byte[0];
 			byte[] array3 = new byte[0];
-			bool flag = true;
+			bool inSync = true;
 			int num2 = 0;
 			int num3 = 10;
 			int num4 = 0;
-			bool flag2 = true;
+			bool awaitingHeader = true;
 			string text = string.Empty;
 			int num5 = 0;
-			int num6 = 0;
+			int unitLength = 0;
 			while (IsReceiving)
 			{
 				if (BytesToRead() < 1)
@@ -980,7 +980,7 @@ namespace Dorrovan.SDK2
 				else
 				{
 					num2 = 0;
-					if (!flag)
+					if (!inSync)
 					{
 						byte[] array4 = new byte[]
 						{
@@ -1017,7 +1017,7 @@ namespace Dorrovan.SDK2
 								break;
 							}
 						}
-						flag = true;
+						inSync = true;
 						if (!IsReceiving)
 						{
 							continue;
@@ -1025,7 +1025,7 @@ namespace Dorrovan.SDK2
 					}
 					int num9 = BytesToRead();
 					int num10;
-					if (flag2)
+					if (awaitingHeader)
 					{
 						// The tagged format uses an 11-character header: a 3-letter tag (RAW, MSG
 						// or END) followed by 8 characters.
@@ -1055,34 +1055,34 @@ namespace Dorrovan.SDK2
 								if (!(text2 == "END"))
 								{
 									RaiseResponseArrivedEvent(ResponseType.ErrorMessage, new MemoryStream(), Encoding.ASCII.GetBytes("SartTag Error 1"));
-									flag = false;
+									inSync = false;
 									continue;
 								}
-								if (num6 - array3.Length > num9)
+								if (unitLength - array3.Length > num9)
 								{
 									num10 = num9;
 								}
 								else
 								{
-									num10 = ((num6 - array3.Length > 0) ? (num6 - array3.Length) : 1);
+									num10 = ((unitLength - array3.Length > 0) ? (unitLength - array3.Length) : 1);
 								}
 							}
-							else if (num6 - (int)memoryStream2.Length > num9)
+							else if (unitLength - (int)memoryStream2.Length > num9)
 							{
 								num10 = num9;
 							}
 							else
 							{
-								num10 = ((num6 - (int)memoryStream2.Length > 0) ? (num6 - (int)memoryStream2.Length) : 1);
+								num10 = ((unitLength - (int)memoryStream2.Length > 0) ? (unitLength - (int)memoryStream2.Length) : 1);
 							}
 						}
-						else if (num6 - (int)memoryStream.Length > num9)
+						else if (unitLength - (int)memoryStream.Length > num9)
 						{
 							num10 = num9;
 						}
 						else
 						{
-							num10 = ((num6 - (int)memoryStream.Length > 0) ? (num6 - (int)memoryStream.Length) : 1);
+							num10 = ((unitLength - (int)memoryStream.Length > 0) ? (unitLength - (int)memoryStream.Length) : 1);
 						}
 					}
 					int num11;
@@ -1091,7 +1091,7 @@ namespace Dorrovan.SDK2
 					{
 						byte[] array6 = new byte[num10];
 						int num12 = Readbytes(array6, 0, array6.Length, -1);
-						if (flag2 && num12 == 11)
+						if (awaitingHeader && num12 == 11)
 						{
 							string text3 = Encoding.ASCII.GetString(array6);
 							text = text3.Substring(0, 3);
@@ -1100,17 +1100,17 @@ namespace Dorrovan.SDK2
 							if (text5 == "RAW")
 							{
 								// For RAW, the 8 characters are 4 digits of width and 4 of height,
-								// each 1..2999. The expected length num6 is the pixel count plus
+								// each 1..2999. The expected length unitLength is the pixel count plus
 								// 512 trailer bytes.
 								if (!int.TryParse(text4.Substring(0, 4), out num11))
 								{
 									RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("Image Format ErrorX"));
-									flag = false;
+									inSync = false;
 								}
 								else if (!(num11 > 0 && num11 < 3000))
 								{
 									RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("Image Format ErrorXL"));
-									flag = false;
+									inSync = false;
 								}
 								else
 								{
@@ -1118,12 +1118,12 @@ namespace Dorrovan.SDK2
 									if (!int.TryParse(text4.Substring(4, 4), out num11))
 									{
 										RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("Image Format ErrorY"));
-										flag = false;
+										inSync = false;
 									}
 									else if (!(num11 > 0 && num11 < 3000))
 									{
 										RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("Image Format ErrorYL"));
-										flag = false;
+										inSync = false;
 									}
 									else
 									{
@@ -1131,8 +1131,8 @@ namespace Dorrovan.SDK2
 										ImageSize.Height = height;
 										ImageSize.Width = num5;
 										num4 = num5 * height;
-										num6 = num5 * height + 512;
-										flag2 = false;
+										unitLength = num5 * height + 512;
+										awaitingHeader = false;
 									}
 								}
 							}
@@ -1147,22 +1147,22 @@ namespace Dorrovan.SDK2
 								}), out num11))
 								{
 									RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("msg length Error"));
-									flag = false;
+									inSync = false;
 								}
 								else
 								{
-									num6 = num11;
-									flag2 = false;
+									unitLength = num11;
+									awaitingHeader = false;
 								}
 							}
 							else
 							{
-								num6 = 0;
+								unitLength = 0;
 								RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("SartTag Error 2"));
-								flag = false;
+								inSync = false;
 							}
 							// A header read never consumes payload. The body is read on later
-							// passes once flag2 is false.
+							// passes once awaitingHeader is false.
 							continue;
 						}
 						if (num12 == 0)
@@ -1185,7 +1185,7 @@ namespace Dorrovan.SDK2
 							}
 							else
 							{
-								if (num13 < num6)
+								if (num13 < unitLength)
 								{
 									continue;
 								}
@@ -1205,14 +1205,14 @@ namespace Dorrovan.SDK2
 								dateTime = DateTime.Now;
 								// The tagged format tolerates a backlog of up to 10 frames before
 								// dropping frames, and stops above 50.
-								if (BytesToRead() < 10 * num6)
+								if (BytesToRead() < 10 * unitLength)
 								{
 									byte[] srcBytes = new byte[num4];
 									memoryStream.Position = 0L;
 									memoryStream.Read(srcBytes, 0, num4);
 									MemoryStream memoryStream3 = Protocols.RawToBmp(srcBytes, ImageSize.Width, ImageSize.Height);
 									memoryStream3.Position = 0L;
-									if (num13 == num6)
+									if (num13 == unitLength)
 									{
 										memoryStream.Position = (long)(ImageSize.Width * ImageSize.Height);
 										array2 = new byte[512];
@@ -1220,19 +1220,19 @@ namespace Dorrovan.SDK2
 										// The RAW trailer is passed to subscribers as is. Only its
 										// last byte (10) is checked for framing.
 										RaiseResponseArrivedEvent(ResponseType.RAW, memoryStream3, array2, imageSpeed);
-										if (array2[511] != 10 && flag)
+										if (array2[511] != 10 && inSync)
 										{
-											flag = false;
+											inSync = false;
 											RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("Image Data Error"));
 										}
 									}
-									else if (memoryStream.Length > (long)num6)
+									else if (memoryStream.Length > unitLength)
 									{
-										flag = false;
+										inSync = false;
 										RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("Image Data Out Error"));
 									}
 								}
-								else if (BytesToRead() > num6 * 50)
+								else if (BytesToRead() > unitLength * 50)
 								{
 									IsReceiving = false;
 									RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("Data volume exceeds processing capacity "));
@@ -1245,15 +1245,15 @@ namespace Dorrovan.SDK2
 							memoryStream2.Write(array6, 0, num12);
 							// MSG bodies accumulate until the announced length is reached. The
 							// message is only raised when the length matches exactly.
-							if (memoryStream2.Length < num6)
+							if (memoryStream2.Length < unitLength)
 							{
 								continue;
 							}
-							if (num6 == memoryStream2.Length)
+							if (unitLength == memoryStream2.Length)
 							{
 								memoryStream2.Seek(0L, SeekOrigin.Begin);
-								array3 = new byte[num6];
-								memoryStream2.Read(array3, 0, num6);
+								array3 = new byte[unitLength];
+								memoryStream2.Read(array3, 0, unitLength);
 								// The message bytes are kept in array3 only until the reset below,
 								// so END sees them only if it arrives in the same pass.
 								RaiseResponseArrivedEvent(ResponseType.Message, memoryStream, array3);
@@ -1270,7 +1270,7 @@ namespace Dorrovan.SDK2
 						else
 						{
 							RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("SartTag Error"));
-							flag = false;
+							inSync = false;
 						}
 						// After every completed unit, all buffers are replaced and the next
 						// 11-byte header is awaited.
@@ -1278,7 +1278,7 @@ namespace Dorrovan.SDK2
 						memoryStream2 = new MemoryStream();
 						array2 = new byte[0];
 						array3 = new byte[0];
-						flag2 = true;
+						awaitingHeader = true;
 						num3 = 10;
 						continue;
 					}
@@ -1337,14 +1337,14 @@ namespace Dorrovan.SDK2
 			MemoryStream memoryStream2 = new MemoryStream();
 			byte[] array2 = new byte[0];
 			byte[] array3 = new byte[0];
-			bool flag = true;
+			bool inSync = true;
 			int num2 = 0;
 			int num3 = 10;
 			int num4 = 0;
-			bool flag2 = true;
+			bool awaitingHeader = true;
 			string text = string.Empty;
 			int num5 = 0;
-			int num6 = 0;
+			int unitLength = 0;
 			while (IsReceiving)
 			{
 				// On the USB path, a negative BytesToRead means the device is gone, not merely
@@ -1375,7 +1375,7 @@ namespace Dorrovan.SDK2
 				else
 				{
 					num2 = 0;
-					if (!flag)
+					if (!inSync)
 					{
 						MemoryStream memoryStream4 = new MemoryStream();
 						byte[] array4 = new byte[]
@@ -1439,11 +1439,11 @@ namespace Dorrovan.SDK2
 						{
 							break;
 						}
-						flag = true;
+						inSync = true;
 					}
 					num7 = BytesToRead();
 					int num12;
-					if (flag2)
+					if (awaitingHeader)
 					{
 						if (num7 >= 11)
 						{
@@ -1487,34 +1487,34 @@ namespace Dorrovan.SDK2
 									if (!(text2 == "END"))
 									{
 										RaiseResponseArrivedEvent(ResponseType.ErrorMessage, new MemoryStream(), Encoding.ASCII.GetBytes("SartTag Error 1"));
-										flag = false;
+										inSync = false;
 										continue;
 									}
-									if (num6 - array3.Length > num7)
+									if (unitLength - array3.Length > num7)
 									{
 										num12 = num7;
 									}
 									else
 									{
-										num12 = ((num6 - array3.Length > 0) ? (num6 - array3.Length) : 1);
+										num12 = ((unitLength - array3.Length > 0) ? (unitLength - array3.Length) : 1);
 									}
 								}
-								else if (num6 - (int)memoryStream2.Length > num7)
+								else if (unitLength - (int)memoryStream2.Length > num7)
 								{
 									num12 = num7;
 								}
 								else
 								{
-									num12 = ((num6 - (int)memoryStream2.Length > 0) ? (num6 - (int)memoryStream2.Length) : 1);
+									num12 = ((unitLength - (int)memoryStream2.Length > 0) ? (unitLength - (int)memoryStream2.Length) : 1);
 								}
 							}
-							else if (num6 - (int)memoryStream.Length > num7)
+							else if (unitLength - (int)memoryStream.Length > num7)
 							{
 								num12 = num7;
 							}
 							else
 							{
-								num12 = ((num6 - (int)memoryStream.Length > 0) ? (num6 - (int)memoryStream.Length) : 1);
+								num12 = ((unitLength - (int)memoryStream.Length > 0) ? (unitLength - (int)memoryStream.Length) : 1);
 							}
 						}
 					}
@@ -1524,7 +1524,7 @@ namespace Dorrovan.SDK2
 					{
 						byte[] array5 = new byte[num12];
 						int num14 = Readbytes(array5, 0, array5.Length, -1);
-						if (flag2 && num14 == 11)
+						if (awaitingHeader && num14 == 11)
 						{
 							string text3 = Encoding.ASCII.GetString(array5);
 							text = text3.Substring(0, 3);
@@ -1535,12 +1535,12 @@ namespace Dorrovan.SDK2
 								if (!int.TryParse(text4.Substring(0, 4), out num13))
 								{
 									RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("Image Format ErrorX"));
-									flag = false;
+									inSync = false;
 								}
 								else if (!(num13 > 0 && num13 < 3000))
 								{
 									RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("Image Format ErrorXL"));
-									flag = false;
+									inSync = false;
 								}
 								else
 								{
@@ -1548,12 +1548,12 @@ namespace Dorrovan.SDK2
 									if (!int.TryParse(text4.Substring(4, 4), out num13))
 									{
 										RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("Image Format ErrorY"));
-										flag = false;
+										inSync = false;
 									}
 									else if (!(num13 > 0 && num13 < 3000))
 									{
 										RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("Image Format ErrorYL"));
-										flag = false;
+										inSync = false;
 									}
 									else
 									{
@@ -1561,8 +1561,8 @@ namespace Dorrovan.SDK2
 										ImageSize.Height = height;
 										ImageSize.Width = num5;
 										num4 = num5 * height;
-										num6 = num5 * height + 512;
-										flag2 = false;
+										unitLength = num5 * height + 512;
+										awaitingHeader = false;
 									}
 								}
 							}
@@ -1574,19 +1574,19 @@ namespace Dorrovan.SDK2
 								}), out num13))
 								{
 									RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("msg length Error"));
-									flag = false;
+									inSync = false;
 								}
 								else
 								{
-									num6 = num13;
-									flag2 = false;
+									unitLength = num13;
+									awaitingHeader = false;
 								}
 							}
 							else
 							{
-								num6 = 0;
+								unitLength = 0;
 								RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("SartTag Error 2"));
-								flag = false;
+								inSync = false;
 							}
 							continue;
 						}
@@ -1610,7 +1610,7 @@ namespace Dorrovan.SDK2
 							}
 							else
 							{
-								if (num15 < num6)
+								if (num15 < unitLength)
 								{
 									continue;
 								}
@@ -1628,32 +1628,32 @@ namespace Dorrovan.SDK2
 									imageSpeed = (double)num4 * 1000.0 * 5.0 / ((array[0] + array[1] + array[2] + array[3] + array[4]) * 1024.0 * 1024.0);
 								}
 								dateTime = DateTime.Now;
-								if (BytesToRead() < 10 * num6)
+								if (BytesToRead() < 10 * unitLength)
 								{
 									byte[] srcBytes = new byte[num4];
 									memoryStream.Position = 0L;
 									memoryStream.Read(srcBytes, 0, num4);
 									MemoryStream memoryStream5 = Protocols.RawToBmp(srcBytes, ImageSize.Width, ImageSize.Height);
 									memoryStream5.Position = 0L;
-									if (num15 == num6)
+									if (num15 == unitLength)
 									{
 										memoryStream.Position = (long)(ImageSize.Width * ImageSize.Height);
 										array2 = new byte[512];
 										memoryStream.Read(array2, 0, array2.Length);
 										RaiseResponseArrivedEvent(ResponseType.RAW, memoryStream5, array2, imageSpeed);
-										if (array2[511] != 10 && flag)
+										if (array2[511] != 10 && inSync)
 										{
-											flag = false;
+											inSync = false;
 											RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("Image Data Error"));
 										}
 									}
-									else if (memoryStream.Length > (long)num6)
+									else if (memoryStream.Length > unitLength)
 									{
-										flag = false;
+										inSync = false;
 										RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("Image Data Out Error"));
 									}
 								}
-								else if (BytesToRead() > num6 * 50)
+								else if (BytesToRead() > unitLength * 50)
 								{
 									IsReceiving = false;
 									RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("Data volume exceeds processing capacity "));
@@ -1664,15 +1664,15 @@ namespace Dorrovan.SDK2
 						else if (text6 == "MSG")
 						{
 							memoryStream2.Write(array5, 0, num14);
-							if (memoryStream2.Length < num6)
+							if (memoryStream2.Length < unitLength)
 							{
 								continue;
 							}
-							if (num6 == memoryStream2.Length)
+							if (unitLength == memoryStream2.Length)
 							{
 								memoryStream2.Seek(0L, SeekOrigin.Begin);
-								array3 = new byte[num6];
-								memoryStream2.Read(array3, 0, num6);
+								array3 = new byte[unitLength];
+								memoryStream2.Read(array3, 0, unitLength);
 								RaiseResponseArrivedEvent(ResponseType.Message, memoryStream, array3);
 							}
 						}
@@ -1685,13 +1685,13 @@ namespace Dorrovan.SDK2
 						else
 						{
 							RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("SartTag Error"));
-							flag = false;
+							inSync = false;
 						}
 						memoryStream = new MemoryStream();
 						memoryStream2 = new MemoryStream();
 						array2 = new byte[0];
 						array3 = new byte[0];
-						flag2 = true;
+						awaitingHeader = true;
 						num3 = 10;
 						continue;
 					}
