@@ -645,16 +645,16 @@ namespace Dorrovan.SDK2
 			bool inSync = true;
 			MemoryStream memoryStream = new MemoryStream();
 			bool awaitingHeader = true;
-			int num5 = 0;
-			int num6 = 10;
+			int idlePolls = 0;
+			int retriesLeft = 10;
 			while (IsReceiving)
 			{
 				if (BytesToRead() < 1)
 				{
-					num5++;
+					idlePolls++;
 					// timeout counts 5 ms idle polls, not milliseconds. For example, a timeout of
 					// 200 means about 1 s without data.
-					if (num5 <= timeout)
+					if (idlePolls <= timeout)
 					{
 						Thread.Sleep(5);
 						continue;
@@ -666,7 +666,7 @@ namespace Dorrovan.SDK2
 				}
 				else
 				{
-					num5 = 0;
+					idlePolls = 0;
 					if (!inSync)
 					{
 						// Resync pattern. After a bad frame, bytes are discarded until FF 03 0D 0A
@@ -810,8 +810,7 @@ namespace Dorrovan.SDK2
 							}
 							if (num12 >= frameLength)
 							{
-								DateTime now = DateTime.Now;
-								TimeSpan timeSpan = now.Subtract(dateTime);
+								TimeSpan timeSpan = DateTime.Now.Subtract(dateTime);
 								double imageSpeed = 0.0;
 								// The ring index num cycles 0..4. The speed is only computed when
 								// the fifth slot has just been filled, and num then wraps to 0.
@@ -911,7 +910,7 @@ namespace Dorrovan.SDK2
 								memoryStream = new MemoryStream();
 								awaitingHeader = true;
 								num12 = 0;
-								num6 = 10;
+								retriesLeft = 10;
 							}
 						}
 						continue;
@@ -928,7 +927,7 @@ namespace Dorrovan.SDK2
 						RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("SocketException"));
 						// Socket errors are retried up to 10 times in a row. The counter is only
 						// reset after a completed frame.
-						if (num6-- > 0)
+						if (retriesLeft-- > 0)
 						{
 							continue;
 						}
@@ -950,8 +949,8 @@ namespace Dorrovan.SDK2
 			byte[] array2 = new byte[0];
 			byte[] array3 = new byte[0];
 			bool inSync = true;
-			int num2 = 0;
-			int num3 = 10;
+			int idlePolls = 0;
+			int retriesLeft = 10;
 			int num4 = 0;
 			bool awaitingHeader = true;
 			string text = string.Empty;
@@ -963,13 +962,13 @@ namespace Dorrovan.SDK2
 				{
 					Thread.Sleep(5);
 					// Idle handling counts timeout polls of 5 ms each, then allows 10 further
-					// polls before reporting a timeout. num3 is shared with the socket retry
+					// polls before reporting a timeout. retriesLeft is shared with the socket retry
 					// budget.
-					if (num2 != timeout)
+					if (idlePolls != timeout)
 					{
-						num2++;
+						idlePolls++;
 					}
-					else if (num3-- <= 0)
+					else if (retriesLeft-- <= 0)
 					{
 						IsReceiving = false;
 						RaiseResponseArrivedEvent(ResponseType.ErrorMessage, new MemoryStream(), Encoding.ASCII.GetBytes("TimeOut"));
@@ -979,7 +978,7 @@ namespace Dorrovan.SDK2
 				}
 				else
 				{
-					num2 = 0;
+					idlePolls = 0;
 					if (!inSync)
 					{
 						byte[] array4 = new byte[]
@@ -1189,8 +1188,7 @@ namespace Dorrovan.SDK2
 								{
 									continue;
 								}
-								DateTime now = DateTime.Now;
-								TimeSpan timeSpan = now.Subtract(dateTime);
+								TimeSpan timeSpan = DateTime.Now.Subtract(dateTime);
 								double imageSpeed = 0.0;
 								array[num] = (int)timeSpan.TotalMilliseconds;
 								if (num < 4)
@@ -1279,7 +1277,7 @@ namespace Dorrovan.SDK2
 						array2 = new byte[0];
 						array3 = new byte[0];
 						awaitingHeader = true;
-						num3 = 10;
+						retriesLeft = 10;
 						continue;
 					}
 					catch (InvalidOperationException)
@@ -1292,7 +1290,7 @@ namespace Dorrovan.SDK2
 					catch (SocketException)
 					{
 						RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("SocketException"));
-						if (num3-- > 0)
+						if (retriesLeft-- > 0)
 						{
 							continue;
 						}
@@ -1338,8 +1336,8 @@ namespace Dorrovan.SDK2
 			byte[] array2 = new byte[0];
 			byte[] array3 = new byte[0];
 			bool inSync = true;
-			int num2 = 0;
-			int num3 = 10;
+			int idlePolls = 0;
+			int retriesLeft = 10;
 			int num4 = 0;
 			bool awaitingHeader = true;
 			string text = string.Empty;
@@ -1360,11 +1358,11 @@ namespace Dorrovan.SDK2
 						break;
 					}
 					Thread.Sleep(5);
-					if (num2 != timeout)
+					if (idlePolls != timeout)
 					{
-						num2++;
+						idlePolls++;
 					}
-					else if (num3-- <= 0)
+					else if (retriesLeft-- <= 0)
 					{
 						IsReceiving = false;
 						RaiseResponseArrivedEvent(ResponseType.ErrorMessage, new MemoryStream(), Encoding.ASCII.GetBytes("TimeOut"));
@@ -1374,7 +1372,7 @@ namespace Dorrovan.SDK2
 				}
 				else
 				{
-					num2 = 0;
+					idlePolls = 0;
 					if (!inSync)
 					{
 						MemoryStream memoryStream4 = new MemoryStream();
@@ -1614,8 +1612,7 @@ namespace Dorrovan.SDK2
 								{
 									continue;
 								}
-								DateTime now = DateTime.Now;
-								TimeSpan timeSpan = now.Subtract(dateTime);
+								TimeSpan timeSpan = DateTime.Now.Subtract(dateTime);
 								double imageSpeed = 0.0;
 								array[num] = (int)timeSpan.TotalMilliseconds;
 								if (num < 4)
@@ -1692,7 +1689,7 @@ namespace Dorrovan.SDK2
 						array2 = new byte[0];
 						array3 = new byte[0];
 						awaitingHeader = true;
-						num3 = 10;
+						retriesLeft = 10;
 						continue;
 					}
 					catch (InvalidOperationException)
@@ -1705,7 +1702,7 @@ namespace Dorrovan.SDK2
 					catch (SocketException)
 					{
 						RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream, Encoding.ASCII.GetBytes("SocketException"));
-						if (num3-- > 0)
+						if (retriesLeft-- > 0)
 						{
 							continue;
 						}
