@@ -68,7 +68,7 @@ namespace MetaOCRSet
                 if (ck_Num.Checked) strOldMask += "0123456789";
                 if (ck_low.Checked) strOldMask += "abcdefghijklmnopqrstuvwxyz";
                 if (ck_Up.Checked) strOldMask += "abcdefghijklmnopqrstuvwxyz".ToUpper();
-                string strmask = "";
+                string strNewMask = "";
                 foreach (char c in strMask)
                 {
                     // strOldMask grows with each kept character, so repeats in the custom text are
@@ -76,10 +76,10 @@ namespace MetaOCRSet
                     if (!strOldMask.Contains(c))
                     {
                         strOldMask += c.ToString();
-                        strmask += c.ToString();
+                        strNewMask += c.ToString();
                     }
                 }
-                strMask = strmask;
+                strMask = strNewMask;
             }
             // Bit flags are digits 1, lowercase 2 and uppercase 4. The sum is at most 7, so it
             // always takes exactly one character in the rule.
@@ -168,8 +168,8 @@ namespace MetaOCRSet
                 // characters only) adds no class label.
                 int index = int.Parse(s.Substring(0, 2));
                 str = Language.GetString("第") + index.ToString() + Language.GetString("字符:");
-                int ck = int.Parse(s.Substring(2, 1));
-                switch (ck)
+                int nCharsMask = int.Parse(s.Substring(2, 1));
+                switch (nCharsMask)
                 {
                     case 1:
                         str += Language.GetString("数字");
@@ -196,7 +196,7 @@ namespace MetaOCRSet
                 if (s.Length > 3)
                 {
                     // The joining word is added only when a class flag is also set.
-                    str += (ck != 0?Language.GetString("和"):"") + HexToString(s.Substring(3));
+                    str += (nCharsMask != 0?Language.GetString("和"):"") + HexToString(s.Substring(3));
                 }
                 TreeNode newnode = new TreeNode();
                 newnode.Name = "Char" + index.ToString();

@@ -145,11 +145,11 @@ namespace MetaOCRSet
             this.btn_LastImage = Btn(imageBar, "上一张", 4, 4, this.btn_LastImage_Click);
             this.btn_NextImage = Btn(imageBar, "下一张", 94, 4, this.btn_NextImage_Click);
             this.Btn_DeleteImage = Btn(imageBar, "删除图像", 184, 4, this.Btn_DeleteImage_Click);
-            this.btn_ZoomIn = Btn(imageBar, "缩小", 284, 4, this.btn_ZoomIn_Click);
-            this.btn_ZoomOut = Btn(imageBar, "放大", 374, 4, this.btn_ZoomOut_Click);
+            this.btn_ZoomOut = Btn(imageBar, "缩小", 284, 4, this.btn_ZoomOut_Click);
+            this.btn_ZoomIn = Btn(imageBar, "放大", 374, 4, this.btn_ZoomIn_Click);
             this.cbo_Img_Ratio = Cmb(imageBar, 464, 8);
             this.cbo_Img_Ratio.SelectedIndexChanged += new System.EventHandler(this.cmb_Zoom_SelectedIndexChanged);
-            this.lab_ErrorImageSequence = Lbl(imageBar, "0/0", 580, 10);
+            this.lab_ImageSequence = Lbl(imageBar, "0/0", 580, 10);
             this.lab_ImageSize = Lbl(imageBar, "0,0", 650, 10);
 
             // MetaOcrSet
@@ -322,7 +322,7 @@ namespace MetaOCRSet
         private Button btn_ZoomIn;
         private Button btn_ZoomOut;
         private ComboBox cbo_Img_Ratio;
-        private Label lab_ErrorImageSequence;
+        private Label lab_ImageSequence;
         private Label lab_ImageSize;
     }
 }

@@ -168,7 +168,7 @@ namespace MetaOCRSet
                     bytes[n++] = 255;
                 }
             }
-            string rulecode = Convert.ToBase64String(bytes);
+            string ruleBase64 = Convert.ToBase64String(bytes);
             try
             {
                 treeViewStr = new StringBuilder();
@@ -176,7 +176,7 @@ namespace MetaOCRSet
                 {
                     PrintRecursive(treeNode);
                 }
-                Clipboard.SetText(RuleSerialize("OTS", GetString("OCR规则"), "FV", treeViewStr.ToString(), rulecode, GetString("OCR编辑界面")));
+                Clipboard.SetText(RuleSerialize("OTS", GetString("OCR规则"), "FV", treeViewStr.ToString(), ruleBase64, GetString("OCR编辑界面")));
                 ShowMsgBox("OCR规则代码已复制，粘贴可显示相关规则", "提示");
             }
             catch (Exception ec)
@@ -231,8 +231,8 @@ namespace MetaOCRSet
                 }
             }
 
-            string rulecode = Convert.ToBase64String(bytes);
-            System.IO.MemoryStream destMs = new System.IO.MemoryStream(ASCIIEncoding.ASCII.GetBytes(rulecode));
+            string ruleBase64 = Convert.ToBase64String(bytes);
+            System.IO.MemoryStream destMs = new System.IO.MemoryStream(ASCIIEncoding.ASCII.GetBytes(ruleBase64));
             Bitmap image = BarcodeGet(destMs, "OTS");
             if (image != null)
             {
@@ -360,7 +360,7 @@ namespace MetaOCRSet
         {
             if (ImageCount <= 0)
             {
-                lab_ErrorImageSequence.Text = "0/0";
+                lab_ImageSequence.Text = "0/0";
                 pictureBox.Image = null;
                 return;
             }
@@ -426,7 +426,7 @@ namespace MetaOCRSet
 
                 lab_ImageSize.Text = string.Format("{0},{1}", pictureBox.Image.Size.Width, pictureBox.Image.Size.Height);
 
-                lab_ErrorImageSequence.Text = string.Format("{0}/{1}", CurrentImageIndex + 1, ImageCount);
+                lab_ImageSequence.Text = string.Format("{0}/{1}", CurrentImageIndex + 1, ImageCount);
             }
         }
 
@@ -467,7 +467,7 @@ namespace MetaOCRSet
             ShowImage(CurrentImageIndex);
         }
 
-        private void btn_ZoomOut_Click(object sender, EventArgs e)
+        private void btn_ZoomIn_Click(object sender, EventArgs e)
         {
             if (cbo_Img_Ratio.SelectedIndex < cbo_Img_Ratio.Items.Count - 1)
             {
@@ -475,7 +475,7 @@ namespace MetaOCRSet
             }
         }
 
-        private void btn_ZoomIn_Click(object sender, EventArgs e)
+        private void btn_ZoomOut_Click(object sender, EventArgs e)
         {
             if (cbo_Img_Ratio.SelectedIndex > 0)
             {

@@ -426,7 +426,7 @@ namespace Tests
                 {
                     bool have = false;
                     d.ImageGet = (out Bitmap image, int type) => { image = have ? new Bitmap(1280, 960) : null; return have; };
-                    Label shown = F<Label>(d, "lab_ErrorImageSequence");
+                    Label shown = F<Label>(d, "lab_ImageSequence");
                     Click(d, "ts_OCR_Image_Click");
                     Assert.Equal(new[] { "无最近一次图像！" }, messages);
                     have = true;
@@ -443,10 +443,10 @@ namespace Tests
                     Click(d, "btn_LastImage_Click");
                     PictureBox box = F<PictureBox>(d, "pictureBox");
                     Assert.Equal(896, box.Width);
-                    Click(d, "btn_ZoomOut_Click");
+                    Click(d, "btn_ZoomIn_Click");
                     Assert.Equal(1280, box.Width);
-                    Click(d, "btn_ZoomIn_Click");
-                    Click(d, "btn_ZoomIn_Click");
+                    Click(d, "btn_ZoomOut_Click");
+                    Click(d, "btn_ZoomOut_Click");
                     Assert.Equal("50%", F<ComboBox>(d, "cbo_Img_Ratio").Text);
                     Assert.Equal(640, box.Width);
                     Click(d, "Btn_DeleteImage_Click");
