@@ -218,19 +218,19 @@ namespace MetaOCRSet
             if (strHex.Length > 1)
             {
                 string[] strtmp = new string[strHex.Length / 2];//字符串
-                byte[] temp = new byte[strtmp.Length];//字节数组
+                byte[] bytes = new byte[strtmp.Length];//字节数组
                 
                 for (int i = 0; i < strtmp.Length; i++)
                 {
                     strtmp[i] = strHex.Substring(i * 2, 2);
-                    temp[i] = Convert.ToByte(strtmp[i], 16);
+                    bytes[i] = Convert.ToByte(strtmp[i], 16);
                     // A zero byte is shown as a space.
-                    if (temp[i] == 0)
+                    if (bytes[i] == 0)
                     {
-                        temp[i] = 32;
+                        bytes[i] = 32;
                     }
                 }
-                str = temp.Aggregate(str, (current, t) => current + ((char) t).ToString());
+                str = bytes.Aggregate(str, (current, t) => current + ((char) t).ToString());
             }
             return str;
         }

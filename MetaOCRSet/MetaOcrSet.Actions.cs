@@ -719,7 +719,7 @@ namespace MetaOCRSet
                 toolTip1.SetToolTip(lab_CharsSelectlist1, GetCharsSelectlistShowText(metaOcrSetData, 1));
             }
         }
-        private void buttonX4_Click(object sender, EventArgs e)
+        private void btn_CharsSelectList2_Click(object sender, EventArgs e)
         {
             CharsListSet charsListSet = new CharsListSet(metaOcrSetData.CharsSelectList2);
             if (charsListSet.ShowDialog() == DialogResult.OK)

@@ -121,7 +121,7 @@ namespace MetaOCRSet
             Row(page2, null, out this.ck_Row2Angle, out this.int_Row2Angle, out this.int_Row2AngleRange, out this.int_MinRowAngle2,
                 out this.int_MaxRowAngle2, out this.int_CharsCount2, out this.int_IndexORI2, out this.cmb_BackGroundType2, out this.ck_Row2Height,
                 out this.int_RowMinHeight2, out this.int_RowMaxHeight2, out this.int_CharsMinCgap2, out this.int_CharsMaxCgap2);
-            this.buttonX4 = Btn(page2, "字符匹配", 10, 224, this.buttonX4_Click);
+            this.btn_CharsSelectList2 = Btn(page2, "字符匹配", 10, 224, this.btn_CharsSelectList2_Click);
             this.lab_CharsSelectlist2 = Lbl(page2, "字符输出匹配：0项", 110, 230);
             this.Btn_Return2 = Btn(page2, "上一步", 190, 266, this.Btn_Return2_Click);
             this.Btn_Next2 = Btn(page2, "下一步", 290, 266, this.Btn_Next2_Click);
@@ -309,7 +309,7 @@ namespace MetaOCRSet
         private IntegerInput int_CharsMinCgap1, int_CharsMinCgap2, int_CharsMinCgap3;
         private IntegerInput int_CharsMaxCgap1, int_CharsMaxCgap2, int_CharsMaxCgap3;
         private Button btn_CharsSelectlist1;
-        private Button buttonX4;
+        private Button btn_CharsSelectList2;
         private Button btn_CharsSelectList3;
         private Label lab_CharsSelectlist1, lab_CharsSelectlist2, lab_CharsSelectlist3;
         private Button Btn_Return1, Btn_Return2, Btn_Return3;
