@@ -106,8 +106,7 @@ namespace MetaOCRSet
             {
                 foreach(char c in strMask)
                 {
-                    byte b = (byte)c;
-                    strRule += b.ToString("X2");
+                    strRule += ((byte)c).ToString("X2");
                 }
             }
             //首先检测是否已有设置

@@ -808,8 +808,7 @@ namespace MetaOCRSet
         /// </summary>
         private void SaveLogicFile()
         {
-            string _rules = CreateRule(metaOcrSetDatas);
-            _rulesCode = _rules;
+            _rulesCode = CreateRule(metaOcrSetDatas);
             if (_rulesCode.Length < 5)
             {
                 ShowMsgBox.Invoke("啥规则都没有不需要保存！", "提示");
@@ -828,8 +827,7 @@ namespace MetaOCRSet
                     byteBuffer[n++] = 0xFF;
                 }
             }
-            string strRes = Convert.ToBase64String(byteBuffer);
-            byte[] convertedBytes = System.Text.Encoding.ASCII.GetBytes(strRes);
+            byte[] convertedBytes = System.Text.Encoding.ASCII.GetBytes(Convert.ToBase64String(byteBuffer));
 
             SaveFileDialog sdig = new SaveFileDialog();
             sdig.Filter = GetString("OCR规则代码文件") + @"|*.OTS";
@@ -876,8 +874,7 @@ namespace MetaOCRSet
         /// </summary>
         private void ts_OCR_Send_Click(object sender, EventArgs e)
         {
-            string _rules = CreateRule(metaOcrSetDatas);
-            _rulesCode = _rules;
+            _rulesCode = CreateRule(metaOcrSetDatas);
             if (SendAndReceive == null)
             {
                 return;

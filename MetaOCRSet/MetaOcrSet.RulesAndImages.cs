@@ -83,9 +83,7 @@ namespace MetaOCRSet
             string Rules;
             try
             {
-                string str = Clipboard.GetText();
-                var rule = GetRuleString("OTS", str);
-                RuleBytes = Convert.FromBase64String(rule);
+                RuleBytes = Convert.FromBase64String(GetRuleString("OTS", Clipboard.GetText()));
             }
             catch
             {
@@ -151,8 +149,7 @@ namespace MetaOCRSet
         }
         private void ts_OCR_Copyedit_Click(object sender, EventArgs e)
         {
-            string ResultOCR = CreateRule(metaOcrSetDatas);
-            _rulesCode = ResultOCR;
+            _rulesCode = CreateRule(metaOcrSetDatas);
             // One byte per char, so the array length equals the rule length. Chars above 255
             // cannot fit and are written as 255, so such text does not round-trip exactly.
             byte[] bytes = new byte[_rulesCode.Length];
@@ -215,8 +212,7 @@ namespace MetaOCRSet
         }
         private void ts_OCR_CopyBarcode_Click(object sender, EventArgs e)
         {
-            string ResultOCR = CreateRule(metaOcrSetDatas);
-            _rulesCode = ResultOCR;
+            _rulesCode = CreateRule(metaOcrSetDatas);
             byte[] bytes = new byte[_rulesCode.Length];
             int n = 0;
             foreach (char t in _rulesCode)
@@ -232,8 +228,7 @@ namespace MetaOCRSet
             }
 
             string ruleBase64 = Convert.ToBase64String(bytes);
-            System.IO.MemoryStream destMs = new System.IO.MemoryStream(ASCIIEncoding.ASCII.GetBytes(ruleBase64));
-            Bitmap image = BarcodeGet(destMs, "OTS");
+            Bitmap image = BarcodeGet(new System.IO.MemoryStream(ASCIIEncoding.ASCII.GetBytes(ruleBase64)), "OTS");
             if (image != null)
             {
                 try
@@ -287,8 +282,7 @@ namespace MetaOCRSet
                 for (int i = 2; i < rules.Length - 1; i++)
                 {
                     MetaOcrSetData dataItem = new MetaOcrSetData();
-                    int nRet = dataItem.SetValueByRule(rules[i]);
-                    if (nRet >= 0)
+                    if (dataItem.SetValueByRule(rules[i]) >= 0)
                     {
                         list.Add(dataItem);
                     }
@@ -690,13 +684,12 @@ namespace MetaOCRSet
             double sinTheta = Math.Sin(angleInRadians);
             // Standard rotation about centerPoint. The result is truncated to whole pixels, so
             // repeated small rotations can drift by up to one pixel.
-            PointF pRet = new PointF((int)(cosTheta *
+            return new PointF((int)(cosTheta *
                                            (pointToRotate.X - centerPoint.X) -
                                            sinTheta * (pointToRotate.Y - centerPoint.Y) + centerPoint.X),
                                      (int)(sinTheta *
                                            (pointToRotate.X - centerPoint.X) +
                                            cosTheta * (pointToRotate.Y - centerPoint.Y) + centerPoint.Y));
-            return pRet;
         }
         /// <summary>
         /// Picks the resize cursor whose arrow is closest to the handle's direction after rotation.
@@ -825,8 +818,7 @@ namespace MetaOCRSet
         {
             if (e.Button == MouseButtons.Left)
             {
-                Rectangle rect = BuildRect(thisBox, m_StartPos, new Point(e.X, e.Y));
-                DrawDecRect(thisBox, rect, Color.FromArgb(255, 255, 0), false);
+                DrawDecRect(thisBox, BuildRect(thisBox, m_StartPos, new Point(e.X, e.Y)), Color.FromArgb(255, 255, 0), false);
             }
         }
 
@@ -839,8 +831,8 @@ namespace MetaOCRSet
                 // The maxima of the end inputs are used as the image size to convert box pixels to
                 // image pixels. For example, with a 1280 maximum, a 640-wide box and rect.Left
                 // 100, StartX becomes 200.
-                int imageWidth = (int)Int_EndX.MaxValue;
-                int imageHeight = (int)Int_EndY.MaxValue;
+                int imageWidth = Int_EndX.MaxValue;
+                int imageHeight = Int_EndY.MaxValue;
                 this.Int_StartX.Value = imageWidth * rect.Left / pictureBox.Width; ;
                 this.Int_EndX.Value = imageWidth * (rect.Left + rect.Width) / pictureBox.Width; ;
                 this.Int_StartY.Value = imageHeight * rect.Top / pictureBox.Height;
@@ -906,9 +898,7 @@ namespace MetaOCRSet
             {
                 if (_rgAnchors[i] != null && _rgAnchors[i].IsVisible(e.Location))
                 {
-                    MouseOperation eMouseOperation = (MouseOperation)i;
-
-                    _eMouseOperation = eMouseOperation;
+                    _eMouseOperation = (MouseOperation)i;
                     _ptMouseDown = e.Location;
                     _rcMoveResizeInitRect = _rcRect;
                     // The centre and angle are captured at press time, so the drag is computed
@@ -958,11 +948,7 @@ namespace MetaOCRSet
 
                 case MouseOperation.Move:
                     {
-                        float dbX = 0;
-                        dbX = e.Location.X - _ptMouseDown.X;
-                        float dbY = 0;
-                        dbY = e.Location.Y - _ptMouseDown.Y;
-                        PointF ptOffset = new PointF(dbX, dbY);
+                        PointF ptOffset = new PointF(e.Location.X - _ptMouseDown.X, e.Location.Y - _ptMouseDown.Y);
 
 
                         if (_rcMoveResizeInitRect.IsEmpty)
