@@ -256,7 +256,7 @@ namespace Dorrovan.SDK
             {
                 State = ConnectionState.Connected;
                 #region 设备版本信息
-                string sn, name, addrYear = "无", decVersion = "无", engVersion = "无";
+                string sn, name, fwVersion = "无", decVersion = "无", engVersion = "无";
                 // isSimple is reset by StrToEnum during UpdateConfig. It gates every extra query
                 // so that a reduced device is only asked for the config file.
                 if (isSimple == false)
@@ -276,7 +276,7 @@ namespace Dorrovan.SDK
 
                 var fwTag = CommonUtils.GetTableResult(ConfigParameters.MTable, "INFFMW", "Value");
                 if (fwTag != string.Empty)
-                    addrYear = fwTag;
+                    fwVersion = fwTag;
                 var decTag = CommonUtils.GetTableResult(ConfigParameters.MTable, "INFDEC", "Value");
                 if (decTag != string.Empty)
                     decVersion = decTag;
@@ -296,7 +296,7 @@ namespace Dorrovan.SDK
                     if (!string.IsNullOrEmpty(fullTag))
                         otherInfos.Add(fullTag, CommonUtils.GetTableResult(ConfigParameters.MTable, tag, "Value"));
                 }
-                EquipmentVersionInfos = new DeviceInfo(name, addrYear, sn, decVersion, engVersion);
+                EquipmentVersionInfos = new DeviceInfo(name, fwVersion, sn, decVersion, engVersion);
                 EquipmentVersionInfos.OtherInfos = otherInfos;
                 #endregion
                 if (ConnectT == ConnectType.Tcpclient || ConnectT == ConnectType.TcpSocket)
@@ -1014,10 +1014,10 @@ namespace Dorrovan.SDK
         }
 
         /// <summary>
-        /// The parameter named starttagbytes receives the 3-byte packet tag, which is passed to
-        /// subscribers as the event message.
+        /// packetTag, the 3-byte tag of the data packets, is passed to subscribers as the event
+        /// message.
         /// </summary>
-        private void ParseRawImageData(int dataLength, int imagewidth, int imageheight, int imageNo, MemoryStream memoryStream, byte[] imagedata, byte[] starttagbytes)
+        private void ParseRawImageData(int dataLength, int imagewidth, int imageheight, int imageNo, MemoryStream memoryStream, byte[] imagedata, byte[] packetTag)
         {
             // imagedata is replaced locally when its size differs, so the caller's buffer is not
             // resized and the new array is allocated again on every frame of a different size.
@@ -1027,7 +1027,7 @@ namespace Dorrovan.SDK
             memoryStream.Read(imagedata, 0, dataLength);
             var memoryStream2 = Protocols.RawToBmp(imagedata, imagewidth, imageheight);
             memoryStream2.Position = 0;
-            RaiseUdpMessageArrivedEvent(ResponseType.RAW, memoryStream2, starttagbytes, 0);
+            RaiseUdpMessageArrivedEvent(ResponseType.RAW, memoryStream2, packetTag, 0);
         }
         #endregion
 
@@ -1096,18 +1096,18 @@ namespace Dorrovan.SDK
                     // is not mixed with image bytes.
                     Thread.Sleep(160);
                     var bytes = new byte[30000];
-                    int error_i = 0;
+                    int emptyPolls = 0;
                     while (true)
                     {
                         var bytesToRead = BytesToRead();
                         if (bytesToRead <= 0)
                         {
                             Thread.Sleep(1);
-                            if (error_i++ > 40)
+                            if (emptyPolls++ > 40)
                                 break;
                             continue;
                         }
-                        error_i = 0;
+                        emptyPolls = 0;
                         Readbytes(bytes, 0, bytesToRead > bytes.Length ? bytes.Length : bytesToRead, -1);
                     }
                     _imageAutoReceiveThread = null;
@@ -1147,16 +1147,16 @@ namespace Dorrovan.SDK
             bool isFirstRead = true;               //第一次收到数据用于判断offset
             MemoryStream stream = new MemoryStream();
             bool isHead = true;                    //标志  是否取图头  
-            int readException = 0;
+            int emptyPolls = 0;
             int sizeReadException = 10;
             while (IsReceiving)
             {
                 if (BytesToRead() < 1)
                 {
-                    readException++;
+                    emptyPolls++;
                     // timeout counts empty polls of about 5 ms, not milliseconds. Example: 200
                     // means about 1 s of silence.
-                    if (readException > timeout)
+                    if (emptyPolls > timeout)
                     {
                         IsReceiving = false;
                         RaiseResponseArrivedEvent(ResponseType.ErrorMessage, stream, System.Text.Encoding.ASCII.GetBytes("TimeOut to receive image data,pls check network connection"));
@@ -1166,7 +1166,7 @@ namespace Dorrovan.SDK
                     Thread.Sleep(5);
                     continue;
                 }
-                readException = 0;
+                emptyPolls = 0;
                 // After a format error the reader resynchronises by skipping bytes until the
                 // sequence FF 03 0D 0A has been read. The bytes read are kept in the stream for
                 // the error report.
@@ -1309,7 +1309,7 @@ namespace Dorrovan.SDK
                                     stream.Position = ImageSize.Width * ImageSize.Height;
                                     var data = new byte[appendLength];
                                     stream.Read(data, 0, appendLength);
-                                    int error = 0;
+                                    int endIndex = 0;
                                     // A trailer starting with "MSG" holds decode text ending in
                                     // 0xFF. It is sent as a barcode result only when the 0xFF
                                     // falls between offsets 13 and 510.
@@ -1319,11 +1319,11 @@ namespace Dorrovan.SDK
                                         {
                                             if (data[i] == 0xFF)
                                             {
-                                                error = i;
+                                                endIndex = i;
                                                 break;
                                             }
                                         }
-                                        if (error >= 13 && error < 511)
+                                        if (endIndex >= 13 && endIndex < 511)
                                             RaiseResponseArrivedEvent(ResponseType.BarCodeImage, imgStream, data, imageSpeed);
                                         else
                                             RaiseResponseArrivedEvent(ResponseType.Image, imgStream, new byte[] { 0x15 }, imageSpeed);
@@ -1405,7 +1405,7 @@ namespace Dorrovan.SDK
             MemoryStream memoryStream1 = new MemoryStream(), memoryStream2 = new MemoryStream();
             var sensorData = new byte[0];
             var lastReceiveMessageLast512Bytes = new byte[0];
-            int readException = 0;
+            int emptyPolls = 0;
             int sizeReadException = 10;
             bool copyoffset = true;
             int numbertmp;
@@ -1420,7 +1420,7 @@ namespace Dorrovan.SDK
                     // When the poll count reaches timeout it is no longer incremented. Each
                     // further empty poll uses one of 10 retries, so the total wait is timeout + 10
                     // polls of about 5 ms.
-                    if (readException == timeout)
+                    if (emptyPolls == timeout)
                     {
                         if (sizeReadException-- <= 0)
                         {
@@ -1431,10 +1431,10 @@ namespace Dorrovan.SDK
                         }
                     }
                     else
-                        readException++;
+                        emptyPolls++;
                     continue;
                 }
-                readException = 0;
+                emptyPolls = 0;
                 if (copyoffset == false)
                 {
                     var offsetTagbuffer = new byte[] { 0xFF, 0x03, 0x0D, 0x0A };
@@ -2289,12 +2289,12 @@ namespace Dorrovan.SDK
                         }
                         else
                         {
-                            var vl = CommonUtils.GetTableResult(tptable, "DECWHL", "Value");
-                            left = vl.Substring(0, 4);
-                            right = vl.Substring(4, 4);
-                            var hl = CommonUtils.GetTableResult(tptable, "DECWVL", "Value");
-                            top = hl.Substring(0, 4);
-                            bottom = hl.Substring(4, 4);
+                            var hl = CommonUtils.GetTableResult(tptable, "DECWHL", "Value");
+                            left = hl.Substring(0, 4);
+                            right = hl.Substring(4, 4);
+                            var vl = CommonUtils.GetTableResult(tptable, "DECWVL", "Value");
+                            top = vl.Substring(0, 4);
+                            bottom = vl.Substring(4, 4);
                         }
                         int width = (int.Parse(right) - int.Parse(left) + 1) / 8 * 8;
                         int height = (int.Parse(bottom) - int.Parse(top) + 1) / 8 * 8;
