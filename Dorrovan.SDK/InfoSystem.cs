@@ -480,7 +480,7 @@ namespace Dorrovan.SDK
             // image parameters is refreshed, so ImageSize and serial settings track the change on
             // the device.
             if (commendTStr.StartsWith("M") && commendResponse.Result == 1 && commendResponse.Value == "06")
-                Updata(cmdStr, cmdval);//更新配置
+                Update(cmdStr, cmdval);//更新配置
 
             return commendResponse;
         }
@@ -779,16 +779,16 @@ namespace Dorrovan.SDK
                 bool isConnected = false;
                 ReceiveState receiveState = ReceiveState.FrameData;
                 DateTime startDate = DateTime.Now;
-                int dataLength = 1024, receiveLength = 0, imagewidth = 1024, imageheigth = 1024, imageNo = 0, frameNo = 0;
-                MemoryStream memoryStream = new MemoryStream(), memoryStream2 = new MemoryStream(), memoryStream3 = new MemoryStream();
+                int dataLength = 1024, receiveLength = 0, imagewidth = 1024, imageheight = 1024, imageNo = 0, frameNo = 0;
+                MemoryStream memoryStream = new MemoryStream(), memoryStream2 = new MemoryStream(), messageStream = new MemoryStream();
                 var imagedata = new byte[dataLength];
-                var bytes_tmp = new byte[dataLength];
+                var rawBuffer = new byte[dataLength];
 
                 byte[] starttagbytes = Encoding.ASCII.GetBytes("STA"),
                     endtagbytes = Encoding.ASCII.GetBytes("END"),
                     Rawtagbytes = Encoding.ASCII.GetBytes("RAW"),
                     Msgtagbytes = Encoding.ASCII.GetBytes("MSG");
-                var rawModeByte = new byte[3];
+                var packetTag = new byte[3];
                 while (true)
                 {
                     var bytes = udplistener.Receive(ref remotePoint);
@@ -844,7 +844,7 @@ namespace Dorrovan.SDK
                             // partial images are dropped silently.
                             case ReceiveState.RawData:
                                 if (DateTime.Now.Subtract(startDate).TotalMilliseconds < 3000)
-                                    ParseRawImageData(dataLength, imagewidth, imageheigth, imageNo, memoryStream, bytes_tmp, rawModeByte);
+                                    ParseRawImageData(dataLength, imagewidth, imageheight, imageNo, memoryStream, rawBuffer, packetTag);
                                 break;
                             default:
                                 break;
@@ -864,16 +864,16 @@ namespace Dorrovan.SDK
                                     startDate = DateTime.Now;
                                     dataLength = imagewidth_tmp * imageheight_tmp;
                                     imagewidth = imagewidth_tmp;
-                                    imageheigth = imageheight_tmp;
+                                    imageheight = imageheight_tmp;
                                     // The sequence number is big-endian. Example: bytes 0x01 0x02
                                     // give 258. Data packets must carry the same number to be
                                     // accepted.
                                     imageNo = bytes[17] * 0x100 + bytes[18];
                                     // The 3-byte tag from the header becomes the prefix every
                                     // following data packet must start with.
-                                    rawModeByte[0] = bytes[6];
-                                    rawModeByte[1] = bytes[7];
-                                    rawModeByte[2] = bytes[8];
+                                    packetTag[0] = bytes[6];
+                                    packetTag[1] = bytes[7];
+                                    packetTag[2] = bytes[8];
                                     receiveState = ReceiveState.RawData;
                                     // The stream is reused only when it is already the exact image
                                     // size; otherwise it is reallocated. It is pre-filled with
@@ -909,11 +909,11 @@ namespace Dorrovan.SDK
                                 startDate = DateTime.Now;
                                 dataLength = dataLength_tmp;
                                 imageNo = bytes[17] * 0x100 + bytes[18];
-                                rawModeByte[0] = bytes[6];
-                                rawModeByte[1] = bytes[7];
-                                rawModeByte[2] = bytes[8];
+                                packetTag[0] = bytes[6];
+                                packetTag[1] = bytes[7];
+                                packetTag[2] = bytes[8];
                                 receiveState = ReceiveState.CommonData;
-                                memoryStream3 = new MemoryStream();
+                                messageStream = new MemoryStream();
                                 receiveLength = 0;
                             }
                             else
@@ -938,7 +938,7 @@ namespace Dorrovan.SDK
                     //处理数据包数据
                     if (receiveState != ReceiveState.RawData && receiveState != ReceiveState.CommonData)
                         continue;
-                    if (CommonUtils.IsBytesInIndex(bytes, 0, rawModeByte))
+                    if (CommonUtils.IsBytesInIndex(bytes, 0, packetTag))
                     {
                         // Packet header: 3-byte tag, 2-byte big-endian sequence number at 3, and
                         // 2-byte big-endian packet index at 5.
@@ -968,18 +968,18 @@ namespace Dorrovan.SDK
                                     receiveLength = receiveLength + bytes.Length - 7;//数据包图像长度
                                     if (receiveLength >= dataLength)
                                     {
-                                        ParseRawImageData(dataLength, imagewidth, imageheigth, imageNo, memoryStream, bytes_tmp, rawModeByte);
+                                        ParseRawImageData(dataLength, imagewidth, imageheight, imageNo, memoryStream, rawBuffer, packetTag);
                                         receiveState = ReceiveState.FrameData;
                                     }
                                 }
                             }
                             else if (receiveState == ReceiveState.CommonData)
                             {
-                                memoryStream3.Write(bytes, 7, bytes.Length - 7);
+                                messageStream.Write(bytes, 7, bytes.Length - 7);
                                 receiveLength = receiveLength + bytes.Length - 7;//收到的数据包长度
                                 if (receiveLength >= dataLength)//download结束
                                 {
-                                    RaiseUdpMessageArrivedEvent(ResponseType.Message, memoryStream3, Encoding.UTF8.GetBytes("MSG"), 0);
+                                    RaiseUdpMessageArrivedEvent(ResponseType.Message, messageStream, Encoding.UTF8.GetBytes("MSG"), 0);
                                     receiveState = ReceiveState.FrameData;
                                 }
                             }
@@ -1148,7 +1148,7 @@ namespace Dorrovan.SDK
             MemoryStream stream = new MemoryStream();
             bool isHead = true;                    //标志  是否取图头  
             int emptyPolls = 0;
-            int sizeReadException = 10;
+            int retriesLeft = 10;
             while (IsReceiving)
             {
                 if (BytesToRead() < 1)
@@ -1174,18 +1174,18 @@ namespace Dorrovan.SDK
                 {
                     var offsetTagbuffer = new byte[] { 0xFF, 0x03, 0x0D, 0x0A };
                     int offsetRequired = 1, offsetCounter = 0; //offsetCounter错误检查用于多次读取没找到正确头后抛出异常(进入死循环)
-                    byte perByte = 0;
+                    byte prevByte = 0;
                     var tempBuffer = new byte[1];  //读取一个字节判断头
                     while (offsetRequired < 4)
                     {
                         Readbytes(tempBuffer, 0, 1, -1);
-                        if (tempBuffer[0] == offsetTagbuffer[offsetRequired] && perByte == offsetTagbuffer[offsetRequired - 1])
+                        if (tempBuffer[0] == offsetTagbuffer[offsetRequired] && prevByte == offsetTagbuffer[offsetRequired - 1])
                             offsetRequired++;
                         else
                             offsetRequired = 1;
-                        perByte = tempBuffer[0];
+                        prevByte = tempBuffer[0];
                         offsetCounter++;
-                        stream.WriteByte(perByte);
+                        stream.WriteByte(prevByte);
                         // The 2,000,000-byte cap stops resynchronisation from spinning forever on
                         // a stream that never contains the marker.
                         if (offsetCounter > 2000000)
@@ -1358,7 +1358,7 @@ namespace Dorrovan.SDK
                             stream = new MemoryStream();
                             isHead = true;
                             len = 0;
-                            sizeReadException = 10;
+                            retriesLeft = 10;
                         }
                     }
                     else
@@ -1381,7 +1381,7 @@ namespace Dorrovan.SDK
                     RaiseResponseArrivedEvent(ResponseType.ErrorMessage, stream, System.Text.Encoding.ASCII.GetBytes("SocketException"));
                     // Up to 10 socket errors in a row are tolerated. The counter is reset after
                     // every complete frame.
-                    if (sizeReadException-- > 0)
+                    if (retriesLeft-- > 0)
                         continue;
                     IsReceiving = false;
                     CameraStop();
@@ -1406,7 +1406,7 @@ namespace Dorrovan.SDK
             var sensorData = new byte[0];
             var lastReceiveMessageLast512Bytes = new byte[0];
             int emptyPolls = 0;
-            int sizeReadException = 10;
+            int retriesLeft = 10;
             bool copyoffset = true;
             int numbertmp;
             bool ishead = true;
@@ -1422,7 +1422,7 @@ namespace Dorrovan.SDK
                     // polls of about 5 ms.
                     if (emptyPolls == timeout)
                     {
-                        if (sizeReadException-- <= 0)
+                        if (retriesLeft-- <= 0)
                         {
                             IsReceiving = false;
                             RaiseResponseArrivedEvent(ResponseType.ErrorMessage, new MemoryStream(), Encoding.ASCII.GetBytes("TimeOut"));
@@ -1439,13 +1439,13 @@ namespace Dorrovan.SDK
                 {
                     var offsetTagbuffer = new byte[] { 0xFF, 0x03, 0x0D, 0x0A };
                     int offsetRequired = 1, offsetCounter = 0; //offsetCounter错误检查用于多次读取没找到正确头后抛出异常(进入死循环)
-                    byte perByte = 0;
+                    byte prevByte = 0;
                     while (offsetRequired < 4)
                     {
                         var bytes = new byte[1];  //读取一个字节判断头
                         // A failed 1-byte read counts as a mismatch, so the marker search
                         // continues, and a stopped receive ends it.
-                        if (Readbytes(bytes, 0, 1, -1) == 1 && bytes[0] == offsetTagbuffer[offsetRequired] && perByte == offsetTagbuffer[offsetRequired - 1])
+                        if (Readbytes(bytes, 0, 1, -1) == 1 && bytes[0] == offsetTagbuffer[offsetRequired] && prevByte == offsetTagbuffer[offsetRequired - 1])
                             offsetRequired++;
                         else
                         {
@@ -1453,7 +1453,7 @@ namespace Dorrovan.SDK
                             if (IsReceiving == false)
                                 break;
                         }
-                        perByte = bytes[0];
+                        prevByte = bytes[0];
                         offsetCounter++;
                         if (offsetCounter > 2000000)
                         {
@@ -1692,7 +1692,7 @@ namespace Dorrovan.SDK
                     sensorData = new byte[0];
                     lastReceiveMessageLast512Bytes = new byte[0];
                     ishead = true;
-                    sizeReadException = 10;
+                    retriesLeft = 10;
                 }
                 catch (InvalidOperationException)
                 {
@@ -1704,7 +1704,7 @@ namespace Dorrovan.SDK
                 catch (SocketException)
                 {
                     RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream1, System.Text.Encoding.ASCII.GetBytes("SocketException"));
-                    if (sizeReadException-- > 0)
+                    if (retriesLeft-- > 0)
                         continue;
                     IsReceiving = false;
                     CameraStop();
@@ -1758,7 +1758,7 @@ namespace Dorrovan.SDK
             var sensorData = new byte[0];
             var lastReceiveMessageLast512Bytes = new byte[0];
             bool copyoffset = true;
-            int sizeReadException = 10;
+            int retriesLeft = 10;
             int numbertmp;
             bool ishead = true;
             string tagstr = string.Empty;
@@ -1781,7 +1781,7 @@ namespace Dorrovan.SDK
                     var tmp = DateTime.Now;
                     if (tmp.Subtract(readDataStartDate).TotalMilliseconds > timeout)
                     {
-                        if (sizeReadException-- <= 0)
+                        if (retriesLeft-- <= 0)
                         {
                             IsReceiving = false;
                             RaiseResponseArrivedEvent(ResponseType.ErrorMessage, new MemoryStream(), System.Text.Encoding.ASCII.GetBytes("TimeOut"));
@@ -1799,8 +1799,8 @@ namespace Dorrovan.SDK
                     memoryStream = new MemoryStream();
                     var offsetTagbuffer = new byte[] { 0xFF, 0x03, 0x0D, 0x0A };
                     int offsetRequired = 1, offsetCounter = 0; //offsetCounter错误检查用于多次读取没找到正确头后抛出异常(进入死循环)
-                    byte perByte = 0;
-                    int data; int sensor_faile = 0;
+                    byte prevByte = 0;
+                    int data; int failedReads = 0;
                     // Resync reads single bytes with an infinite timeout. More than 9 failed reads
                     // end streaming.
                     _serSystem.SetTimeOut(-1);
@@ -1809,8 +1809,8 @@ namespace Dorrovan.SDK
                         data = _serSystem.ReadByte();
                         if (data < 0)
                         {
-                            sensor_faile++;
-                            if (sensor_faile > 9)
+                            failedReads++;
+                            if (failedReads > 9)
                             {
                                 IsReceiving = false;
                                 CameraStop();
@@ -1819,7 +1819,7 @@ namespace Dorrovan.SDK
                             }
                             continue;
                         }
-                        if (data == offsetTagbuffer[offsetRequired] && perByte == offsetTagbuffer[offsetRequired - 1])
+                        if (data == offsetTagbuffer[offsetRequired] && prevByte == offsetTagbuffer[offsetRequired - 1])
                             offsetRequired++;
                         else
                         {
@@ -1827,9 +1827,9 @@ namespace Dorrovan.SDK
                             if (IsReceiving == false)
                                 break;
                         }
-                        perByte = (byte)data;
+                        prevByte = (byte)data;
                         offsetCounter++;
-                        memoryStream.WriteByte(perByte);
+                        memoryStream.WriteByte(prevByte);
                         if (offsetCounter > 2000000)
                         {
                             IsReceiving = false;
@@ -2089,7 +2089,7 @@ namespace Dorrovan.SDK
                     sensorData = new byte[0];
                     lastReceiveMessageLast512Bytes = new byte[0];
                     ishead = true;
-                    sizeReadException = 10;
+                    retriesLeft = 10;
                 }
                 catch (InvalidOperationException)
                 {
@@ -2101,7 +2101,7 @@ namespace Dorrovan.SDK
                 catch (SocketException)
                 {
                     RaiseResponseArrivedEvent(ResponseType.ErrorMessage, memoryStream1, System.Text.Encoding.ASCII.GetBytes("SocketException"));
-                    if (sizeReadException-- > 0)
+                    if (retriesLeft-- > 0)
                         continue;
                     IsReceiving = false;
                     CameraStop();
@@ -2507,7 +2507,7 @@ namespace Dorrovan.SDK
 
         }
 
-        private int MutiParaLibFalImageReceive(ref int count, ref List<FailImage> failimagelist)
+        private int MultiParaLibFalImageReceive(ref int count, ref List<FailImage> failimagelist)
         {
             switch (ConnectT)
             {
@@ -2807,10 +2807,10 @@ namespace Dorrovan.SDK
                     if (ConnectT != ConnectType.SerialPort)
                         Thread.Sleep(200);
                 }
-                result = Receive(out string answerots, DefaultTimeOut);
+                result = Receive(out string reply, DefaultTimeOut);
                 if (result > 0)
                 {
-                    byte[] answer = CommonUtils.Getbytes(answerots);
+                    byte[] answer = CommonUtils.Getbytes(reply);
                     // The reply must start with ACK and be longer than 3 bytes. The serial number
                     // is the bytes between ACK and the last byte.
                     if (answer[0] == 0x06 && answer.Length > 3)
@@ -2921,7 +2921,7 @@ namespace Dorrovan.SDK
                     // stream.
                     if (DeviceN == DeviceNames.FV30 || string.IsNullOrEmpty(CommonUtils.GetTableResult(ConfigParameters.MTable, "AUTCRT", "Value")) == false)
                     {
-                        result = MutiParaLibFalImageReceive(ref count, ref failImages);
+                        result = MultiParaLibFalImageReceive(ref count, ref failImages);
                         if (result >= 0)
                         {
                             var endtime = DateTime.Now;
@@ -2961,7 +2961,7 @@ namespace Dorrovan.SDK
 
         }
 
-        private void Updata(string cmdStr, string cmdval)
+        private void Update(string cmdStr, string cmdval)
         {
             switch (cmdStr)
             {
