@@ -74,29 +74,29 @@ namespace Dorrovan.SDK
                     }
 
                 }
-                Byte[] array1 = new byte[1];
-                this.Readbytes(array1, 500);
+                Byte[] reply = new byte[1];
+                this.Readbytes(reply, 500);
                 // 6 is ACK: an 8-character ASCII header follows, 4 digits of width then 4 of
                 // height, e.g. "06400480" gives 640 x 480.
-                if (array1[0] == 6)
+                if (reply[0] == 6)
                 {
                     // The header must already be buffered; a header still arriving counts as
                     // failure rather than being waited for.
                     if (this.BytesToRead() >= 8)
                     {
-                        array1 = new byte[8];
-                        if (this.Readbytes(array1, 500) == 8)
+                        reply = new byte[8];
+                        if (this.Readbytes(reply, 500) == 8)
                         {
-                            string strImageDimensions = Encoding.ASCII.GetString(array1);
-                            int width1 = 0;
+                            string strImageDimensions = Encoding.ASCII.GetString(reply);
+                            int dimension = 0;
                             // Each dimension must parse and lie in 1..2999, which caps the
                             // expected length at 2999 * 2999 bytes.
-                            if (int.TryParse(strImageDimensions.Substring(0, 4), out width1) && width1 > 0 && width1 < 3000)
+                            if (int.TryParse(strImageDimensions.Substring(0, 4), out dimension) && dimension > 0 && dimension < 3000)
                             {
-                                width = width1;
-                                if (int.TryParse(strImageDimensions.Substring(4, 4), out width1) && width1 > 0 && width1 < 3000)
+                                width = dimension;
+                                if (int.TryParse(strImageDimensions.Substring(4, 4), out dimension) && dimension > 0 && dimension < 3000)
                                 {
-                                    height = width1;
+                                    height = dimension;
                                     length = width * height;
                                 }
                                 else
@@ -132,11 +132,11 @@ namespace Dorrovan.SDK
                         }
                         // Chunks may overshoot, so the stream can end longer than length + 1;
                         // whatever arrived with the last chunk is kept.
-                        byte[] array2 = new byte[2048];
+                        byte[] chunk = new byte[2048];
                         // Readbytes returns -2 on error, and a negative count makes Write throw,
                         // which the outer catch turns into -1.
-                        int value = this.Readbytes(array2, 500);
-                        imagestream.Write(array2, 0, value);
+                        int value = this.Readbytes(chunk, 500);
+                        imagestream.Write(chunk, 0, value);
                         if (imagestream.Length > length)
                         {
                             imagestream.Position = 0;
@@ -146,12 +146,12 @@ namespace Dorrovan.SDK
                     }
                     return 1;
                 }
-                else if (array1[0] == 21)
+                else if (reply[0] == 21)
                 {
                     // After a NAK the camera sends two more bytes; reading them keeps them out of
                     // the next reply.
-                    array1 = new byte[2];
-                    this.Readbytes(array1, 500);
+                    reply = new byte[2];
+                    this.Readbytes(reply, 500);
                     return 0;
                 }
                 else
@@ -248,8 +248,7 @@ namespace Dorrovan.SDK
             // A .tar.gz file is sent in 1 KB packets, anything else in 128-byte packets.
             bool isquick = path.ToUpper().EndsWith("TAR.GZ");
 
-            bool bSuccess = YmodemTransmit(path, isquick, fileStream, ProcessIncreased, ref info);
-            return bSuccess;
+            return YmodemTransmit(path, isquick, fileStream, ProcessIncreased, ref info);
         }
 
         /// <summary>
@@ -958,32 +957,32 @@ namespace Dorrovan.SDK
                     }
 
                 }
-                Byte[] array1 = new byte[1];
-                // The length is not checked; a failed read leaves array1[0] at 0 and falls through
+                Byte[] reply = new byte[1];
+                // The length is not checked; a failed read leaves reply[0] at 0 and falls through
                 // to -1.
-                length = Readbytes(array1, 500);
-                if (array1[0] == 6)
+                length = Readbytes(reply, 500);
+                if (reply[0] == 6)
                 {
                     //读取"NO"
-                    array1 = new byte[4];
+                    reply = new byte[4];
                     // "NO" and the count may arrive in parts; each part is waited for up to 500 ms.
                     length = 0;
-                    while (length < array1.Length)
+                    while (length < reply.Length)
                     {
-                        int read = Readbytes(array1, length, array1.Length - length, 500);
+                        int read = Readbytes(reply, length, reply.Length - length, 500);
                         if (read <= 0)
                             return -1;
                         length += read;
                     }
 
-                    if (array1[0] == 'N' && array1[1] == 'O')
+                    if (reply[0] == 'N' && reply[1] == 'O')
                     {
                         int width = 0;
                         int height = 0;
 
                         int nCount;
                         // The count is the two ASCII digits after "NO", so 0..99.
-                        if (int.TryParse(Encoding.ASCII.GetString(array1).Substring(2, 2), out nCount))
+                        if (int.TryParse(Encoding.ASCII.GetString(reply).Substring(2, 2), out nCount))
                         {
                             count = nCount;
                             int waits = 0;
@@ -999,17 +998,17 @@ namespace Dorrovan.SDK
                                     continue;
                                 }
                                 waits = 0;
-                                array1 = new byte[8];
-                                length = Readbytes(array1, 500);
-                                string strImageDimensions = Encoding.ASCII.GetString(array1);
-                                int widTemp = 0;
+                                reply = new byte[8];
+                                length = Readbytes(reply, 500);
+                                string strImageDimensions = Encoding.ASCII.GetString(reply);
+                                int dimension = 0;
 
-                                if (int.TryParse(strImageDimensions.Substring(0, 4), out widTemp) && widTemp > 0 && widTemp < 3000)
+                                if (int.TryParse(strImageDimensions.Substring(0, 4), out dimension) && dimension > 0 && dimension < 3000)
                                 {
-                                    width = widTemp;
-                                    if (int.TryParse(strImageDimensions.Substring(4, 4), out widTemp) && widTemp > 0 && widTemp < 3000)
+                                    width = dimension;
+                                    if (int.TryParse(strImageDimensions.Substring(4, 4), out dimension) && dimension > 0 && dimension < 3000)
                                     {
-                                        height = widTemp;
+                                        height = dimension;
                                         length = width * height;
                                     }
                                     else
@@ -1038,9 +1037,9 @@ namespace Dorrovan.SDK
                                                 return -1;
                                         }
                                     }
-                                    array1 = new byte[width * height - imagestream.Length];
-                                    int value = this.Readbytes(array1, 0, array1.Length, -1);
-                                    imagestream.Write(array1, 0, value);
+                                    reply = new byte[width * height - imagestream.Length];
+                                    int value = this.Readbytes(reply, 0, reply.Length, -1);
+                                    imagestream.Write(reply, 0, value);
                                 }
 
                                 // 25 50 75(100th of a degree with reference to the nearest neighboring camera) Fs56
@@ -1063,10 +1062,10 @@ namespace Dorrovan.SDK
                                 failImages.Add(new FailImage(width, height, imagestream, info));
                             }
 
-                            array1 = new byte[1];
-                            length = Readbytes(array1, 0, array1.Length, -1);
+                            reply = new byte[1];
+                            length = Readbytes(reply, 0, reply.Length, -1);
                             // The batch must end with a CR (13); anything else is failure.
-                            if (array1[0] == 13)
+                            if (reply[0] == 13)
                             {
                                 return 1;
                             }
@@ -1082,11 +1081,11 @@ namespace Dorrovan.SDK
                     else
                         return -1;
                 }
-                else if (array1[0] == 21)
+                else if (reply[0] == 21)
                 {
-                    array1 = new byte[2048];
+                    reply = new byte[2048];
                     // Reads up to 2048 bytes after a NAK to drain the rejection text.
-                    this.Readbytes(array1, 500);
+                    this.Readbytes(reply, 500);
                     return 0;
                 }
                 else
