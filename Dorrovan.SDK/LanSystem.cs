@@ -54,10 +54,10 @@ namespace Dorrovan.SDK
             {
                 using (FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
-                    string str = fileStream.Length.ToString();
+                    string size = fileStream.Length.ToString();
                     if (filename == string.Empty)
                         return -2;
-                    string cmd = "STOR " + filename + " " + str + "\r\n";
+                    string cmd = "STOR " + filename + " " + size + "\r\n";
                     if (this.Sendbytes(cmd) <= 0)
                         return -1;
                     byte[] data = new byte[100];
@@ -66,8 +66,8 @@ namespace Dorrovan.SDK
                     // over 3 s.
                     if (!this.WaitForData(3000, 1))
                         return 0;
-                    int num = this.Readbytes(data, -1);
-                    if (!Encoding.ASCII.GetString(data, 0, num).StartsWith("150"))
+                    int length = this.Readbytes(data, -1);
+                    if (!Encoding.ASCII.GetString(data, 0, length).StartsWith("150"))
                         return 0;
                     byte[] buffer = new byte[1024];
                     int count;
@@ -76,7 +76,7 @@ namespace Dorrovan.SDK
                     // instead.
                     do
                     {
-                        count = ((Stream)fileStream).Read(buffer, 0, 1024);
+                        count = fileStream.Read(buffer, 0, 1024);
                         if (count == 0)
                             break;
                         this.Sendbytes(buffer, 0, count);
@@ -88,8 +88,8 @@ namespace Dorrovan.SDK
                     data = new byte[100];
                     if (!this.WaitForData(3000, 1))
                         return 0;
-                    num = this.Readbytes(data, -1);
-                    if (Encoding.ASCII.GetString(data, 0, num).StartsWith("226"))
+                    length = this.Readbytes(data, -1);
+                    if (Encoding.ASCII.GetString(data, 0, length).StartsWith("226"))
                         return 1;
                     return -1;
                 }
@@ -139,16 +139,16 @@ namespace Dorrovan.SDK
                     // 512-byte chunks sent so far, and the chunk count rounded up, for the progress.
                     int sent = 0;
                     int chunks = (int)((fileStream.Length + 511) / 512);
-                    byte[] data1 = new byte[100];
+                    byte[] reply = new byte[100];
                     if (!this.WaitForData(3000, 1))
                         return false;
-                    int length1 = this.Readbytes(data1, -1);
-                    if (length1 < 1)
+                    int length = this.Readbytes(reply, -1);
+                    if (length < 1)
                     {
                         info = "Send Rom Name，No Answer";
                         return false;
                     }
-                    if (!Encoding.ASCII.GetString(data1, 0, length1).StartsWith("150"))
+                    if (!Encoding.ASCII.GetString(reply, 0, length).StartsWith("150"))
                     {
                         info = "result not start with 150";
                         return false;
@@ -177,26 +177,26 @@ namespace Dorrovan.SDK
             try
             {
                 // Waits with DefaultTimeout (1000 ms by default) for the final status line.
-                byte[] data2 = new byte[100];
-                int length2 = this.Readbytes(data2, -1);
-                if (length2 < 1)
+                byte[] reply = new byte[100];
+                int length = this.Readbytes(reply, -1);
+                if (length < 1)
                 {
                     info = "file send success,no answer";
                     return false;
                 }
-                string str2 = Encoding.ASCII.GetString(data2, 0, length2);
-                if (str2.StartsWith("226"))
+                string answer = Encoding.ASCII.GetString(reply, 0, length);
+                if (answer.StartsWith("226"))
                 {
                     this.RaiseProcessIncreased(ProcessIncreased, 90);
                     info = "success";
                     return true;
                 }
-                if (str2.StartsWith("451"))
+                if (answer.StartsWith("451"))
                 {
                     info = "ack start with 451,fail";
                     return false;
                 }
-                info = "file send complete,device's answer unrecognized:" + str2;
+                info = "file send complete,device's answer unrecognized:" + answer;
                 return false;
             }
             catch (SocketException)
@@ -248,7 +248,7 @@ namespace Dorrovan.SDK
         {
             if (ProcessIncreased == null)
                 return;
-            ProcessIncreased((object)this, new ProcessIncreasedEventArgs(nValue));
+            ProcessIncreased(this, new ProcessIncreasedEventArgs(nValue));
         }
 
         public int Sendbytes(byte[] data)
@@ -268,20 +268,20 @@ namespace Dorrovan.SDK
         /// </summary>
         private int Sendbytes(byte[] data, int offset, int length)
         {
-            int num = 1;
+            int result = 1;
             try
             {
                 NetworkStream stream = this.GetStream();
-                if (((Stream)stream).CanWrite)
-                  ((Stream)stream).Write(data, offset, length);
+                if (stream.CanWrite)
+                  stream.Write(data, offset, length);
                 else
-                    num = -2;
+                    result = -2;
             }
             catch
             {
-                num = -2;
+                result = -2;
             }
-            return num;
+            return result;
         }
 
         /// <summary>
@@ -289,17 +289,17 @@ namespace Dorrovan.SDK
         /// </summary>
         public int BytesToRead()
         {
-            int num = -1;
+            int available = -1;
             switch (this.ConnectT)
             {
                 case ConnectType.TcpSocket:
-                    num = this._tcpSocket.Available;
+                    available = this._tcpSocket.Available;
                     break;
                 case ConnectType.Tcpclient:
-                    num = this._tcpClient.Available;
+                    available = this._tcpClient.Available;
                     break;
             }
-            return num;
+            return available;
         }
 
         public int Readbytes(byte[] data, int timeout)
@@ -318,9 +318,9 @@ namespace Dorrovan.SDK
                 NetworkStream stream = this.GetStream();
                 // A negative timeout means use DefaultTimeout.
                 stream.ReadTimeout = timeout < 0 ? this.DefaultTimeout : timeout;
-                int num = stream.Read(data, offset, count);
-                if (num != 0)
-                    return num;
+                int read = stream.Read(data, offset, count);
+                if (read != 0)
+                    return read;
                 return -2;
             }
             catch
@@ -391,8 +391,8 @@ namespace Dorrovan.SDK
                 {
                     // Reads no more than Available says, so the read never has to wait for bytes
                     // that have not arrived yet.
-                    int val1 = stream.Read(data, destinationIndex, Math.Min(data.Length - destinationIndex, this.BytesToRead()));
-                    destinationIndex += val1;
+                    int read = stream.Read(data, destinationIndex, Math.Min(data.Length - destinationIndex, this.BytesToRead()));
+                    destinationIndex += read;
                     if (destinationIndex <= 30000)
                     {
                         // How many 5 ms polls to allow before ending the reply. The gap is 40
@@ -439,7 +439,7 @@ namespace Dorrovan.SDK
         public int ImageRead(int length, int width, int height, ref MemoryStream imagestream)
         {
             byte[] data = new byte[2048];
-            while ((long)imagestream.Length < (long)(length + 7))
+            while (imagestream.Length < length + 7)
             {
                 if (!this.WaitForData(1000, 5))
                     return -1;
@@ -487,13 +487,13 @@ namespace Dorrovan.SDK
                     imagestream = new MemoryStream();
                     // Stops once the stream holds more than width × height bytes, so it takes one
                     // extra byte; a 100 × 50 image ends at 5001 bytes or more.
-                    while ((long)imagestream.Length < (long)(size + 1))
+                    while (imagestream.Length < size + 1)
                     {
                         if (!this.WaitForData(1000, 5))
                             return -1;
-                        byte[] data1 = new byte[2048];
-                        int count = this.Readbytes(data1, 500);
-                        imagestream.Write(data1, 0, count);
+                        byte[] chunk = new byte[2048];
+                        int count = this.Readbytes(chunk, 500);
+                        imagestream.Write(chunk, 0, count);
                         if (imagestream.Length > size)
                         {
                             imagestream.Position = 0L;
@@ -530,24 +530,24 @@ namespace Dorrovan.SDK
             {
                 if (!this.WaitForData(1000, 5))
                     return -1;
-                byte[] data1 = new byte[1];
-                int num1 = this.Readbytes(data1, 500);
-                if (data1[0] == 6)
+                byte[] reply = new byte[1];
+                this.Readbytes(reply, 500);
+                if (reply[0] == 6)
                 {
-                    data1 = new byte[4];
+                    reply = new byte[4];
                     // "NO" and the count may arrive in parts; each part is waited for up to 500 ms.
-                    int num2 = 0;
-                    while (num2 < data1.Length)
+                    int received = 0;
+                    while (received < reply.Length)
                     {
-                        int read = this.Readbytes(data1, num2, data1.Length - num2, 500);
+                        int read = this.Readbytes(reply, received, reply.Length - received, 500);
                         if (read <= 0)
                             return -1;
-                        num2 += read;
+                        received += read;
                     }
-                    if (data1[0] == 78 && data1[1] == 79)
+                    if (reply[0] == 78 && reply[1] == 79)
                     {
                         int result;
-                        if (int.TryParse(Encoding.ASCII.GetString(data1).Substring(2, 2), out result))
+                        if (int.TryParse(Encoding.ASCII.GetString(reply).Substring(2, 2), out result))
                         {
                             count = result;
                             int waits = 0;
@@ -564,21 +564,21 @@ namespace Dorrovan.SDK
                                 else
                                 {
                                     waits = 0;
-                                    data1 = new byte[8];
-                                    int num3 = this.Readbytes(data1, 500);
-                                    string s = Encoding.ASCII.GetString(data1);
-                                    int num4;
-                                    int num5;
+                                    reply = new byte[8];
+                                    this.Readbytes(reply, 500);
+                                    string s = Encoding.ASCII.GetString(reply);
+                                    int width;
+                                    int height;
                                     if (int.TryParse(s.Substring(0, 4), out result))
                                     {
                                         if (result > 0 && result < 3000)
                                         {
-                                            num4 = result;
+                                            width = result;
                                             if (int.TryParse(s.Substring(4, 4), out result))
                                             {
                                                 if (result > 0 && result < 3000)
                                                 {
-                                                    num5 = result;
+                                                    height = result;
                                                 }
                                                 else
                                                     return -1;
@@ -592,34 +592,34 @@ namespace Dorrovan.SDK
                                     else
                                         return -1;
                                     MemoryStream imagestream = new MemoryStream();
-                                    while ((long)imagestream.Length < (long)(num4 * num5))
+                                    while (imagestream.Length < width * height)
                                     {
                                         if (!this.WaitForData(1000, 5))
                                             return -1;
                                         // Asks only for the bytes still missing, so the read never
                                         // runs into the parameter block that follows the pixels.
-                                        data1 = new byte[num4 * num5 - (int)imagestream.Length];
-                                        int count1 = this.Readbytes(data1, 0, data1.Length, -1);
-                                        imagestream.Write(data1, 0, count1);
+                                        reply = new byte[width * height - (int)imagestream.Length];
+                                        int read = this.Readbytes(reply, 0, reply.Length, -1);
+                                        imagestream.Write(reply, 0, read);
                                     }
                                     byte[] para = new byte[512];
-                                    int num7 = 0;
+                                    int paraLength = 0;
                                     // Keeps reading until all 512 parameter bytes have arrived,
                                     // since a single read can return fewer; a failed read (-2)
                                     // ends the batch.
-                                    while (num7 < 512)
+                                    while (paraLength < 512)
                                     {
-                                        int read = this.Readbytes(para, num7, para.Length - num7, -1);
+                                        int read = this.Readbytes(para, paraLength, para.Length - paraLength, -1);
                                         if (read <= 0)
                                             return -1;
-                                        num7 += read;
+                                        paraLength += read;
                                     }
-                                    failImages.Add(new FailImage(num4, num5, imagestream, para));
+                                    failImages.Add(new FailImage(width, height, imagestream, para));
                                 }
                             }
-                            data1 = new byte[1];
-                            int num8 = this.Readbytes(data1, 0, data1.Length, -1);
-                            if (data1[0] == 0x0D)
+                            reply = new byte[1];
+                            this.Readbytes(reply, 0, reply.Length, -1);
+                            if (reply[0] == 0x0D)
                                 return 1;
                             return -1;
                         }
@@ -627,10 +627,10 @@ namespace Dorrovan.SDK
                     }
                     return -1;
                 }
-                if (data1[0] == 21)
+                if (reply[0] == 21)
                 {
-                    byte[] data2 = new byte[2048];
-                    int num2 = this.Readbytes(data2, 500);
+                    byte[] rejection = new byte[2048];
+                    this.Readbytes(rejection, 500);
                     return 0;
                 }
                 return -1;
@@ -656,18 +656,18 @@ namespace Dorrovan.SDK
             {
                 if (!this.WaitForData(1000, 5))
                     return -1;
-                byte[] data1 = new byte[1];
-                int num1 = this.Readbytes(data1, 500);
-                if (data1[0] == 6)
+                byte[] reply = new byte[1];
+                this.Readbytes(reply, 500);
+                if (reply[0] == 6)
                 {
                     if (this.BytesToRead() < 12)
                         return -1;
-                    data1 = new byte[12];
-                    if (this.Readbytes(data1, 500) != 12)
+                    reply = new byte[12];
+                    if (this.Readbytes(reply, 500) != 12)
                         return -1;
-                    if (data1[0] != 78 || data1[1] != 79)
+                    if (reply[0] != 78 || reply[1] != 79)
                         return -1;
-                    string s = Encoding.ASCII.GetString(data1);
+                    string s = Encoding.ASCII.GetString(reply);
                     int result;
                     if (!int.TryParse(s.Substring(2, 2), out result) || result <= 0)
                         return -1;
@@ -678,13 +678,13 @@ namespace Dorrovan.SDK
                     if (!int.TryParse(s.Substring(8, 4), out result) || result <= 0 || result >= 3000)
                         return -1;
                     height = result;
-                    while ((long)stream.Length < (long)(count * height * width))
+                    while (stream.Length < count * height * width)
                     {
                         if (!this.WaitForData(1000, 5))
                             return -1;
-                        byte[] data2 = new byte[2048];
-                        int count1 = this.Readbytes(data2, 500);
-                        stream.Write(data2, 0, count1);
+                        byte[] chunk = new byte[2048];
+                        int read = this.Readbytes(chunk, 500);
+                        stream.Write(chunk, 0, read);
                         if (stream.Length > count * height * width)
                         {
                             stream.Position = 0L;
@@ -693,11 +693,11 @@ namespace Dorrovan.SDK
                     }
                     return 1;
                 }
-                if (data1[0] == 21)
+                if (reply[0] == 21)
                 {
-                    byte[] data2 = new byte[2048];
-                    int count2 = this.Readbytes(data2, 500);
-                    stream.Write(data2, 0, count2);
+                    byte[] chunk = new byte[2048];
+                    int read = this.Readbytes(chunk, 500);
+                    stream.Write(chunk, 0, read);
                     stream.Position = 0L;
                     return 0;
                 }
@@ -719,20 +719,20 @@ namespace Dorrovan.SDK
             int length = endTags[0].Length;
             try
             {
-                NetworkStream stream1 = this.GetStream();
-                stream1.ReadTimeout = 2000;
+                NetworkStream networkStream = this.GetStream();
+                networkStream.ReadTimeout = 2000;
                 while (true)
                 {
-                    for (int index = 0; index <= stream1.ReadTimeout; ++index)
+                    for (int index = 0; index <= networkStream.ReadTimeout; ++index)
                     {
                         if (this.BytesToRead() > 0)
                             break;
-                        if (index == stream1.ReadTimeout)
+                        if (index == networkStream.ReadTimeout)
                             return -1;
                         Thread.Sleep(1);
                     }
                     byte[] buffer = new byte[2048];
-                    int count = stream1.Read(buffer, 0, buffer.Length);
+                    int count = networkStream.Read(buffer, 0, buffer.Length);
                     if (count == 0 || count > 2048)
                         return -1;
                     stream.Write(buffer, 0, count);
@@ -744,13 +744,13 @@ namespace Dorrovan.SDK
                         byte[] data = new byte[length];
                         stream.Read(data, 0, length);
                         // Byte for byte, so the JPEG end tag FF D9 03 can match.
-                        string str = CommonUtils.BytesToCharString(data, 0, length);
-                        if (str == endTags[0] || str == endTags[1] || str == endTags[2])
+                        string tail = CommonUtils.BytesToCharString(data, 0, length);
+                        if (tail == endTags[0] || tail == endTags[1] || tail == endTags[2])
                         {
                             stream.Position = 0L;
                             break;
                         }
-                        stream1.ReadTimeout = 1000;
+                        networkStream.ReadTimeout = 1000;
                     }
                 }
             }
@@ -774,7 +774,7 @@ namespace Dorrovan.SDK
                 case ConnectType.Tcpclient:
                     return this._tcpClient.GetStream();
                 default:
-                    return (NetworkStream)null;
+                    return null;
             }
         }
 
