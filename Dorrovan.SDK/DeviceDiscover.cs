@@ -53,7 +53,7 @@ namespace Dorrovan.SDK
                 Udpclient = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                 // An empty local address binds to every interface; otherwise only the given
                 // interface hears replies. Port 8192 must be free or Bind throws.
-                Udpclient.Bind(ip.Length < 1 ? (EndPoint)new IPEndPoint(IPAddress.Any, 8192) : (EndPoint)new IPEndPoint(addressIp, 8192));
+                Udpclient.Bind(ip.Length < 1 ? new IPEndPoint(IPAddress.Any, 8192) : new IPEndPoint(addressIp, 8192));
                 Udpclient.SendTimeout = 500;
                 // The first wait is the longer one, so slow devices can still answer; zero or
                 // negative values fall back to 100 ms.
@@ -62,7 +62,7 @@ namespace Dorrovan.SDK
                 EndPoint p = null;
                 // The loop ends on the first timeout, socket error or reply that fails the length
                 // check, so one bad reply stops collection.
-                while (SerachByUdp(out p))
+                while (SearchByUdp(out p))
                 {
                     m_PointList.Add(p);
                     if (m_PointList.Count == 1)
@@ -112,11 +112,11 @@ namespace Dorrovan.SDK
                     localIp = addressIp.ToString();
                 }
                 Udpclient = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                Udpclient.Bind(localIp.Length < 1 ? (EndPoint)new IPEndPoint(IPAddress.Any, 8192) : (EndPoint)new IPEndPoint(addressIp, 8192));
+                Udpclient.Bind(localIp.Length < 1 ? new IPEndPoint(IPAddress.Any, 8192) : new IPEndPoint(addressIp, 8192));
                 Udpclient.SendTimeout = 500;
                 Udpclient.ReceiveTimeout = 1000;
                 Udpclient.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
-                EndPoint p = (EndPoint)new IPEndPoint(IPAddress.Parse(ConfigurationManager.AppSettings["BroadcastAddress"] ?? "255.255.255.255"), 4096);
+                EndPoint p = new IPEndPoint(IPAddress.Parse(ConfigurationManager.AppSettings["BroadcastAddress"] ?? "255.255.255.255"), 4096);
                 var sendChar = Encoding.ASCII.GetBytes(((char)2).ToString() + deviceIp + " " + ip + " " + mask + ((char)13).ToString());
                 Udpclient.SendTo(sendChar, p);
                 #endregion
@@ -134,14 +134,14 @@ namespace Dorrovan.SDK
         private void sendRCmd()
         {
             Udpclient.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
-            EndPoint p = (EndPoint)new IPEndPoint(IPAddress.Parse(ConfigurationManager.AppSettings["BroadcastAddress"] ?? "255.255.255.255"), 4096);//临时ip udp端口号
+            EndPoint p = new IPEndPoint(IPAddress.Parse(ConfigurationManager.AppSettings["BroadcastAddress"] ?? "255.255.255.255"), 4096);//临时ip udp端口号
             // The query frame is STX, 'L' (76), CR.
-            byte[] sendChar = new byte[] { 2, (byte)76, 13 };
+            byte[] sendChar = new byte[] { 2, 76, 13 };
             Udpclient.SendTo(sendChar, p);//发送命令，查找设备
         }
-        private bool SerachByUdp(out EndPoint p)//查找设备
+        private bool SearchByUdp(out EndPoint p)//查找设备
         {
-            p = (EndPoint)new IPEndPoint(IPAddress.Any, 0);
+            p = new IPEndPoint(IPAddress.Any, 0);
             byte[] recChar = new byte[1024];//接收缓存
             try
             {
