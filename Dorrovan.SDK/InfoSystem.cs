@@ -307,8 +307,7 @@ namespace Dorrovan.SDK
                         // assumes an "a.b.c.d:port" IPv4 form; an IPv6 endpoint would fail to
                         // parse and fall into the catch below.
                         var mac = GetMacAddress(IPAddress.Parse(_lanSystem._EndPoint.ToString().Substring(0, _lanSystem._EndPoint.ToString().IndexOf(':'))));
-                        var macstr = string.Join(":", mac.Select(z => z.ToString("X2")).ToArray());
-                        EquipmentVersionInfos.DeviceMacAddress = macstr;
+                        EquipmentVersionInfos.DeviceMacAddress = string.Join(":", mac.Select(z => z.ToString("X2")).ToArray());
                     }
                     catch
                     {
@@ -441,16 +440,12 @@ namespace Dorrovan.SDK
                         if (result > 0)
                         {
                             result = Receive(out string answer, time);
-                            var endtime = DateTime.Now;
-                            var spantime = endtime.Subtract(begintime);
-                            commendResponse = new CommendResponse(cmdStr, commendTStr, result, answer, spantime);
+                            commendResponse = new CommendResponse(cmdStr, commendTStr, result, answer, DateTime.Now.Subtract(begintime));
 
                         }
                         else
                         {
-                            var endtime = DateTime.Now;
-                            var spantime = endtime.Subtract(begintime);
-                            commendResponse = new CommendResponse(result, spantime);
+                            commendResponse = new CommendResponse(result, DateTime.Now.Subtract(begintime));
                         }
                         break;
                 }
@@ -496,8 +491,7 @@ namespace Dorrovan.SDK
         {
             // Bytes are mapped one-to-one to chars so binary values travel through the string
             // command path unchanged.
-            var valStr = CommonUtils.BytesToCharString(value, 0, value.Length);
-            return SendCommand(cmdStr, valStr, type, time);
+            return SendCommand(cmdStr, CommonUtils.BytesToCharString(value, 0, value.Length), type, time);
 
         }
 
@@ -561,10 +555,8 @@ namespace Dorrovan.SDK
                 if (result > 0)
                 {
                     result = ImageReceive(DeviceN, ref stream);
-                    var endtime = DateTime.Now;
-                    spantime = endtime.Subtract(begintime);
-                    var imageResponse = new ImageResponse(result, stream, spantime);
-                    return imageResponse;
+                    spantime = DateTime.Now.Subtract(begintime);
+                    return new ImageResponse(result, stream, spantime);
                 }
                 spantime = DateTime.Now.Subtract(begintime);
                 return new ImageResponse(result, spantime);
@@ -740,8 +732,7 @@ namespace Dorrovan.SDK
                     // remoteUdpAddress is the device IP from the TCP endpoint. It is used only to
                     // warn about the first datagram, never to filter traffic.
                     IPAddress.TryParse(_lanSystem._EndPoint.ToString().Split(':')[0], out remoteUdpAddress);
-                    var thread1 = new Thread(UdpListener) { Name = "udp listener", IsBackground = true };
-                    thread1.Start();
+                    new Thread(UdpListener) { Name = "udp listener", IsBackground = true }.Start();
                 }
             }
             else
@@ -1279,8 +1270,7 @@ namespace Dorrovan.SDK
                     {
                         if (len >= dataLength)
                         {
-                            var temp = DateTime.Now;   //计算取图速度
-                            var spantime = temp.Subtract(dt1);
+                            var spantime = DateTime.Now.Subtract(dt1);   //计算取图速度
                             double imageSpeed = 0;
                             speedsarray[speedindex] = (int)spantime.TotalMilliseconds;
                             if (speedindex < 4)
@@ -1594,8 +1584,7 @@ namespace Dorrovan.SDK
                             {
                                 if (fileLength >= dataLengthAll)
                                 {
-                                    var temp = DateTime.Now;   //计算取图速度
-                                    var spantime = temp.Subtract(dt1);
+                                    var spantime = DateTime.Now.Subtract(dt1);   //计算取图速度
                                     double imageSpeed = 0;
                                     speedsarray[speedindex] = (int)spantime.TotalMilliseconds;
                                     if (speedindex < 4)
@@ -1734,8 +1723,7 @@ namespace Dorrovan.SDK
                 Name = response.Value;
                 State = ConnectionState.Connected;
                 DeviceN = StrToEnum(Name);//解析strType获取设备类型枚举类型
-                var tmp = ReadSerialNumber(out sn);
-                if (tmp <= 0)
+                if (ReadSerialNumber(out sn) <= 0)
                     sn = "无";
             }
             return sn;
@@ -1778,8 +1766,7 @@ namespace Dorrovan.SDK
                         CameraStop();
                         return;
                     }
-                    var tmp = DateTime.Now;
-                    if (tmp.Subtract(readDataStartDate).TotalMilliseconds > timeout)
+                    if (DateTime.Now.Subtract(readDataStartDate).TotalMilliseconds > timeout)
                     {
                         if (retriesLeft-- <= 0)
                         {
@@ -1981,8 +1968,7 @@ namespace Dorrovan.SDK
                             {
                                 if (fileLength >= dataLengthAll)
                                 {
-                                    var temp = DateTime.Now;   //计算取图速度
-                                    var spantime = temp.Subtract(dt1);
+                                    var spantime = DateTime.Now.Subtract(dt1);   //计算取图速度
                                     double imageSpeed = 0;
                                     speedsarray[speedindex] = (int)spantime.TotalMilliseconds;
                                     if (speedindex < 4)
@@ -2614,27 +2600,18 @@ namespace Dorrovan.SDK
                     if (result > 0)//发送字符串长度结束
                     {
                         result = Receive(out answer, time);
-                        var endtime = DateTime.Now;
-                        TimeSpan spantime = endtime.Subtract(begintime);
-
-                        return new CommendResponse(cmdStr, CommendTypes.Download.ToString(), result, answer, spantime);
+                        return new CommendResponse(cmdStr, CommendTypes.Download.ToString(), result, answer, DateTime.Now.Subtract(begintime));
                     }
-                    var endTime2 = DateTime.Now;
-                    var spantime2 = endTime2.Subtract(begintime);
-                    return new CommendResponse(-2, spantime2);
+                    return new CommendResponse(-2, DateTime.Now.Subtract(begintime));
                 }
                 else//没收到ACK
                 {
-                    var endTime3 = DateTime.Now;
-                    var spantime3 = endTime3.Subtract(begintime);
-                    return new CommendResponse(-2, spantime3);
+                    return new CommendResponse(-2, DateTime.Now.Subtract(begintime));
                 }
             }
             else//发送命令字符串没有结果
             {
-                var endTime4 = DateTime.Now;
-                var spantime4 = endTime4.Subtract(begintime);
-                return new CommendResponse(result, spantime4);
+                return new CommendResponse(result, DateTime.Now.Subtract(begintime));
             }
         }
 
@@ -2645,15 +2622,11 @@ namespace Dorrovan.SDK
             if (result > 0)
             {
                 result = Receive(out string answer, time);
-                var endtime = DateTime.Now;
-                TimeSpan spantime = endtime.Subtract(begintime); ;
-                return new CommendResponse(cmdStr, CommendTypes.Get.ToString(), result, answer, spantime);
+                return new CommendResponse(cmdStr, CommendTypes.Get.ToString(), result, answer, DateTime.Now.Subtract(begintime));
             }
             else//发送命令字符串没有结果
             {
-                var endTime4 = DateTime.Now;
-                var spantime4 = endTime4.Subtract(begintime);
-                return new CommendResponse(result, spantime4);
+                return new CommendResponse(result, DateTime.Now.Subtract(begintime));
             }
         }
 
@@ -2673,18 +2646,14 @@ namespace Dorrovan.SDK
                     key = str;
                 else
                 {
-                    var endTime5 = DateTime.Now;
-                    var spantime5 = endTime5.Subtract(begintime);
-                    return new CommendResponse(-2, spantime5);
+                    return new CommendResponse(-2, DateTime.Now.Subtract(begintime));
                 }
                 //检查标签值长度 每次value检查长度
                 if (valueT[str].Length > 0 && valueT[str].Length < 21)
                     val += key + valueT[str].Length.ToString("x2").ToUpper() + valueT[str];
                 else
                 {
-                    var endTime5 = DateTime.Now;
-                    var spantime5 = endTime5.Subtract(begintime);
-                    return new CommendResponse(-2, spantime5);
+                    return new CommendResponse(-2, DateTime.Now.Subtract(begintime));
                 }
 
             }
@@ -2692,15 +2661,11 @@ namespace Dorrovan.SDK
             if (result > 0)
             {
                 result = Receive(out string answer, time);
-                var endtime = DateTime.Now;
-                TimeSpan spantime = endtime.Subtract(begintime); ;
-                return new CommendResponse(cmdStr, CommendTypes.T.ToString(), result, answer, spantime);
+                return new CommendResponse(cmdStr, CommendTypes.T.ToString(), result, answer, DateTime.Now.Subtract(begintime));
             }
             else//发送命令字符串没有结果
             {
-                var endTime4 = DateTime.Now;
-                var spantime4 = endTime4.Subtract(begintime);
-                return new CommendResponse(result, spantime4);
+                return new CommendResponse(result, DateTime.Now.Subtract(begintime));
             }
         }
 
@@ -2842,16 +2807,13 @@ namespace Dorrovan.SDK
                     if (result > 0)
                     {
                         ImageSize.Width = width; ImageSize.Height = height;
-                        var endtime = DateTime.Now;
-                        spantime = endtime.Subtract(begintime);
+                        spantime = DateTime.Now.Subtract(begintime);
                         return new ImageResponse(result, stream, spantime, width, height);
                     }
-                    var endtime2 = DateTime.Now;
-                    spantime = endtime2.Subtract(begintime);
+                    spantime = DateTime.Now.Subtract(begintime);
                     return new ImageResponse(result, spantime);
                 }
-                var endtime3 = DateTime.Now;
-                spantime = endtime3.Subtract(begintime);
+                spantime = DateTime.Now.Subtract(begintime);
                 return new ImageResponse(result, spantime);
             }
             catch
@@ -2884,8 +2846,7 @@ namespace Dorrovan.SDK
                     result = ImageReceive(length, width, height, ref stream);
                 else
                 {
-                    var endtime = DateTime.Now;
-                    spantime = endtime.Subtract(begintime);
+                    spantime = DateTime.Now.Subtract(begintime);
                     return new ImageResponse(result, spantime);
                 }
             }
@@ -2894,8 +2855,7 @@ namespace Dorrovan.SDK
                 spantime = DateTime.Now.Subtract(begintime);
                 return new ImageResponse(-1, spantime);
             }
-            var endtime2 = DateTime.Now;
-            spantime = endtime2.Subtract(begintime);
+            spantime = DateTime.Now.Subtract(begintime);
             return new ImageResponse(result, stream, spantime, width, height);
         }
 
@@ -2924,12 +2884,10 @@ namespace Dorrovan.SDK
                         result = MultiParaLibFalImageReceive(ref count, ref failImages);
                         if (result >= 0)
                         {
-                            var endtime = DateTime.Now;
-                            spantime = endtime.Subtract(begintime);
+                            spantime = DateTime.Now.Subtract(begintime);
                             return new ImageResponse(result, spantime, count, failImages);
                         }
-                        var endtime2 = DateTime.Now;
-                        spantime = endtime2.Subtract(begintime);
+                        spantime = DateTime.Now.Subtract(begintime);
                         return new ImageResponse(result, spantime);
                     }
                     else
@@ -2939,18 +2897,15 @@ namespace Dorrovan.SDK
                         if (result >= 0)
                         {
                             ImageSize.Width = width; ImageSize.Height = height;
-                            var endtime = DateTime.Now;
-                            spantime = endtime.Subtract(begintime);
+                            spantime = DateTime.Now.Subtract(begintime);
                             return new ImageResponse(result, stream, spantime, count, width, height);
                         }
-                        var endtime2 = DateTime.Now;
-                        spantime = endtime2.Subtract(begintime);
+                        spantime = DateTime.Now.Subtract(begintime);
                         return new ImageResponse(result, spantime);
                     }
 
                 }
-                var endtime3 = DateTime.Now;
-                spantime = endtime3.Subtract(begintime);
+                spantime = DateTime.Now.Subtract(begintime);
                 return new ImageResponse(result, spantime);
             }
             catch (Exception)
@@ -3268,8 +3223,7 @@ namespace Dorrovan.SDK
                 // NAK, or an empty timeout. Short or unknown replies are skipped.
                 while (true)
                 {
-                    var r1 = Receive(out infoStr, timeout);
-                    if (r1 > 0)
+                    if (Receive(out infoStr, timeout) > 0)
                     {
                         if (infoStr.Length >= 6 && infoStr.StartsWith("\u0006C{") && infoStr.EndsWith("}\r"))
                         {
