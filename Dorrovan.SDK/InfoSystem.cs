@@ -1216,16 +1216,16 @@ namespace Dorrovan.SDK
                     if (isHead && receivedBytesLength == 8)
                     {
                         string str = Encoding.ASCII.GetString(sensorData);
-                        if (int.TryParse(str.Substring(0, 4), out int width))
+                        if (int.TryParse(str.Substring(0, 4), out int dimension))
                         {
-                            if (width > 0 && width < 3000)
+                            if (dimension > 0 && dimension < 3000)
                             {
-                                ImageSize.Width = width;
-                                if (int.TryParse(str.Substring(4, 4), out width))
+                                ImageSize.Width = dimension;
+                                if (int.TryParse(str.Substring(4, 4), out dimension))
                                 {
-                                    if (width > 0 && width < 3000)
+                                    if (dimension > 0 && dimension < 3000)
                                     {
-                                        ImageSize.Height = width;
+                                        ImageSize.Height = dimension;
                                         imagedataLength = ImageSize.Width * ImageSize.Height;
                                         dataLength = ImageSize.Width * ImageSize.Height + appendLength;
                                         isHead = false;
@@ -1398,10 +1398,10 @@ namespace Dorrovan.SDK
             int emptyPolls = 0;
             int retriesLeft = 10;
             bool copyoffset = true;
-            int numbertmp;
+            int dimension;
             bool ishead = true;
             string tagstr = string.Empty;
-            int imagedataLength = 0, messageDataLength = 0, dataLengthAll = 0, fileLength = 0;
+            int imagedataLength = 0, messageDataLength = 0, dataLengthAll = 0, rawLength = 0;
             while (IsReceiving)
             {
                 if (BytesToRead() < 1)
@@ -1504,16 +1504,16 @@ namespace Dorrovan.SDK
                         switch (tagstr)
                         {
                             case "RAW":
-                                if (int.TryParse(sizestr.Substring(0, 4), out numbertmp))
+                                if (int.TryParse(sizestr.Substring(0, 4), out dimension))
                                 {
-                                    if (numbertmp > 0 && numbertmp < 3000)
+                                    if (dimension > 0 && dimension < 3000)
                                     {
-                                        int imageWidth = numbertmp;
-                                        if (int.TryParse(sizestr.Substring(4, 4), out numbertmp))
+                                        int imageWidth = dimension;
+                                        if (int.TryParse(sizestr.Substring(4, 4), out dimension))
                                         {
-                                            if (numbertmp > 0 && numbertmp < 3000)
+                                            if (dimension > 0 && dimension < 3000)
                                             {
-                                                ImageSize.Height = numbertmp;
+                                                ImageSize.Height = dimension;
                                                 ImageSize.Width = imageWidth;
                                                 imagedataLength = ImageSize.Width * ImageSize.Height;
                                                 dataLengthAll = ImageSize.Width * ImageSize.Height + 512;
@@ -1579,10 +1579,10 @@ namespace Dorrovan.SDK
                     {
                         case "RAW":
                             memoryStream1.Write(sensorData1, 0, receiveBytes);
-                            fileLength = (int)memoryStream1.Length;
-                            if (fileLength < 10000000)
+                            rawLength = (int)memoryStream1.Length;
+                            if (rawLength < 10000000)
                             {
-                                if (fileLength >= dataLengthAll)
+                                if (rawLength >= dataLengthAll)
                                 {
                                     var spantime = DateTime.Now.Subtract(dt1);   //计算取图速度
                                     double imageSpeed = 0;
@@ -1602,7 +1602,7 @@ namespace Dorrovan.SDK
                                         memoryStream1.Read(Image_tmp_data, 0, imagedataLength);
                                         var imagestrem = Protocols.RawToBmp(Image_tmp_data, ImageSize.Width, ImageSize.Height);
                                         imagestrem.Position = 0;
-                                        if (fileLength == dataLengthAll)    //只在收到正确数据长度时才显示图像
+                                        if (rawLength == dataLengthAll)    //只在收到正确数据长度时才显示图像
                                         {
                                             memoryStream1.Position = ImageSize.Width * ImageSize.Height;
                                             lastReceiveMessageLast512Bytes = new byte[512];
@@ -1747,10 +1747,10 @@ namespace Dorrovan.SDK
             var lastReceiveMessageLast512Bytes = new byte[0];
             bool copyoffset = true;
             int retriesLeft = 10;
-            int numbertmp;
+            int dimension;
             bool ishead = true;
             string tagstr = string.Empty;
-            int imagedataLength = 0, messageDataLength = 0, dataLengthAll = 0, fileLength = 0;
+            int imagedataLength = 0, messageDataLength = 0, dataLengthAll = 0, rawLength = 0;
             DateTime readDataStartDate = DateTime.Now;
             int slowSpeedCount = 0;
             bool startcheckspeed = false;
@@ -1891,16 +1891,16 @@ namespace Dorrovan.SDK
                         switch (tagstr)
                         {
                             case "RAW":
-                                if (int.TryParse(sizestr.Substring(0, 4), out numbertmp))
+                                if (int.TryParse(sizestr.Substring(0, 4), out dimension))
                                 {
-                                    if (numbertmp > 0 && numbertmp < 3000)
+                                    if (dimension > 0 && dimension < 3000)
                                     {
-                                        int imageWidth = numbertmp;
-                                        if (int.TryParse(sizestr.Substring(4, 4), out numbertmp))
+                                        int imageWidth = dimension;
+                                        if (int.TryParse(sizestr.Substring(4, 4), out dimension))
                                         {
-                                            if (numbertmp > 0 && numbertmp < 3000)
+                                            if (dimension > 0 && dimension < 3000)
                                             {
-                                                ImageSize.Height = numbertmp;
+                                                ImageSize.Height = dimension;
                                                 ImageSize.Width = imageWidth;
                                                 imagedataLength = ImageSize.Width * ImageSize.Height;
                                                 dataLengthAll = ImageSize.Width * ImageSize.Height + 512;
@@ -1963,10 +1963,10 @@ namespace Dorrovan.SDK
                     {
                         case "RAW":
                             memoryStream1.Write(sensorData1, 0, receiveBytes);
-                            fileLength = (int)memoryStream1.Length;
-                            if (fileLength < 10000000)
+                            rawLength = (int)memoryStream1.Length;
+                            if (rawLength < 10000000)
                             {
-                                if (fileLength >= dataLengthAll)
+                                if (rawLength >= dataLengthAll)
                                 {
                                     var spantime = DateTime.Now.Subtract(dt1);   //计算取图速度
                                     double imageSpeed = 0;
@@ -2001,7 +2001,7 @@ namespace Dorrovan.SDK
                                         memoryStream1.Read(Image_tmp_data, 0, imagedataLength);
                                         var imagestrem = Protocols.RawToBmp(Image_tmp_data, ImageSize.Width, ImageSize.Height);
                                         imagestrem.Position = 0;
-                                        if (fileLength == dataLengthAll)    //只在收到正确数据长度时才显示图像
+                                        if (rawLength == dataLengthAll)    //只在收到正确数据长度时才显示图像
                                         {
                                             memoryStream1.Position = ImageSize.Width * ImageSize.Height;
                                             lastReceiveMessageLast512Bytes = new byte[512];
