@@ -85,7 +85,7 @@ namespace Dorrovan.SDK
                     byte[] bytedata = new byte[height * width];
                     // Image i starts at byte i*width*height, for example the third 640x480 image
                     // starts at 614400. The product is int, so very large images can overflow.
-                    stream.Position = (long)(i * width * height);
+                    stream.Position = i * width * height;
                     stream.Read(bytedata, 0, width * height);
                     MemoryStream _stream = new MemoryStream();
                     _stream.Write(bytedata, 0, bytedata.Length);
