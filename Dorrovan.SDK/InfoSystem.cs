@@ -2640,7 +2640,7 @@ namespace Dorrovan.SDK
                 // Six-character tags send only their last 3 chars. Each value must be 1..20 chars
                 // and is encoded as key + 2-digit uppercase hex length + value. Example: "ABC"
                 // with "12345" gives "ABC0512345".
-                if (str.Length == 6)//字符串标签
+                if (str.Length == Protocols.FullTagLength)//字符串标签
                     key = str.Substring(3);
                 else if (str.Length == 3)
                     key = str;
