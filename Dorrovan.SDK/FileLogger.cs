@@ -36,12 +36,12 @@ namespace Dorrovan.SDK
                 catch { }
             }
         }
-        public void Disposed()
+        public void Dispose()
         {
-            Disposed(true);
+            Dispose(true);
             GC.SuppressFinalize(this);
         }
-        private void Disposed(bool isUser)
+        private void Dispose(bool isUser)
         {
             if (!_disposed)
             {
@@ -57,7 +57,7 @@ namespace Dorrovan.SDK
         }
         ~FileLogger()
         {
-            Disposed(false);
+            Dispose(false);
         }
     }
 }
