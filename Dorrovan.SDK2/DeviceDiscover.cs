@@ -57,7 +57,7 @@ namespace Dorrovan.SDK2
                 while (true)
                 {
                     string str2;
-                    if (!this.SerachByUdp(out receivePoint, out str2))
+                    if (!this.SearchByUdp(out receivePoint, out str2))
                     {
                         break;
                     }
@@ -130,7 +130,7 @@ namespace Dorrovan.SDK2
             byte[] buffer = new byte[] { 2, 0x4C, 13 };
             Udpclient.SendTo(buffer, remotePoint);
         }
-        private bool SerachByUdp(out EndPoint p, out string message)
+        private bool SearchByUdp(out EndPoint p, out string message)
         {
             EndPoint remotePoint = new IPEndPoint(IPAddress.Any, 0);
             byte[] buffer = new byte[0x400];

@@ -28,7 +28,7 @@ namespace Dorrovan.SDK2
                 try
                 {
                     // Each write is flushed immediately, so lines survive a crash. Write errors
-                    // are ignored, including writes after Disposed has nulled the stream.
+                    // are ignored, including writes after Dispose has nulled the stream.
                     string s = string.Format("[{0} {1}]:{2}\r\n", DateTime.Now.ToString(), tag, message);
                     byte[] bytes = Encoding.UTF8.GetBytes(s);
                     this._fileLog.Write(bytes, 0, bytes.Length);
@@ -40,9 +40,9 @@ namespace Dorrovan.SDK2
             }
         }
 
-        public void Disposed()
+        public void Dispose()
         {    
-            this.Disposed(true);
+            this.Dispose(true);
             GC.SuppressFinalize(this);
         }
 
@@ -50,7 +50,7 @@ namespace Dorrovan.SDK2
         /// When called from the finalizer, the file stream is left alone because it may already
         /// have been finalized.
         /// </summary>
-        private void Disposed(bool isUser)
+        private void Dispose(bool isUser)
         {
             if (!this._disposed)
             {
@@ -65,7 +65,7 @@ namespace Dorrovan.SDK2
 
         ~FileLogger()
         {
-            this.Disposed(false);
+            this.Dispose(false);
         }
     }
 }

@@ -318,7 +318,7 @@ namespace Dorrovan.SDK2
 			// "06" is mirrored into the local connection and trigger settings.
 			if (typeName.StartsWith("M") && commandResponse.Result == 1 && commandResponse.Value == "06")
 			{
-				Updata(cmdStr, cmdval);
+				Update(cmdStr, cmdval);
 			}
 			return commandResponse;
 		}
@@ -2176,7 +2176,7 @@ namespace Dorrovan.SDK2
 			return result;
 		}
 
-		private int MutiParaLibFalImageReceive(ref int count, ref List<FailImage> failimagelist)
+		private int MultiParaLibFalImageReceive(ref int count, ref List<FailImage> failimagelist)
 		{
 			int result;
 			switch (ConnectT)
@@ -2638,7 +2638,7 @@ namespace Dorrovan.SDK2
 					}
 					else
 					{
-						num = MutiParaLibFalImageReceive(ref count, ref failimagelist);
+						num = MultiParaLibFalImageReceive(ref count, ref failimagelist);
 						if (num >= 0)
 						{
 							TimeSpan sendTime = DateTime.Now.Subtract(now);
@@ -2669,7 +2669,7 @@ namespace Dorrovan.SDK2
 		/// Keeps local state in step after the device accepts a change, so a later reconnect or
 		/// stream uses the new serial settings, window size or trigger strings.
 		/// </summary>
-		private void Updata(string cmdStr, string cmdval)
+		private void Update(string cmdStr, string cmdval)
 		{
 			switch (cmdStr)
 			{
